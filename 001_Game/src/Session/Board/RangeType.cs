@@ -1,0 +1,14 @@
+/*
+ * Range kinds for navigation and the five utilities; TOTAL, which is 6, counts them.
+ */
+namespace Game.Session.Board {
+    
+    /// Range types representing the kinds of ranges.
+    public enum RangeType
+    {
+        Nav, UtilWater, UtilGas, UtilPower, UtilPhone, UtilCable,
+        TOTAL
+    }
+    
+    
+}

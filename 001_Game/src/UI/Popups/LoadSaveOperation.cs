@@ -1,0 +1,10 @@
+/*
+ * Whether the load/save popup loads or saves.
+ */
+namespace Game.UI.Popups {
+    public enum LoadSaveOperation
+    {
+        Load,
+        Save
+    }
+}

@@ -1,0 +1,29 @@
+using Game.Assets.Code.Util;
+using Game.Session.Entities;
+using Game.Tutorials;
+using Game.UI.HintArrows.TutorialPoints;
+using Game.Util;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Game.UI.Session.HUD
+{
+    //simple ID component
+    public class BuildRibbonButton : MonoBehaviour
+    {
+        /// <summary>
+        /// Stores a template id only; nothing here reads it.
+        /// </summary>
+        public string Template;
+
+    }
+
+    /// <summary>
+    /// Links a button object to its element definition, which is read by the refresh, click and
+    /// tooltip code.
+    /// </summary>
+    public class BuildButtonContext : MonoBehaviour
+    {
+        public UIBuildElementDef def;
+    }
+}
