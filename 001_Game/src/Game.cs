@@ -1,12 +1,10 @@
 using UnityEngine;
 using System;
 using System.Diagnostics;
-using PHR;
 using Game.UI;
 using Game.Services;
 using Game.Services.Input;
 using Game.Services.Screens;
-using Game.Services.SaveLoad;
 using Game.Services.Filesystem;
 using Game.Screens;
 using Game.Session;

@@ -5,7 +5,6 @@ using Game.Session.Assets;
 using Game.Session.Board;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
-using Game.Session.Geometry;
 using Game.Session.Sim;
 using Game.Systems;
 using Game.Systems.Events;

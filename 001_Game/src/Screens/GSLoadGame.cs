@@ -1,18 +1,14 @@
 using System.Collections;
 using Game.Services;
 using Game.Services.Input;
-using Game.Services.SaveLoad;
 using Game.Services.Screens;
 using Game.Services.Filesystem;
-using Game.Session.DevUI;
 using Game.Session.Input;
 using Game.UI;
 using Game.Util;
 using Game.Session;
-using Game.Session.Cameras;
 using Game.Session.Entities;
 using MideTra.Filesystem;
-using Game.Session.Entities.Systems;
 
 namespace Game.Screens {
     public class GSLoadGame : GSBase

@@ -6,7 +6,6 @@ using Game.UI.MainMenu;
 using Game.Util;
 
 using Game.Services.Input;
-using Game.Services.Modding;
 
 namespace Game.Screens {
 

@@ -1,7 +1,6 @@
 using Game.Services;
 using Game.Services.Filesystem;
 using Game.Services.Screens;
-using Game.Services.SaveLoad;
 using Game.Session;
 using Game.UI;
 using Game.Util;

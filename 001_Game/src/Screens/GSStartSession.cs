@@ -3,7 +3,6 @@ using Game.UI;
 using Game.Services;
 using Game.Services.Input;
 using Game.Services.Screens;
-using Game.Services.SaveLoad;
 using Game.Services.Filesystem;
 using Game.Session;
 using Game.Session.Input;

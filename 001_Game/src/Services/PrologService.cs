@@ -5,29 +5,19 @@ using System.Linq;
 using System.Text;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
-using Game.Services.UI;
-using Game.Spaces;
-using Game.Cameras;
 using Game.Session;
 using Game.UI;
-using Game.UI.Elements;
 using Game.UI.Popups;
-using Game.UI.Remodel;
-using Game.UI.Tutorial;
 using Game.Util;
-using Platform;
 using Prolog;
 using MideTra.Framework;
 using MideTra.Services;
 using Color = UnityEngine.Color;
 using GameObject = UnityEngine.GameObject;
 #if UNITY_EDITOR
-using UnityEditor;
 #endif
 using UnityEngine;
 using EntityComponents = Game.Session.Entities.Components;
-using MicroCity = Game.Platform.Cities.MicroCity;
-using World = Game.Spaces.World;
 
 namespace Game.Services
 {

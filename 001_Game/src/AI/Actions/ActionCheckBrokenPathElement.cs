@@ -3,8 +3,6 @@ using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
-using Game.UI.Shared.Gravestone;
-using Game.Session.Util;
 using MideTra.AI;
 using MideTra.AI.Extensions;
 using MideTra.Math;

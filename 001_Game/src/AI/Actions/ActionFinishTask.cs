@@ -1,7 +1,6 @@
 using System;
 using Game.Session;
 using Game.Session.Board;
-using Game.Session.COS;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Sim;

@@ -6,7 +6,6 @@ using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Session.Sim;
-using LitJson;
 
 namespace Game.AI.Actions
 {

@@ -3,7 +3,6 @@ using Game.Session.Sim;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Entities.Data;
-using Game.Session.Art;
 using MideTra.Math;
 
 namespace Game.AI.Actions

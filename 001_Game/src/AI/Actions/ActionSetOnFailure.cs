@@ -1,4 +1,3 @@
-using Game.AI.Behaviors;
 using MideTra.AI;
 
 namespace Game.AI.Actions {

@@ -6,7 +6,6 @@ using UnityEngine;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Sim;
-using Game.Session.Util;
 using Game.Services.Settings;
 
 namespace Game.AI.Actions {

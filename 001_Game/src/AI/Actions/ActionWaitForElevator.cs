@@ -2,7 +2,6 @@ using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
 using Game.Session.Sim;
-using Game.Session.Util;
 using MideTra.AI;
 using UnityEngine;
 

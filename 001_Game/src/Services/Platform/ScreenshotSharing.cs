@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Text;
 using System.Net.Security;
-using Game.Spaces;
 using Game.UI.Popups;
-using Platform;
 using UnityEngine;
 
 namespace Game.Services.Platform

@@ -3,8 +3,6 @@
  * volume, alongside a musiczoomvolume mapper.
  */
 using System.Collections.Generic;
-using Game.Audio;
-using Game.Systems.Catalog;
 using MideTra.Math;
 
 namespace Game.Services.Settings

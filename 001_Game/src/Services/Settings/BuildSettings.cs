@@ -5,18 +5,14 @@
  */
 using System;
 using System.Collections.Generic;
-using Game.Systems.TileInfo.ActionTypes;
 using Game.Systems.Requirements;
-using Game.Systems.ItemInfo; 
 using Game.Systems.Values;
-using Game.Services.Simulation.Notifications;
 using Game.Session.Entities.Data;
-using Game.Entities.Data;
 using Game.Entities.Config;
 using Game.Session.Board;
 using Game.Session.Sim;
 using MideTra.Math;
-using Logger = Game.Util.Logger;
+using Logger = global::Logger;
 using Game.Session.Entities;
 
 namespace Game.Services.Settings

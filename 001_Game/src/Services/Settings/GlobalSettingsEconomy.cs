@@ -8,7 +8,6 @@
 using System.Collections.Generic;
 using Game.Session.Board;
 using Game.Session.Entities.Config;
-using Game.Session.Mail;
 using Game.Systems;
 using Game.Systems.Requirements;
 using Game.Systems.Values;

@@ -2,7 +2,6 @@
  * Passing an InfoConfig to ApplyToInfoConfig makes this module, with its six switches, that
  * config's name-and-info section.
  */
-using Game.Buildings;
 
 namespace Game.Services.Settings
 {

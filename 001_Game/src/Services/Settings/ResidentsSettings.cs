@@ -11,9 +11,7 @@ using System.Collections.Generic;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
 using Game.Systems;
-using Game.Systems.ItemInfo;
 using Game.Util;
-using Game.Services.Artfx;
 using Game.Systems.Values;
 using MideTra.Math;
 

@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using Game.AI;
-using Game.Serialize;
 using Game.Util;
 
 namespace Game.Services.Settings

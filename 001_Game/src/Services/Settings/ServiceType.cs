@@ -4,7 +4,6 @@
 using Game.Session.Sim;
 using Game.Systems.Requirements;
 using Game.Util;
-using RSG;
 using UnityEngine;
 
 namespace Game.Services.Settings {

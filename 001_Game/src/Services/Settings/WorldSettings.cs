@@ -3,7 +3,6 @@
  * names, with width, depth and height parameters.
  */
 using System.Collections.Generic;
-using Game.Systems.Catalog;
 using MideTra.Math;
 
 namespace Game.Services.Settings

@@ -3,7 +3,6 @@
  * and a basement pylon at 30.
  */
 using Game.Session.Assets;
-using Newtonsoft.Json;
 
 namespace Game.Session.Board {
     /// Supported endcaps.

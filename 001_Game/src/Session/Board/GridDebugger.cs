@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Game.Services;
-using Game.Systems.PathFinding;
 using Game.Util;
 using UnityEngine;
 

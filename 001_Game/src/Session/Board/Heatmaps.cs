@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Game.Entities.Config;
-using Game.Merchandise.Config;
 using Game.Services;
 using Game.Services.Settings;
 using Game.Session.Entities;

@@ -1,10 +1,8 @@
 using System;
 using Game.Entities.Config;
-using Game.Merchandise.Config;
 using Game.Services;
 using Game.Session.Entities;
 using Game.Session.Sim;
-using Game.Systems.PathFinding;
 using Game.Services.Settings;
 using Game.Util;
 using UnityEngine;

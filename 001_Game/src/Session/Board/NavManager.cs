@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Logger = Debug.Logger;
+using Logger = global::Logger;
 
 using MideTra.Utils;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using MideTra.Utils;
 using Game.Util;
-using Logger = Debug.Logger;
+using Logger = global::Logger;
 
 namespace Game.Session.Board
 {

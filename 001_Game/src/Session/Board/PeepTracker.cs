@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Logger = Debug.Logger;
+using Logger = global::Logger;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Services;

@@ -3,9 +3,6 @@
  * each prefix's lookup into one shared set.
  */
 using Game.Session.Entities.Config;
-using PHR.Common;
-using PHR.Common.EntityModel;
-using Game.Session.Entities.Descriptors;
 using System.Collections.Generic;
 using System;
 using Game.Session.Entities;

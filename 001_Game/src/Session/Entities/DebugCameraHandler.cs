@@ -3,7 +3,6 @@ namespace Game.Session.Entities {
 	using System.Collections.Generic;
 	using MideTra;
 	using MideTra.Math;
-	using Game.Systems.Audio;
 	using Game.Session.Assets;
 	using Game.Session.Board;
 	using Game.Session.Input;

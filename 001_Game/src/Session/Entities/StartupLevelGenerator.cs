@@ -12,10 +12,8 @@ using Game.Session.Sim;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
 using Game.Util;
-using Game.Systems.Loading;
 using Game.UI.Session;
 using Game.UI.Session.HUD;
-using Logger;
 using Game.Session.Entities.Config;
 using Game.Session.Assets;
 using Game.Services.Platform;
@@ -136,12 +134,12 @@ namespace Game.Session.Entities {
 					GameObject canvas = UIUtil.FindCanvas();
 					UIUtil.WalkChildren(canvas, (tr) => {
 						if (tr.localPosition.z != 0f) {
-							Logger.Logger.Warning("Found localpos z = " + tr.localPosition.z + " object " + tr.gameObject);
+							Logger.Warning("Found localpos z = " + tr.localPosition.z + " object " + tr.gameObject);
 						}
 						RectTransform rt = tr.GetComponent<RectTransform>();
 						if (rt != null) {
 							if (rt.position.z != 0f) {
-								Logger.Logger.Warning("Found rpos z = " + rt.position.z + " object " + tr.gameObject);
+								Logger.Warning("Found rpos z = " + rt.position.z + " object " + tr.gameObject);
 							}
 						}
 					});

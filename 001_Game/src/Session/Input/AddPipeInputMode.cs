@@ -9,7 +9,6 @@ using Game.Session.Sim;
 using Game.Systems.Events;
 using Game.UI.Session;
 using Game.Util;
-using Game.Settings;
 using MideTra.Math;
 using UnityEngine;
 

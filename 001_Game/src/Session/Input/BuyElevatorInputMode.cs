@@ -3,7 +3,6 @@ using Game.Session.Entities.Config;
 using Game.UI.Session;
 using UnityEngine;
 using Game.Session.Board;
-using Game.Session.Inspectables;
 using System;
 
 namespace Game.Session.Input {

@@ -4,12 +4,9 @@
  * CanPay, then calls PayAndPaint to remove the pipe under the cursor. While the mode is active,
  * its activation hooks make the infrastructure display show this pipe type.
  */
-using Gui;
-using Gui.GuiScreens;
 using UnityEngine;
 using Assets.Code.Music;
-using Assets.Code.Util;
-using Logger = Gui.Logger;
+using Logger = global::Logger;
 
 using Game.Services;
 using Game.Util;
@@ -17,22 +14,17 @@ using Game.Systems;
 using Game.Systems.Events;
 using Game.Session.Sim;
 using Game.Session.Board;
-using Game.Session.Misc;
 using Game.Session.Input;
 using Game.Session.Quests;
-using Game.Session.Command;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Comps;
 using Game.Session.Entities.Config;
 using GameHands = UnityEngine.Input;
 
-using ImageCache.Unity;
 
 using MideTra.Math;
 using MideTra.Util;
 using MideTra.Graphics;
-using PathologicalGames;
 
 namespace Game.Session.Input {
     public class DeletePipeInputMode : AbstractPaintInputMode {

@@ -5,37 +5,25 @@
  * unit's name and build cost.
  */
 using System;
-using Gui;
-using Gui.GuiScreens;
-using ModestTree.Signals;
 using UnityEngine;
-using Assets.Code.Camera;
-using Assets.Code.Pool;
-using Assets.Code.Util;
 using Assets.Code.Music;
-using Logger = Gui.Logger;
+using Logger = global::Logger;
 
 using Game.Util;
 using Game.Session.Sim;
 using Game.Session.Board;
-using Game.Session.Misc;
 using Game.Services;
 using Game.Systems;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Comps;
 using Game.Session.Entities.Config;
 using GameHands = UnityEngine.Input;
 
 using Terrain = Game.Session.Board.Terrain;
-using ImageCache;
-using ImageCache.Unity;
 
 using MideTra.Math;
-using PathologicalGames;
 using Assets.Code;
 using MideTra.Util;
-using SpriteType = Game.Session.Entities.Comps.Sprite.SpriteType;
 
 namespace Game.Session.Input {
     /// <summary>

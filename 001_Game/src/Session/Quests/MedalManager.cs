@@ -7,33 +7,21 @@
  * queued for a check. Event listeners are attached only when the scenario has medals.
  */
 using UnityEngine;
-using Assets.Code.Pool;
-using Assets.Code.Camera;
-using Assets.Code.Util;
 using Assets.Code.Music;
-using Assets.Code.Settings;
 
 using MideTra.Math;
 using MideTra.Util;
 using MideTra.Graphics;
 
-using ImageCache;
-using ImageCache.Unity;
 
-using Gui;
-using Gui.GuiScreens;
 using Game.Session.Sim;
-using Game.Session.Misc;
 using Game.Session.Board;
 using Game.Session.Entities;
-using Game.Session.Entities.Comps;
-using Game.Session.Entities.Comps.Flavor;
 using Game.UI.Session.Scenarios;
 
 using Game.Util;
 using Game.Services;
 using Game.Systems;
-using Game.Services.Analytics;
 using Game.Systems.Events;
 
 using System;

@@ -8,7 +8,6 @@ using Game.Session.Entities;
 using Game.Session.Sim;
 using Game.Util;
 using Game.Systems.Events;
-using Logger;
 using MideTra.Math;
 using System;
 using System.Collections.Generic;
@@ -258,7 +257,7 @@ namespace Game.Session.Sim
             }
             else
             {
-                Logger.Logger.Error("Missing backdrop!");
+                Logger.Error("Missing backdrop!");
             }
             return null;
         }

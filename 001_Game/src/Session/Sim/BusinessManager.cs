@@ -10,7 +10,6 @@ using Game.Session.Entities.Data;
 using Game.Util;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
-using Game.Session.Sim.Achievements;
 
 namespace Game.Session.Sim
 {

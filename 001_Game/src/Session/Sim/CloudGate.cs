@@ -4,7 +4,6 @@ using Game.Services;
 using Game.Session.Assets;
 using Game.Session.Board;
 using Game.Session.Entities;
-using Logger;
 using MideTra.Math;
 using System.Collections.Generic;
 using UnityEngine;

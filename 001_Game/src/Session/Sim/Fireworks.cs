@@ -3,7 +3,6 @@ using Game.Session.Assets;
 using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Util;
-using Logger;
 using UnityEngine;
 using System;
 

@@ -1,6 +1,5 @@
 using Game.Session.Board;
 using Game.Session.Entities;
-using Game.Utilities;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Assets.Code.Game.UI;
 using Assets.Code.Music;
 using Game.Session.Board;
-using Game.Session.Config;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Systems;

@@ -3,14 +3,9 @@ using System.Collections.Generic;
 using Game.Util;
 using Game.Session.Entities.Data;
 using Game.Session.Entities.Config;
-using Game.Share.Localization;
-using Game.Session.Peeps;
 using Game.Services;
-using Game.Share.Util;
 using Game.Session.Sim;
-using Game.Systems.Resources;
 using Game.Session.Board;
-using Game.Systems.Maps;
 
 namespace Game.Session.Sim
 {

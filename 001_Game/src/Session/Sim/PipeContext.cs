@@ -1,5 +1,5 @@
 using Game.Session.Board;
-using Logger=UnityEngine.Debug;
+using Logger = global::Logger;
 using UnityEngine;
 
 namespace Game.Session.Sim {

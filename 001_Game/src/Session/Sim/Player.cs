@@ -8,7 +8,7 @@ using Game.Util;
 using MideTra.Math;
 using MideTra.Util;
 using UnityEngine;
-using Logger=UnityEngine.Debug;
+using Logger = global::Logger;
 
 namespace Game.Session.Sim {
 	public class CameraPosition {

@@ -7,7 +7,6 @@ using System.Linq;
 using MideTra.Util;
 using Game.Services;
 using MideTra.Serializer;
-using Game.Session.Peeps;
 
 namespace Game.Session.Sim {
 

@@ -8,20 +8,13 @@ using MideTra.StateQueue;
 using System.Xml.Serialization;
 using Game.Session.Assets;
 using Game.Session.Entities;
-using Game.Session.Entities.Behaviors;
 using Game.Session.Entities.Components;
 using Game.Session.Board;
-using Game.Session.Social;
-using Game.Session.Cities;
 using Game.Util;
 using MideTra.Serializer;
 using Game.Systems.Events;
 using MideTra.Math;
-using Game.Services.Serializer;
 using MideTra.Utils;
-using Game.Session.Debt;
-using Game.Session.Peeps;
-using Game.Session.Business;
 using Game.Systems;
 
 namespace Game.Session.Sim {

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Game.Services;
-using Game.Services.Serializer;
 using Game.Session.Entities;
-using Game.Session.Entities.Behaviors;
 using Game.Session.Entities.Components;
 using Game.Session.Board;
 using Game.Systems;
@@ -13,7 +11,6 @@ using Game.Systems.Events;
 using Game.Util;
 using MideTra.Math;
 using UnityEngine;
-using Game.Session.Marketing;
 
 namespace Game.Session.Sim {
 

@@ -7,7 +7,6 @@ using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Board;
 using Game.UI.Session.HUD;
-using Game.Session.Sim.WorldActions;
 using Game.Systems.Events;
 using Game.Util;
 using MideTra.Utils;

@@ -1,5 +1,5 @@
 using System.Text;
-using Logger=UnityEngine.Debug;
+using Logger = global::Logger;
 using Game.Util;
 using Game.Services;
 

@@ -6,8 +6,6 @@ using Game.Components;
 using Game.Session.Entities;
 using Game.Session.Assets;
 using Game.Entities.Config;
-using Game.Systems.Commands;
-using Game.Systems.Messages;
 using Game.Util;
 
 namespace Game.Session.Sim 

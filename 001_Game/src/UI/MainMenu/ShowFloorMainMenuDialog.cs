@@ -5,7 +5,6 @@
  * under _go. One expiry flag from settings hides all four entry points at once. OnCancel closes
  * the dialog only after the player confirms.
  */
-using Game.ApplicationFramework;
 using Game.Services;
 using Game.UI.Popups;
 using Game.Util;

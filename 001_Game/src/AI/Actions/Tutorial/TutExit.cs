@@ -3,20 +3,7 @@
  * itself in the current one.
  */
 using UnityEngine;
-using Game.Misc;
-using Game.Events.Port;
-using Game.Events.Tutorial.OnConstructed;
-using Game.Events.Tutorial.OnArrived;
-using EventBus;
-using Game.Events.Tutorial.OnLaunchCancelled;
-using Game.Events.Tutorial.OnLaunch;
 using Game.Util;
-using Game.Events.GameFlow.OnChangeUnitStates;
-using Game.Events.GameFlow.OnRemoveHighlightedUnit;
-using Game.States;
-using Game.Events.Tutorial.OnPausedTutorial;
-using Game.Events.Tutorial.OnSpawnShip;
-using Game.Events.Tutorial.OnMoveTutorialShip;
 
 namespace Game.AI.Actions.Tutorial
 {

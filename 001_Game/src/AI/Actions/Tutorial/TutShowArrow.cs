@@ -2,7 +2,6 @@ using Game.Services;
 using Game.Session.Board;
 using MideTra.AI;
 using UnityEngine;
-using Game.UI.Session.Tutorial;
 using Game.Util;
 
 namespace Game.AI.Actions.Tutorial {

@@ -5,11 +5,7 @@
  * should be handled with the rest.
  */
 using System.Collections.Generic;
-using Common;
 using Game.Components;
-using Game.Session.Entities.Utilities;
-using Game.Session.Rooms;
-using Game.Session.Utilities;
 
 namespace Game.Session.Entities.Components {
     public class EntityComponents {

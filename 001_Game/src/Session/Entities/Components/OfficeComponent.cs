@@ -1,5 +1,4 @@
 using Game.Session.Entities.Config;
-using Game.System;
 using UnityEngine;
 
 namespace Game.Session.Entities.Components

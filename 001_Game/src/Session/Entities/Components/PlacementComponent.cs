@@ -1,5 +1,4 @@
 using Assets.Code.Music;
-using FullSerializer;
 using Game.AI;
 using Game.Components;
 using Game.Systems.Events;

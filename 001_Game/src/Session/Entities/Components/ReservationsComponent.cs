@@ -1,6 +1,5 @@
 using System;
 using Game.Services;
-using Game.Session.Apartments;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using Game.Services.Settings;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.AI;
 using Game.Session.Board;
-using Game.Session.Entities.Active;
 using Game.Session.Entities.Config;
 using Game.Session.Sim;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Game.Session.Board;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Requirements;
 using Game.Session.Sim;
 using Game.Systems.Requirements;
 using Game.Systems.Values;

@@ -1,7 +1,6 @@
 using System;
 using Game.AI;
 using Game.Session.Entities.Components;
-using Game.Session.Scoring;
 using Game.Session.Sim;
 using Game.Systems.Values;
 using MideTra.Math;

@@ -18,7 +18,7 @@ using Game.UI.Popups;
 using Game.UI.Session;
 using Game.UI.Session.Ada;
 using Game.Util;
-using Logger = PHRLoader.Logger;
+using Logger = global::Logger;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

@@ -7,7 +7,7 @@
  */
 using System.Linq;
 using System.Text;
-using Logger = PHRLoader.Logger;
+using Logger = global::Logger;
 using Game.Services;
 using Game.Session.Sim;
 using Game.Util;

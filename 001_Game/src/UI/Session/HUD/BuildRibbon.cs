@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Game.Services.Settings;
 using Game.Session.Entities;
-using Game.UI.Dialogs;
 using Game.UI.MouseOvers;
 using Game.Util;
 using UnityEngine;

@@ -1,7 +1,4 @@
-using Game.Assets.Code.Util;
 using Game.Session.Entities;
-using Game.Tutorials;
-using Game.UI.HintArrows.TutorialPoints;
 using Game.Util;
 using UnityEngine;
 using UnityEngine.UI;

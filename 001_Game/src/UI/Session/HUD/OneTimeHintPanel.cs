@@ -3,13 +3,10 @@ using Game.Util;
 using Game.Services.Filesystem;
 using UnityEngine;
 using UnityEngine.UI;
-using Game.Services.ViewModels;
 using Game.Services.Settings;
 using System.Collections.Generic;
-using Game.Services.Analytics;
 using Game.Session.Board;
 using System.Collections;
-using Game.Session.Buildings;
 
 namespace Game.UI.Session.HUD
 {

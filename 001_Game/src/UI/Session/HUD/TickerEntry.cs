@@ -3,13 +3,9 @@ using UnityEngine.UI;
 using Game.Services;
 using Game.Util;
 using Game.Services.Filesystem;
-using Game.Loaders;
-using Game.Services.Analytics;
 using Game.Session;
 using Game.Systems;
 using Game.Systems.Events;
-using Game.Session.Buildings;
-using Game.Session.Contracts;
 
 
 namespace Game.UI.Session.HUD

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Data.Templates;
 using Game.Util;
 using Game.Session.Sim;
 using System.Text;

@@ -9,12 +9,10 @@ using UnityEngine.UI;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Entities.Config;
-using Game.Session.Entities.Components.Templates;
 using Game.AI;
 using Game.AI.Actions;
 using Game.Session.Board;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Data.Templates;
 
 namespace Game.UI.Session.InfoDialogs
 {

@@ -5,9 +5,7 @@ using UnityEngine.UI;
 using Game.UI.MouseOvers;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
-using Game.Session.Entities.Components.Templates;
 using Game.Session.Entities.Data;
-using Game.Session.Entities.Data.Templates;
 using Game.Session.Sim;
 using Game.Services;
 using Game.Util;
@@ -17,8 +15,6 @@ using Game.AI.Actions;
 using Game.Session.Board;
 using System.Text;
 using Game.Session.Entities.Config;
-using Game.Session.Entities.Systems;
-using Game.Session.Upgrades;
 using Game.Systems.Events;
 
 namespace Game.UI.Session.InfoDialogs

@@ -10,7 +10,6 @@ using Game.Session.Entities.Data;
 using Game.Session.Sim;
 using Game.Systems;
 using Game.Systems.Values;
-using Game.UI.Modals;
 using Game.UI.MouseOvers;
 using Game.Util;
 using System;

@@ -1,7 +1,6 @@
 using Game.Services;
 using Game.Session.Input;
 using Game.Session.Sim;
-using Game.Session.UI;
 using Game.Util;
 using UnityEngine;
 using UnityEngine.UI;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using Game.Services;
 using Game.Session.Input;
 using Game.Session.Sim;
-using Game.Session.UI;
 using Game.Util;
 
 namespace Game.UI.Session.Lot
