@@ -4,6 +4,8 @@
  */
 using Game.Services;
 
+namespace Game
+{
 public static class Logger
 {
     public static void Log(object message) {
@@ -19,4 +21,5 @@ public static class Logger
         UnityEngine.Debug.LogError(message);
         LoggerCallbacks.DisplayError(message);
     }
+}
 }

@@ -8,7 +8,6 @@ using Game.UI;
 using Game.Util;
 using Game.Session;
 using Game.Session.Entities;
-using MideTra.Filesystem;
 
 namespace Game.Screens {
     public class GSLoadGame : GSBase

@@ -75,7 +75,7 @@ namespace Game.Services
 
 		private void OnSessionChange(Screens.GameScreenService.SessionEvent evt)
 		{
-			if (evt == Screens.GameScreenService.SessionEvent.ContextCreated 
+			if (evt == Screens.GameScreenService.SessionEvent.ContextManagersInitStarting 
 			 || evt == Screens.GameScreenService.SessionEvent.ContextManagersReleaseCompleted)
 			{
 				_refreshCount++;

@@ -10,7 +10,6 @@ using Game.UI;
 using Game.UI.Popups;
 using Game.Util;
 using Prolog;
-using MideTra.Framework;
 using MideTra.Services;
 using Color = UnityEngine.Color;
 using GameObject = UnityEngine.GameObject;

@@ -220,8 +220,7 @@ namespace Game.Services
                     Game.serv.serializer.Clone(def.starting),
                     Game.serv.serializer.Clone(def.board),
                     (uint)def.rngseed,
-                    def.id,
-                    null
+                    def.id
                 );
             // The type is set before the screen is pushed, so the later
             // ContextManagersInitStarting event finds it set and does not relabel the session as

@@ -57,9 +57,9 @@ namespace Game.Session {
 
         public bool loading { get; private set; }
 
-        public void Initialize(ScenarioConfig scenario, bool loading) {
+        public void Initialize(ScenarioConfig scenario, bool fromsaved) {
             this.scenario = scenario;
-            this.loading = loading;
+            this.loading = fromsaved;
             _initializationFinished = false;
             _initStatus.Reset(false, 0);
 
@@ -124,14 +124,14 @@ namespace Game.Session {
         /// Members are matched to save keys by name. Renaming a field stops its saved data from
         /// loading.
         /// </summary>
-        private List<Tuple<MemberInfo, ISaveLoadProvider>> GetSaveLoadProviders(Hashtable data) {
-            var providers = new List<Tuple<MemberInfo, ISaveLoadProvider>>();
+        private List<Util.Tuple<MemberInfo, ISaveLoadProvider>> GetSaveLoadProviders(Hashtable data) {
+            var providers = new List<Util.Tuple<MemberInfo, ISaveLoadProvider>>();
             foreach (var member in TypeUtils.GetMembersByType<ISaveLoadProvider>(this)) {
                 if (data.ContainsKey(member.Name)) {
                     // A member whose value isn't an ISaveLoadProvider is still added, with a null
                     // provider.
                     var provider = TypeUtils.GetValue(member, this) as ISaveLoadProvider;
-                    providers.Add(Tuple<MemberInfo, ISaveLoadProvider>.Make(member, provider));
+                    providers.Add(Util.Tuple<MemberInfo, ISaveLoadProvider>.Make(member, provider));
                 }
             }
             return providers;
@@ -252,7 +252,7 @@ namespace Game.Session {
         /// When quitting, the save is immediate. Otherwise a ticker shows first and the save runs 1
         /// second later.
         /// </summary>
-        public void AutosaveGame(bool quitting) {
+        public void AutosaveGame(bool quitting = false) {
             if (CanAutosaveGame == false) {
                 Logger.Warning("Autosave not available during the tutorial");
                 return;

@@ -60,7 +60,7 @@ public abstract class BaseDialog {
 
     protected virtual UIEffectType GetDialogSound(bool open) {
         // A silent dialog plays the Nothing effect for both open and close.
-        return _silent ? UIEffectType.UI_Generic_Nothing : (open ? UIEffectType.UI_Menu_Diag_Open : UIEffectType.UI_Menu_Diag_Close);
+        return _silent ? UIEffectType.None : (open ? UIEffectType.DialogOpen : UIEffectType.DialogClose);
     }
 
     /// Main point of entry, invokes this dialog show via the DialogsSystem.

@@ -341,7 +341,7 @@ namespace Game.Util
             return dialog.transform.FindChild(name).gameObject;
         }
 
-        public static Button GetButton(GameObject dialog, string name)
+        public static Button GetButton(this GameObject dialog, string name)
         {
             return dialog.transform.FindChild(name).gameObject.GetComponent<Button>();
         }
@@ -351,7 +351,7 @@ namespace Game.Util
             return dialog.transform.FindChild(name).gameObject.GetComponent<Text>();
         }
 
-        public static TextMeshProUGUI GetTextMesh(GameObject dialog, string name)
+        public static TextMeshProUGUI GetTextMesh(this GameObject dialog, string name)
         {
             return dialog.transform.FindChild(name).gameObject.GetComponent<TextMeshProUGUI>();
         }

@@ -4,7 +4,6 @@ using Game.Session.Entities.Components;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
 using MideTra.AI;
-using MideTra.AI.Extensions;
 using MideTra.Math;
 using UnityEngine;
 using Game.Session.Sim;

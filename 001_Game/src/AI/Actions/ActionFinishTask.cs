@@ -42,7 +42,7 @@ namespace Game.AI.Actions
                 SupportTask task = Game.ctx.sim.support.GetAssignedTaskUnsafe(this.context.agent.id);
                 Entity targetEnt = Game.ctx.entityman.Find(task.targetid);
                 if (targetEnt != null) {
-                    Range targetrange = Game.ctx.board.nav.ranges.FindRangeThatContains(RangeType.Nav, targetEnt.data.placement.gridpos);
+                    Session.Board.Range targetrange = Game.ctx.board.nav.ranges.FindRangeThatContains(RangeType.Nav, targetEnt.data.placement.gridpos);
                     isTargetRangeAvailable = (targetrange != null);
                 }
             }

@@ -120,11 +120,11 @@ namespace Game.AI.Actions
             switch (_type)
             {
                 case PathModType.None:
-                    anim = _delivery ? (isRight ? PeepAnim.PeepCoffeeWalkR : PeepAnim.PeepCoffeeWalkL)
+                    anim = _delivery ? (isRight ? PeepAnim.PeepDeliverR : PeepAnim.PeepDeliverL)
                                      : (isRight ? PeepAnim.PeepWalkR : PeepAnim.PeepWalkL);
                     break;
                 case PathModType.Stairs:
-                    anim = _delivery ? (isRight ? PeepAnim.PeepCoffeeStairsR : PeepAnim.PeepCoffeeStairsL)
+                    anim = _delivery ? (isRight ? PeepAnim.PeepDeliverStairsR : PeepAnim.PeepDeliverStairsL)
                                      : (isRight ? PeepAnim.PeepStairsR : PeepAnim.PeepStairsL);
                     break;
                 case PathModType.Escalator:

@@ -5,6 +5,7 @@ using Game.Session;
 using Game.Session.Board;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
+using Game.Session.Entities.Data;
 using MideTra.Math;
 using UnityEngine;
 

@@ -3,7 +3,6 @@
  * receives events, Release clears it, and each subclass's Update reads device state and reports
  * through that service.
  */
-using MideTra.GameInput;
 using UnityEngine;
 
 namespace Game.Services.Input

@@ -4,7 +4,6 @@
  * hover; and the scroll wheel becomes zoom. _mouseDown carries the pressed state between frames,
  * so each press yields one begin, moves while held and one end.
  */
-using MideTra.GameInput;
 using UnityEngine;
 
 namespace Game.Services.Input

@@ -12,7 +12,7 @@ using Game.Entities.Config;
 using Game.Session.Board;
 using Game.Session.Sim;
 using MideTra.Math;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 using Game.Session.Entities;
 
 namespace Game.Services.Settings

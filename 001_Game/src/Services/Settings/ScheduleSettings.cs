@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using Game.AI;
+using Game.Systems;
 using Game.Util;
 
 namespace Game.Services.Settings

@@ -59,7 +59,7 @@ namespace Game.Session.Assets {
 				atlasjson = "HDTwoFloors_Config",
 				scale = 2
 			} },
-			{ MaterialName.Backdrops, new ResourceConfig {
+			{ MaterialName.Backdrop, new ResourceConfig {
 				material = "BackdropsMaterial",
 				atlasjson = "Backdrops_Config",
 				scale = 2

@@ -21,3 +21,22 @@ namespace Game.Session.Assets
 		Preorder
 	}
 }
+
+namespace Game.Session.Assets
+{
+	/// <summary>
+	/// Compares material names by value, for dictionaries keyed by MaterialName.
+	/// </summary>
+	public class MaterialNameComparer : System.Collections.Generic.IEqualityComparer<MaterialName>
+	{
+		public bool Equals(MaterialName lhs, MaterialName rhs)
+		{
+			return lhs == rhs;
+		}
+
+		public int GetHashCode(MaterialName name)
+		{
+			return (int)name;
+		}
+	}
+}

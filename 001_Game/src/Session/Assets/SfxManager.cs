@@ -1,5 +1,6 @@
 using Game.Session.Board;
 using Game.Session.Entities;
+using Game.Util;
 using System.Collections.Generic;
 using UnityEngine;
 

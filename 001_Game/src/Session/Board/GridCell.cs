@@ -152,7 +152,7 @@ namespace Game.Session.Board
                 }
                 else
                 {
-                    _data.cap = Endcap.Top;
+                    _data.cap = Endcap.TopMiddle;
                 }
             }
             else if (hasLeft || hasRight)

@@ -1,4 +1,3 @@
-using MideTra.Geo;
 
 namespace Game.Session.Board {
 /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 
 using MideTra.Utils;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using MideTra.Utils;
 using Game.Util;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 
 namespace Game.Session.Board
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using Logger = global::Logger;
+using Logger = Game.Logger;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Services;
@@ -133,7 +133,7 @@ namespace Game.Session.Board
                 var dist = floatpos.DistanceTo(worldpos);
                 if (dist > maxcursordist) continue;
 
-                bool cursoroverpeep = peep.components.sprite.IsPointInsideAnimation(worldpos);
+                bool cursoroverpeep = peep.components.sprite.IsPointInsideAnimation((Vector2)worldpos);
                 if (cursoroverpeep && dist < mindist)
                 {
                     mindist = dist;
@@ -162,9 +162,9 @@ namespace Game.Session.Board
         private void TrackPeep(int id, PeepType type, bool added, bool removed)
         {
             // track normal peep counts
-            if (added && type != PeepType.None) _peepTypes.Add(type, id);
-            // A peep of type None is never counted, but it still marks the support counts stale.
-            if (removed && type != PeepType.None) _peepTypes.Remove(type, id);
+            if (added && type != PeepType.NotYetComputed) _peepTypes.Add(type, id);
+            // A peep of type NotYetComputed is never counted, but it still marks the support counts stale.
+            if (removed && type != PeepType.NotYetComputed) _peepTypes.Remove(type, id);
 
             // track JIT support peep counts
             _supportPeepsStale |= added || removed;

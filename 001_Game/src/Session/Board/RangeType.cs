@@ -1,5 +1,5 @@
 /*
- * Range kinds for navigation and the five utilities; TOTAL, which is 6, counts them.
+ * Range kinds for navigation and the five utilities; TOTAL, which is 6, counts them; None, after it, names no range.
  */
 namespace Game.Session.Board {
     
@@ -7,7 +7,7 @@ namespace Game.Session.Board {
     public enum RangeType
     {
         Nav, UtilWater, UtilGas, UtilPower, UtilPhone, UtilCable,
-        TOTAL
+        TOTAL, None
     }
     
     

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MideTra.Geo;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
 using Game.Session.Assets;

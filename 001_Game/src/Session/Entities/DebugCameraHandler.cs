@@ -3,14 +3,14 @@ namespace Game.Session.Entities {
 	using System.Collections.Generic;
 	using MideTra;
 	using MideTra.Math;
-	using Game.Session.Assets;
-	using Game.Session.Board;
-	using Game.Session.Input;
-	using Game.Session.Entities.Config;
-	using Game.Session.Entities.Components;
-	using Game.Components;
-	using Game.Services.Input;
-	using Game.Util;
+	using global::Game.Session.Assets;
+	using global::Game.Session.Board;
+	using global::Game.Session.Input;
+	using global::Game.Session.Entities.Config;
+	using global::Game.Session.Entities.Components;
+	using global::Game.Components;
+	using global::Game.Services.Input;
+	using global::Game.Util;
 
 	using UnityEngine;
 
@@ -193,12 +193,12 @@ namespace Game.Session.Entities {
 			}
 
 			/// <summary>
-			/// If a camera-movement key is held, input is marked consumed instead of inert. Those
+			/// If a camera-movement key is held, input stops here instead of passing on. Those
 			/// keys overlap Q, W, E, A, S and D used above.
 			/// </summary>
 			public override Fallthrough fallthrough {
 				get {
-					return wasCameraMovement ? Fallthrough.AbortConsumed : Fallthrough.AbortInert;
+					return wasCameraMovement ? Fallthrough.Never : Fallthrough.Always;
 				}
 			}
 
@@ -209,12 +209,12 @@ namespace Game.Session.Entities {
 			private static bool wasCameraMovement {
 				get {
 					return
-						Input.GetKey(KeyCode.Q) ||
-						Input.GetKey(KeyCode.W) ||
-						Input.GetKey(KeyCode.E) ||
-						Input.GetKey(KeyCode.A) ||
-						Input.GetKey(KeyCode.S) ||
-						Input.GetKey(KeyCode.D);
+						UnityEngine.Input.GetKey(KeyCode.Q) ||
+						UnityEngine.Input.GetKey(KeyCode.W) ||
+						UnityEngine.Input.GetKey(KeyCode.E) ||
+						UnityEngine.Input.GetKey(KeyCode.A) ||
+						UnityEngine.Input.GetKey(KeyCode.S) ||
+						UnityEngine.Input.GetKey(KeyCode.D);
 				}
 			}
 

@@ -24,7 +24,7 @@ namespace Game.Session.Entities
 			get { return data != null && data.ident.enabled; }
 			// Setting this needs data and events to exist, and raises ENABLED or DISABLED each
 			// time, even when the value did not change.
-			set { data.ident.enabled = value; events.Invoke(value ? EntityEventType.ENABLED : EntityEventType.DISABLED); }
+			set { data.ident.enabled = value; events.Invoke(value ? EntityEventType.EntityEnabled : EntityEventType.EntityDisabled); }
 		}
 
 		/// <summary>

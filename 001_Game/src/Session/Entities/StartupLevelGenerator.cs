@@ -54,7 +54,7 @@ namespace Game.Session.Entities {
 			for (int y = 0; y >= -1; y--) {
 				for (int x = -9; x < 8; x++) {
 					GridPos gp = new GridPos(x: x, floor: y);
-					Game.ctx.board.grid.AddFloor(gp);
+					Game.ctx.board.grid.AddFloor(gp, true);
 				}
 			}
 
@@ -63,32 +63,32 @@ namespace Game.Session.Entities {
 			// placement.
 			GridPos gp1 = new GridPos(-9,-1);
 			string stairstype = "path-stairs";
-			Entity stairs = Game.ctx.board.CreateEntity(template_id_: stairstype, pos_: gp1);
+			Entity stairs = Game.ctx.board.CreateEntity(stairstype, gp1, true);
 			stairs.components.placement.StartBuilding();
 			Game.ctx.events.Send(GameEventType.EntityAfterCreatedByPlayer, stairs.id, gp1);
 
 			GridPos gp2 = new GridPos(-5, -1);
 			string supporttype = "support-construction";
-			Entity support = Game.ctx.board.CreateEntity(template_id_: supporttype, pos_: gp2);
+			Entity support = Game.ctx.board.CreateEntity(supporttype, gp2, true);
 			support.components.placement.StartBuilding();
 			Game.ctx.events.Send(GameEventType.EntityAfterCreatedByPlayer, support.id, gp2);
 
 			GridPos gp3 = new GridPos(6, -1);
 			string gentype = "closet-powermeter-l1";
-			Entity gen = Game.ctx.board.CreateEntity(template_id_: gentype, pos_: gp3);
+			Entity gen = Game.ctx.board.CreateEntity(gentype, gp3, true);
 			gen.components.placement.StartBuilding();
 			Game.ctx.events.Send(GameEventType.EntityAfterCreatedByPlayer, gen.id, gp3);
 
 			GridPos gp4 = new GridPos(7, 0);
 			string pipe = "closet-electrical";
-			Entity pipent = Game.ctx.board.CreateEntity(template_id_: pipe, pos_: gp4);
+			Entity pipent = Game.ctx.board.CreateEntity(pipe, gp4, true);
 			pipent.components.placement.StartBuilding();
 			Game.ctx.events.Send(GameEventType.EntityAfterCreatedByPlayer, pipent.id, gp4);
 
 			// The bus stop sits one cell inside the grid's left edge on floor 0.
 			GridPos gp7 = new GridPos(Game.ctx.board.grid.mapleft + 1, 0);
 			string start = "spawner-busstop";
-			Entity startent = Game.ctx.board.CreateEntity(template_id_: start, pos_: gp7);
+			Entity startent = Game.ctx.board.CreateEntity(start, gp7, true);
 			startent.components.placement.StartBuilding();
 			Game.ctx.events.Send(GameEventType.EntityAfterCreatedByPlayer, startent.id, gp7);
 		}
@@ -109,23 +109,23 @@ namespace Game.Session.Entities {
 				new KeyInput(KeyAction.SpeedPauseToggle, () => Game.ctx.clock.ToggleSpeedPaused(), KeyInput.PressType.Pressed),
 				new KeyInput(KeyAction.SpeedStandard, () => Game.ctx.clock.SetSpeedNormal(), KeyInput.PressType.Pressed),
 				new KeyInput(KeyAction.SpeedFast, () => Game.ctx.clock.SetSpeedFast(), KeyInput.PressType.Pressed),
-				new KeyInput(KeyAction.ToggleHUD, () => {
+				new KeyInput(KeyAction.HideUI, () => {
 					Canvas uicanvas = UIUtil.FindCanvas().GetComponent<Canvas>();
 					uicanvas.enabled = !uicanvas.enabled;
 				}, KeyInput.PressType.Pressed),
 				new KeyInput(KeyAction.ShowGround, () => Game.serv.camera.ToggleResetCamera(), KeyInput.PressType.Pressed),
-				new KeyInput(KeyAction.Save, () => Game.ctx.AutosaveGame()),
+				new KeyInput(KeyAction.Quicksave, () => Game.ctx.AutosaveGame()),
 			};
 
 			_cheats = new List<KeyInput> {
 				new KeyInput(KeyCode.Alpha3, () => Game.ctx.clock.SetSpeedDebug(), KeyInput.PressType.Pressed),
 				new KeyInput(KeyCode.RightBracket, () => {
 					Game.ctx.backdrop.rain.debugRainGoal = 1f;
-					Game.ctx.hud.tickers.Add(new TickerEntryText("DBG set rain to 1"));
+					Game.ctx.hud.tickers.Add(new TickerEntryText("DBG set rain to 1", 2f));
 				}, KeyInput.PressType.Pressed),
 				new KeyInput(KeyCode.LeftBracket, () => {
 					Game.ctx.backdrop.rain.debugRainGoal = 0f;
-					Game.ctx.hud.tickers.Add(new TickerEntryText("DBG set rain to 0"));
+					Game.ctx.hud.tickers.Add(new TickerEntryText("DBG set rain to 0", 2f));
 				}, KeyInput.PressType.Pressed),
 				new KeyInput(KeyCode.F8, () => Game.serv.loc.DebugDumpLoc(), KeyInput.PressType.Pressed),
 				new KeyInput(KeyCode.F9, () => DebugToggleCameraBits(), KeyInput.PressType.Pressed),
@@ -220,7 +220,7 @@ namespace Game.Session.Entities {
 				// Skips cells that already have a floor, so the method can run again over existing
 				// floors.
 				if (!cell.hasFloor) {
-					Game.ctx.board.grid.AddFloor(gp);
+					Game.ctx.board.grid.AddFloor(gp, true);
 				}
 				// Lays power pipe on every cell of the benchmark floor, so the rooms placed below
 				// have power.
@@ -258,7 +258,7 @@ namespace Game.Session.Entities {
 		}
 
 		private static Entity InsertIntoBuilding(string template, GridPos pos) {
-			Entity ent = Game.ctx.board.CreateEntity(template, pos);
+			Entity ent = Game.ctx.board.CreateEntity(template, pos, true);
 			ent.components.placement.StartBuilding();
 			Game.ctx.events.Send(GameEventType.EntityAfterCreatedByPlayer, ent.id, pos);
 			return ent;
@@ -360,7 +360,7 @@ namespace Game.Session.Entities {
 			base.Release();
 		}
 
-		private static bool shift => Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift);
+		private static bool shift => UnityEngine.Input.GetKey(KeyCode.LeftShift) || UnityEngine.Input.GetKey(KeyCode.RightShift);
 
 		public KeyboardHandler GetKeyHandler() {
 			return _keyhandler;

@@ -1,10 +1,10 @@
 namespace Game.Session.Input {
 	using global::Assets.Code.Music;
-	using Game.Session.Board;
-	using Game.Session.Entities;
-	using Game.Session.Entities.Config;
-	using Game.Session.Entities.Data;
-	using Game.Systems.Events;
+	using global::Game.Session.Board;
+	using global::Game.Session.Entities;
+	using global::Game.Session.Entities.Config;
+	using global::Game.Session.Entities.Data;
+	using global::Game.Systems.Events;
 	using MideTra.Math;
 
 	using UnityEngine;
@@ -215,8 +215,8 @@ namespace Game.Session.Input {
 		}
 
 		protected virtual UIEffectType GetPaintSound(bool start, bool end) {
-			return start ? UIEffectType.PaintStart :
-				end ? UIEffectType.PaintEnd :
+			return start ? UIEffectType.ConstructionStart :
+				end ? UIEffectType.ConstructionEnd :
 				_rng.PickElement(UIEffects.CONSTRUCTION_SNAP);
 		}
 

@@ -1,14 +1,14 @@
 namespace Game.Session.Input {
 	using System;
 	using global::Assets.Code.Music;
-	using Game.Session.Board;
-	using Game.Session.Entities;
-	using Game.Session.Entities.Config;
-	using Game.Session.Entities.Data;
-	using Game.Session.Sim;
-	using Game.Systems.Events;
-	using Game.Systems.Values;
-	using Game.Services;
+	using global::Game.Session.Board;
+	using global::Game.Session.Entities;
+	using global::Game.Session.Entities.Config;
+	using global::Game.Session.Entities.Data;
+	using global::Game.Session.Sim;
+	using global::Game.Systems.Events;
+	using global::Game.Systems.Values;
+	using global::Game.Services;
 
 	using UnityEngine;
 
@@ -93,7 +93,7 @@ namespace Game.Session.Input {
 			// DoAdd is given the build cost while CanPay checks CanSpend of the same value.
 			Game.ctx.sim.player.DoAdd(this.GetBuildCostAtCursor(), Reason.BuildCost, (GridPosF)gridpos);
 			PlayPaintSound(true);
-			_grid.AddFloor(gridpos);
+			_grid.AddFloor(gridpos, false);
 			_lastPlacementPos = gridpos;
 			_thisMovementSucceeded = true;
 		}

@@ -156,17 +156,17 @@ namespace Game.Session.Input {
         protected override UIEffectType GetPaintSound(bool start, bool end) {
             switch (_def.type) {
                 case RangeType.UtilPower:
-                    return start ? UIEffectType.ADDPOWER_START : end ? UIEffectType.ADDPOWER_END : _rng.PickElement(UIEffects.ADDPOWER_SNAP);
+                    return start ? UIEffectType.AddPowerStart : end ? UIEffectType.AddPowerEnd : _rng.PickElement(UIEffects.ADDPOWER_SNAP);
                 case RangeType.UtilPhone:
-                    return start ? UIEffectType.ADDPHONE_START : end ? UIEffectType.ADDPHONE_END : _rng.PickElement(UIEffects.ADDPHONE_SNAP);
+                    return start ? UIEffectType.AddPhoneStart : end ? UIEffectType.AddPhoneEnd : _rng.PickElement(UIEffects.ADDPHONE_SNAP);
                 case RangeType.UtilCable:
-                    return start ? UIEffectType.ADDCABLE_START : end ? UIEffectType.ADDCABLE_END : _rng.PickElement(UIEffects.ADDCABLE_SNAP);
+                    return start ? UIEffectType.AddCableStart : end ? UIEffectType.AddCableEnd : _rng.PickElement(UIEffects.ADDCABLE_SNAP);
                 case RangeType.UtilGas:
-                    return start ? UIEffectType.ADDGAS_START : end ? UIEffectType.ADDGAS_END : _rng.PickElement(UIEffects.ADDGAS_SNAP);
+                    return start ? UIEffectType.AddGasStart : end ? UIEffectType.AddGasEnd : _rng.PickElement(UIEffects.ADDGAS_SNAP);
                 case RangeType.UtilWater:
                 // Water and any other type fall back to the water sounds.
                 default:
-                    return start ? UIEffectType.ADDWATER_START : end ? UIEffectType.ADDWATER_END : _rng.PickElement(UIEffects.ADDWATER_SNAP);
+                    return start ? UIEffectType.AddWaterStart : end ? UIEffectType.AddWaterEnd : _rng.PickElement(UIEffects.ADDWATER_SNAP);
             }
         }
     }

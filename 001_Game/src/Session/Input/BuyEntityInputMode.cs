@@ -101,7 +101,7 @@ namespace Game.Session.Input {
         protected override UIEffectType GetPaintSound(bool start, bool end) {
             // Free items use a different sound from paid rooms; the end of a stroke always plays
             // the purchase sound.
-            return !end ? (((int)GetBuyCost() != 0) ? UIEffectType.ROOM_PURCHASE : UIEffectType.MISC_ADD) : UIEffectType.PURCHASE;
+            return !end ? (((int)GetBuyCost() != 0) ? UIEffectType.ConstructionStart : UIEffectType.ConstructionSnap1) : UIEffectType.Purchase;
         }
 
         protected virtual void NotifyEntityComponentsOnPlacement()

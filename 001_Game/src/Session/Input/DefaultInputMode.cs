@@ -3,7 +3,6 @@ using Game.Session.Entities;
 using Game.Session.Board;
 using Game.Systems.Events;
 using UnityEngine;
-using MideTra.Baked;
 
 namespace Game.Session.Input {
 

@@ -5,7 +5,6 @@ using Game.Session.Board;
 using Game.Systems.Events;
 using UnityEngine;
 using MideTra.Math;
-using MideTra.Baked;
 
 namespace Game.Session.Input {
     public class DeleteEntityMode : AbstractPaintInputMode {
@@ -92,14 +91,14 @@ namespace Game.Session.Input {
         }
 
         protected override UIEffectType GetPaintSound(bool start, bool end) {
-            return start ? UIEffectType.DEMOLISH_START : end ? UIEffectType.DEMOLISH_END : _rng.PickElement(UIEffects.BULLDOZER_SNAP);
+            return start ? UIEffectType.BulldozerStart : end ? UIEffectType.BulldozerEnd : _rng.PickElement(UIEffects.BULLDOZER_SNAP);
         }
 
         protected void ProcessRemoveFloor(GridCell cell) {
             Entity floor = Game.ctx.entityman.Find(cell.wallId);
             // The wallpaper is cleared before the floor goes, while the floor entity still exists.
             floor.components.floor.ClearWallpaper();
-            Game.ctx.board.grid.ClearFloor(cell.pos);
+            Game.ctx.board.grid.ClearFloor(cell.pos, false);
             // Pipes are removed from the cell once it has no floor.
             Game.ctx.sim.infra.DoRemoveAllPipesWeCan(cell.pos);
 
@@ -119,7 +118,7 @@ namespace Game.Session.Input {
                 return;
             }
 
-            unit.components.placement.DeleteEntity();
+            unit.components.placement.DeleteEntity(false);
             _lastDeleted = LastDeleted.Units;
             PlayPaintSound(true);
         }

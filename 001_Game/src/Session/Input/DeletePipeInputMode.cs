@@ -6,9 +6,10 @@
  */
 using UnityEngine;
 using Assets.Code.Music;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 
 using Game.Services;
+using Game.Services.Settings;
 using Game.Util;
 using Game.Systems;
 using Game.Systems.Events;
@@ -24,7 +25,6 @@ using GameHands = UnityEngine.Input;
 
 using MideTra.Math;
 using MideTra.Util;
-using MideTra.Graphics;
 
 namespace Game.Session.Input {
     public class DeletePipeInputMode : AbstractPaintInputMode {
@@ -104,8 +104,8 @@ namespace Game.Session.Input {
         /// effect, so repeated removals vary.
         /// </summary>
         protected override UIEffectType GetPaintSound(bool start, bool end) {
-            return start ? UIEffectType.DELETE_PIPE_START :
-                end ? UIEffectType.DELETE_PIPE_END :
+            return start ? UIEffectType.BulldozerStart :
+                end ? UIEffectType.BulldozerEnd :
                 _rng.PickElement(UIEffects.BULLDOZER_SNAP);
         }
     }

@@ -7,7 +7,7 @@
 using System;
 using UnityEngine;
 using Assets.Code.Music;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 
 using Game.Util;
 using Game.Session.Sim;

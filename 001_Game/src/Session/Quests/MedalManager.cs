@@ -11,7 +11,6 @@ using Assets.Code.Music;
 
 using MideTra.Math;
 using MideTra.Util;
-using MideTra.Graphics;
 
 
 using Game.Session.Sim;

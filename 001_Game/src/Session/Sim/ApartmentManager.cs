@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Game.Session.Entities;
 using Game.Session.Entities.Config;
 using Game.Session.Entities.Data;
+using Game.Services;
 using Game.Services.Settings;
 using Game.Systems.Events;
 using Game.Util;

@@ -58,7 +58,7 @@ namespace Game.Session.Sim
         public override List<Type> GetManagerDependencies()
         {
             List<Type> deps = new List<Type>();
-            deps.Add(typeof(Game.Session.Board.BoardManager));
+            deps.Add(typeof(global::Game.Session.Board.BoardManager));
             deps.Add(typeof(SimManager));
             deps.Add(typeof(EntityManager));
             return deps;
@@ -86,24 +86,24 @@ namespace Game.Session.Sim
 
             // The sky is centred at half its own height, so its bottom edge sits at y = 0 and it
             // reaches up to worldtop cells.
-            var rect = new Rect(0, (worldtop / 2) * Game.Session.Board.Grid.CELLSIZE.y, worldwidth * Game.Session.Board.Grid.CELLSIZE.x, worldtop * Game.Session.Board.Grid.CELLSIZE.y);
+            var rect = new Rect(0, (worldtop / 2) * global::Game.Session.Board.Grid.CELLSIZE.y, worldwidth * global::Game.Session.Board.Grid.CELLSIZE.x, worldtop * global::Game.Session.Board.Grid.CELLSIZE.y);
             _sky = MakeBGPiece("BG Sky", rect, null, AnimationLayer.BackdropFar);
 
             // mapbottom is negated so worldbottom is a positive height; the bedrock is centred at
             // minus half of it and hangs below y = 0.
             float worldbottom = (-grid.mapbottom + margin.y);
-            rect = new Rect(0, (-worldbottom / 2) * Game.Session.Board.Grid.CELLSIZE.y, worldwidth * Game.Session.Board.Grid.CELLSIZE.x, worldbottom * Game.Session.Board.Grid.CELLSIZE.y);
+            rect = new Rect(0, (-worldbottom / 2) * global::Game.Session.Board.Grid.CELLSIZE.y, worldwidth * global::Game.Session.Board.Grid.CELLSIZE.x, worldbottom * global::Game.Session.Board.Grid.CELLSIZE.y);
             // A texture width of 100 tiles the bedrock texture once per 100 units of width instead
             // of stretching one copy across the world.
             _bedrock = MakeBGPiece("BG Bedrock", rect, 100f, AnimationLayer.BackdropBedrock);
 
             // Ground and pipe sizes are in world units, not cells, and both are centred on y = 0.
             var h = 450f;
-            rect = new Rect(0, -h / 2, worldwidth * Game.Session.Board.Grid.CELLSIZE.x, h);
+            rect = new Rect(0, -h / 2, worldwidth * global::Game.Session.Board.Grid.CELLSIZE.x, h);
             _ground = MakeBGPiece("BG Ground", rect, 100f, AnimationLayer.BackdropGround);
 
             var p = 100;
-            rect = new Rect(0, -p / 2, worldwidth * Game.Session.Board.Grid.CELLSIZE.x, p);
+            rect = new Rect(0, -p / 2, worldwidth * global::Game.Session.Board.Grid.CELLSIZE.x, p);
             _pipe = MakeBGPiece("BG Pipe", rect, 100f, AnimationLayer.BackdropPipe);
 
             _greenscreen = MakeGreenScreen(false);

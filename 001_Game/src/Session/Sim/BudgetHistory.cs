@@ -23,7 +23,7 @@ namespace Game.Session.Sim {
 		public List<LedgerEntry> entries = new List<LedgerEntry>(1024);
 
 		public static bool IsRevenue(Reason r) {
-			return r == Reason.TaxIncome || r == Reason.OtherOneTimeRevenue;
+			return r == Reason.RentIncome || r == Reason.OtherOneTimeRevenue;
 		}
 
 		public static bool IsRecurringReason(Reason r) {

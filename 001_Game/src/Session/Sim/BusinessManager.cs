@@ -275,7 +275,7 @@ namespace Game.Session.Sim
         {
             foreach(Entity unitet in Game.ctx.entityman.GetCachedUnitEntitiesUnsafe().Values)
             {
-                unitet.components.unit.UpdateSatisfaction();
+                unitet.components.unit.UpdateSatisfaction(false);
             } 
         }
 

@@ -52,7 +52,7 @@ namespace Game.Session.Sim
             // Clouds only run on the highest quality; otherwise none are created and Update does
             // nothing.
             _active = Game.serv.camera.IsQualityHighest;
-            _bounds = Game.Session.Board.BoardManager.GenerateBackdropBounds();
+            _bounds = global::Game.Session.Board.BoardManager.GenerateBackdropBounds();
             _rng = new Xorshift();
             // Seeded from the current time, so cloud layout differs every run, unlike the seeded
             // city.

@@ -158,7 +158,7 @@ namespace Game.Session.Sim
                 return false;
             }
 
-            Money cost = updef.cashcost.Evaluate();
+            Money cost = new Money(updef.cashcost.Evaluate());
             if (!_manager.player.CanSpend(cost))
             {
                 return false;
@@ -185,7 +185,7 @@ namespace Game.Session.Sim
             // Read before lastcost is updated, so it charges the same price the check just
             // approved.
             int favorcost = GetNextUpgradeCost();
-            _manager.player.DoAdd(updef.cashcost.Evaluate(), Reason.OtherOneTimeExpense);
+            _manager.player.DoAdd(new Money(updef.cashcost.Evaluate()), Reason.OtherOneTimeExpense);
             _manager.player.IncrementTokens(TokenType.Favors, -favorcost, null);
 
             _data.activeupgrades[updef.id] = true;

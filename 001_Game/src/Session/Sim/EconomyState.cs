@@ -45,7 +45,7 @@ namespace Game.Session.Sim
     public class CityEconomy
     {
         public int nextcheckts;
-        public Game.Session.Entities.Data.PController econstate = new Game.Session.Entities.Data.PController(-1, 1, 1, 1);
+        public global::Game.Session.Entities.Data.PController econstate = new global::Game.Session.Entities.Data.PController(-1, 1, 1, 1);
     }
 
     public class RentMultipliers

@@ -422,7 +422,7 @@ namespace Game.Session.Sim
             for (int i = 0, icount = floors.Count; i < icount; ++i)
             {
                 // Get variables
-                List<Range> list = floors[i].GetRangesUnsafe(type);
+                List<Board.Range> list = floors[i].GetRangesUnsafe(type);
 
                 // Create loop vars
                 for (int j = 0, jcount = list.Count; j < jcount; ++j)
@@ -442,7 +442,7 @@ namespace Game.Session.Sim
             }
         }
 
-        private void GeneratePipeForRange(InfraPipeDefinition def, Range range, bool hassupply, bool show)
+        private void GeneratePipeForRange(InfraPipeDefinition def, Board.Range range, bool hassupply, bool show)
         {
             WorldPos left_wpos = _grid.GridPosToWorldPos(new GridPos(range.left, range.y));
             WorldPos right_wpos = _grid.GridPosToWorldPos(new GridPos(range.right, range.y));
@@ -463,7 +463,7 @@ namespace Game.Session.Sim
 
             // Below PIPE_FLOOR the connector takes its connected state from the upper range, and
             // otherwise from the lower range.
-            Range index = conn.lower.pos.y < InfrastructureManager.PIPE_FLOOR ? conn.upper.range : conn.lower.range;
+            Board.Range index = conn.lower.pos.y < InfrastructureManager.PIPE_FLOOR ? conn.upper.range : conn.lower.range;
 
             // The vertical segment runs from the lower node up to the upper node, PENSIZE wide and
             // offset by the definition's dx/dy. A negative height would follow if upper were below

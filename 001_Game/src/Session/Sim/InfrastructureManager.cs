@@ -632,7 +632,7 @@ namespace Game.Session.Sim
             }
         }
 
-        bool CheckIsAnyFloorConnectionActive(Range range, int tofloor)
+        bool CheckIsAnyFloorConnectionActive(Board.Range range, int tofloor)
         {
             var nodes = range.nodes;
             foreach (var node in nodes)

@@ -36,7 +36,7 @@ namespace Game.Session.Sim
             // This is driven by real ticks, not sim ticks, so the idle check still runs while the
             // sim is paused.
             Game.ctx.clock.onRealTick.Add(OnRealTick);
-            _bounds = Game.Session.Board.BoardManager.GenerateBackdropBounds();
+            _bounds = global::Game.Session.Board.BoardManager.GenerateBackdropBounds();
         }
 
         public void Release()
@@ -94,12 +94,12 @@ namespace Game.Session.Sim
             var escapeTime = 0.5f;
 
             // Get out of the walking animation for time calculations
-            Game.Util.TimerUtil.RunNextFrame(() => {
+            global::Game.Util.TimerUtil.RunNextFrame(() => {
                 _monster.components.sprite.ActivateLayout(LayoutType.Closed);
             });
 
             // when we resume control of the character, move off screen.
-            Game.Util.TimerUtil.RunAfterTime(() =>
+            global::Game.Util.TimerUtil.RunAfterTime(() =>
             {
                 // The monster flees to whichever side is nearer: right if it is past x = 0,
                 // otherwise off the left.
@@ -108,7 +108,7 @@ namespace Game.Session.Sim
             }, delay);
 
             // when the move is done, destroy the character.
-            Game.Util.TimerUtil.RunAfterTime(Destroy, delay + escapeTime);
+            global::Game.Util.TimerUtil.RunAfterTime(Destroy, delay + escapeTime);
         }
 
         public void Destroy()

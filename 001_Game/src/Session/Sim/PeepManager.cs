@@ -191,14 +191,14 @@ namespace Game.Session.Sim {
 		}
 		
 		/// <summary>
-		/// Thoughts at or above PeepMildlyPleasant count as positive (1), at or below
-		/// PeepMildlyUnpleasant as negative (-1), anything between as neutral (0).
+		/// Thoughts at or above FindBreakfastOK (10) count as positive (1), at or below
+		/// FindBreakfastFail (-10) as negative (-1), anything between as neutral (0).
 		/// </summary>
 		public int GetThoughtCategory(PeepThought thought) {
-			if (thought >= PeepThought.PeepMildlyPleasant) {
+			if (thought >= PeepThought.FindBreakfastOK) {
 				return 1;
 			}
-			else if (thought <= PeepThought.PeepMildlyUnpleasant) {
+			else if (thought <= PeepThought.FindBreakfastFail) {
 				return -1;
 			}
 			return 0;

@@ -1,5 +1,5 @@
 using Game.Session.Board;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 using UnityEngine;
 
 namespace Game.Session.Sim {

@@ -8,7 +8,7 @@ using Game.Util;
 using MideTra.Math;
 using MideTra.Util;
 using UnityEngine;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 
 namespace Game.Session.Sim {
 	public class CameraPosition {

@@ -13,7 +13,8 @@ namespace Game.Session.Sim {
     {
         RentIncome, Unused, OtherOneTimeRevenue,
         OtherOpx, BuildCost, Utilities, OtherOneTimeExpense,
-        LoanPayments, Renovations
+        LoanPayments, Renovations,
+        Debug_give_Money, Debug_remove_Money
     }
     
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using System.Reflection;
-using MideTra.StateQueue;
 using System.Xml.Serialization;
 using Game.Session.Assets;
 using Game.Session.Entities;

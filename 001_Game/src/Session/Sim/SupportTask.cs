@@ -103,11 +103,11 @@ namespace Game.Session.Sim {
         }
 
         public int GetCount(TaskStatus status, SupportTaskType type) {
-            return ListUtil.GetWithAutofill(GetHistory(status), (int)type);
+            return ListUtil.GetWithAutofill(GetHistory(status), (int)type, 0);
         }
 
         public void ClearCount(TaskStatus status, SupportTaskType type) {
-            ListUtil.SetWithAutofill(GetHistory(status), (int)type, 0);
+            ListUtil.SetWithAutofill(GetHistory(status), (int)type, 0, 0);
         }
 
         public int GetCountForAllTaskTypes(TaskStatus status) {

@@ -302,7 +302,7 @@ namespace Game.Session.Sim {
                     target.components.placement.FinishBuilding();
 					break;
 				case SupportTaskType.TaskRemove:
-					target.components.placement.DeleteEntity(removeFromBoard: true);
+					target.components.placement.DeleteEntity(performedByWorker: true);
 					break;
 				case SupportTaskType.TaskRenovate:
 					target.components.unit.SetGrime(0);
@@ -582,7 +582,7 @@ namespace Game.Session.Sim {
 		}
 
 		private static List<string> GetServiceWorkerTemplatesOrNull(EntityTemplate tmpl) {
-			if (tmpl.service != null && tmpl.service.servicetype == ScoringType.Public && tmpl.workplace != null) {
+			if (tmpl.service != null && tmpl.service.servicetype == ScoringType.Service && tmpl.workplace != null) {
 				return tmpl.workplace.workertemplates;
 			}
 			return null;

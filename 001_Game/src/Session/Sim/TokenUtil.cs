@@ -1,5 +1,5 @@
 using System.Text;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 using Game.Util;
 using Game.Services;
 

@@ -23,7 +23,7 @@ namespace Game.Session.Sim
         /** get the score for the specified object, or 0 if it doesn't exist. */
         public float GetScore(string name)
         {
-            return Game.Util.DictionaryUtil.FindOrDefault<string, float>(scores, name, 0f);
+            return global::Game.Util.DictionaryUtil.FindOrDefault<string, float>(scores, name, 0f);
         }
     }
 

@@ -39,7 +39,7 @@ public class ElevatorRequirement : MinFloorRequirement {
         if (!abovemin) {
             return base.Explain();
         }
-        return Game.Services.Loc.Get("reqs.floor.elevator");
+        return global::Game.Services.Loc.Get("reqs.floor.elevator");
     }
 }
 }

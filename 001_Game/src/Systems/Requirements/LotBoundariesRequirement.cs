@@ -14,7 +14,7 @@ public class LotBoundariesRequirement : IRequirement, IPlacementRequirement {
     }
 
     public RequirementExplanation Explain() {
-        return Game.Services.Loc.Get("reqs.lotboundaries");
+        return global::Game.Services.Loc.Get("reqs.lotboundaries");
     }
 }
 }

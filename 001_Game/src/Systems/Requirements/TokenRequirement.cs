@@ -22,7 +22,7 @@ namespace Game.Systems.Requirements {
 
 		public override RequirementExplanation Explain() {
 			// Token label formatted together with the required amount.
-			string label = TokenUtil.GetTokenNumLoc(type, value);
+			string label = TokenUtil.GetTokenNumLoc(type, value, false);
 			return Loc.Get("reqs.tokens", "tokenstring", label);
 		}
 	}

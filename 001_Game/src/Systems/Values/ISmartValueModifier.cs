@@ -5,6 +5,6 @@ namespace Game.Systems.Values {
     {
         
         /// Apply the modifier for the given entity.
-        float Apply(float baseValue, Game.Session.Entities.Entity e);
+        float Apply(float baseValue, global::Game.Session.Entities.Entity e);
     }
 }

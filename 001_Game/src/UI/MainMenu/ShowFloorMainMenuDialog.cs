@@ -18,7 +18,7 @@ namespace Game.UI.MainMenu
         #region Constructors
 
         public ShowFloorMainMenuDialog()
-            : base(modal: true)
+            : base(silent: true)
         { }
 
         #endregion
@@ -102,7 +102,7 @@ namespace Game.UI.MainMenu
         {
             OkCancelPopup.Show("Are you sure you want to return to the main menu?\n\n" +
                 "You can bring back this menu later, by choosing 'Return to Demo Menu' later from the main menu.",
-                ok: Hide);
+                okCallback: Hide);
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using Game.Session.Sim;
+using Game.Services;
 using Game.Services.Settings;
 using Game.UI.MouseOvers;
 using Game.UI.Session.Consultants;

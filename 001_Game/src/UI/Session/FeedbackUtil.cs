@@ -1,15 +1,15 @@
 namespace Game.UI.Session {
 	using System.Text;
 
-	using Game.Services;
-	using Game.Services.Settings;
-	using Game.Session.Entities;
-	using Game.Session.Entities.Config;
-	using Game.Session.Sim;
-	using Game.Session.Board;
-	using Game.Systems;
-	using Game.Systems.Requirements;
-	using Game.Util;
+	using global::Game.Services;
+	using global::Game.Services.Settings;
+	using global::Game.Session.Entities;
+	using global::Game.Session.Entities.Config;
+	using global::Game.Session.Sim;
+	using global::Game.Session.Board;
+	using global::Game.Systems;
+	using global::Game.Systems.Requirements;
+	using global::Game.Util;
 
 	using UnityEngine;
 
@@ -205,7 +205,7 @@ namespace Game.UI.Session {
 					}
 					var gsreq = req as IGameStateRequirement;
 					if (gsreq != null) {
-						pass = pass && gsreq.IsSatisfied();
+						pass = pass && gsreq.IsSatisfied(null);
 					}
 					FeedbackRequirementEntry entry = new FeedbackRequirementEntry(pass, req);
 					results.Add(entry);
@@ -224,7 +224,7 @@ namespace Game.UI.Session {
 				return false;
 			}
 			if (candidate.unit != null) {
-				Money buildcost = candidate.unit.buildcost.EvaluateGameStateOnly();
+				Money buildcost = (Money)candidate.unit.buildcost.EvaluateGameStateOnly();
 				if (!Game.ctx.sim.player.CanSpend(buildcost)) {
 					return false;
 				}

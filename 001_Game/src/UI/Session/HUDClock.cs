@@ -59,47 +59,47 @@ namespace Game.UI.Session
 
     protected override GameObject CreateGameObject()
     {
-      return go.MakeUIPrefab(UIPrefab.HUDClock, go.FindCanvas());
+      return UIUtil.MakeUIPrefab(UIPrefab.HUDClock, UIUtil.FindCanvas());
     }
     protected override void InitializeGameObject()
     {
-      go.GetButton("MoneyText").onClick.AddListener(delegate
+      UIUtil.GetButton(_go, "MoneyText").onClick.AddListener(delegate
       {
         Game.serv.dialogs.AddPopup(new Economy.CashflowPopup());
       });
-      go.GetButton("TextResidents").onClick.AddListener(delegate
+      UIUtil.GetButton(_go, "TextResidents").onClick.AddListener(delegate
       {
         AdaReport.Show(AdaReport.Type.Population);
       });
-      go.GetButton("TextVisitors").onClick.AddListener(delegate
+      UIUtil.GetButton(_go, "TextVisitors").onClick.AddListener(delegate
       {
         AdaReport.Show(AdaReport.Type.Visitors);
       });
-      go.GetButton("LoanButton").onClick.AddListener(OnLoanButton);
+      UIUtil.GetButton(_go, "LoanButton").onClick.AddListener(OnLoanButton);
       // Disabling the Button component stops clicks in tutorials while keeping the button visible.
-      go.GetButton("Save").enabled = !Game.ctx.scenario.tutorial;
-      go.GetButton("Save").onClick.AddListener(delegate
+      UIUtil.GetButton(_go, "Save").enabled = !Game.ctx.scenario.tutorial;
+      UIUtil.GetButton(_go, "Save").onClick.AddListener(delegate
       {
         // Popups open on the next frame rather than inside the click handler that is still
         // running.
         TimerUtil.RunNextFrame(() => Game.serv.dialogs.AddPopup(new SaveLoadPopup(LoadSaveOperation.Save)));
       });
-      go.GetButton("Options").onClick.AddListener(delegate
+      UIUtil.GetButton(_go, "Options").onClick.AddListener(delegate
       {
         TimerUtil.RunNextFrame(() => Game.serv.dialogs.AddPopup(new OptionsPopup()));
       });
-      go.GetButton("Quit").onClick.AddListener(OnQuitClick);
-      go.GetButton("RatingsTextBuzz").onClick.AddListener(Game.ctx.sim.goldenage.TryShowPopup);
-      go.GetButton("RatingsTextFavors").onClick.AddListener(Game.ctx.sim.consultants.ShowPopup);
-      go.GetButton("SpeedButton1").onClick.AddListener(Game.ctx.clock.ToggleSpeedPaused);
-      go.GetButton("SpeedButton2").onClick.AddListener(Game.ctx.clock.SetSpeedNormal);
-      go.GetButton("SpeedButton3").onClick.AddListener(Game.ctx.clock.SetSpeedFast);
-      _clockHourHand = go.GetChild("Clock/ClockHandSmall");
-      _clockMinuteHand = go.GetChild("Clock/ClockHandLarge");
-      _clockText = go.GetChild("Clock/TimeText");
+      UIUtil.GetButton(_go, "Quit").onClick.AddListener(OnQuitClick);
+      UIUtil.GetButton(_go, "RatingsTextBuzz").onClick.AddListener(Game.ctx.sim.goldenage.TryShowPopup);
+      UIUtil.GetButton(_go, "RatingsTextFavors").onClick.AddListener(Game.ctx.sim.consultants.ShowPopup);
+      UIUtil.GetButton(_go, "SpeedButton1").onClick.AddListener(Game.ctx.clock.ToggleSpeedPaused);
+      UIUtil.GetButton(_go, "SpeedButton2").onClick.AddListener(Game.ctx.clock.SetSpeedNormal);
+      UIUtil.GetButton(_go, "SpeedButton3").onClick.AddListener(Game.ctx.clock.SetSpeedFast);
+      _clockHourHand = UIUtil.GetChild(_go, "Clock/ClockHandSmall");
+      _clockMinuteHand = UIUtil.GetChild(_go, "Clock/ClockHandLarge");
+      _clockText = UIUtil.GetChild(_go, "Clock/TimeText");
 
-      go.GetChild("RatingsTextBuzz").AddComponent<HUDClockPulse>();
-      go.GetChild("RatingsTextFavors").AddComponent<HUDClockPulse>();
+      UIUtil.GetChild(_go, "RatingsTextBuzz").AddComponent<HUDClockPulse>();
+      UIUtil.GetChild(_go, "RatingsTextFavors").AddComponent<HUDClockPulse>();
       Game.serv.mouseovers.Register(MouseOverType.MainHudRibbonButton, new MainHudMouseover());
 
       RefreshTimeDisplay(true);
@@ -113,7 +113,7 @@ namespace Game.UI.Session
       _clockHourHand = null;
       _clockMinuteHand = null;
 
-      go.WalkChildren(delegate(Transform tr)
+      _go.WalkChildren(delegate(Transform tr)
       {
         var btn = tr.GetComponent<Button>();
         if (btn != null)
@@ -156,7 +156,7 @@ namespace Game.UI.Session
     }
     private void OnPauseChange(bool paused)
     {
-      go.GetChild("Clock/Overlay").SetActive(paused);
+      UIUtil.GetChild(_go, "Clock/Overlay").SetActive(paused);
     }
     private void OnPrestigeChange()
     {
@@ -202,21 +202,21 @@ namespace Game.UI.Session
             "x", Loc.FormatNumber(Math.Abs((int)dayvalue)));
 
         _lastCash = cash;
-        go.GetTextMesh("MoneyText").text = Loc.FormatNumber((int)cash);
-        go.GetTextMesh("MoneyDeltaText").text = valwithpm;
+        UIUtil.GetTextMesh(_go, "MoneyText").text = Loc.FormatNumber((int)cash);
+        UIUtil.GetTextMesh(_go, "MoneyDeltaText").text = valwithpm;
       }
 
       int num_locals = Game.ctx.board.peeppos.GetCountLocals();
       if (_lastLocals != num_locals)
       {
         _lastLocals = num_locals;
-        go.GetTextMesh("TextResidents").text = Loc.Get("ui.clock.pop", "pop", Loc.FormatNumber(num_locals));
+        UIUtil.GetTextMesh(_go, "TextResidents").text = Loc.Get("ui.clock.pop", "pop", Loc.FormatNumber(num_locals));
       }
       int num_nonlocals = Game.ctx.board.peeppos.GetCountNonLocals();
       if (_lastVisitors != num_nonlocals)
       {
         _lastVisitors = num_nonlocals;
-        go.GetTextMesh("TextVisitors").text = Loc.Get("ui.clock.vis", "vis", Loc.FormatNumber(num_nonlocals));
+        UIUtil.GetTextMesh(_go, "TextVisitors").text = Loc.Get("ui.clock.vis", "vis", Loc.FormatNumber(num_nonlocals));
       }
       // Floored so fractional prestige changes don't rewrite the text until a whole point is
       // crossed.
@@ -224,7 +224,7 @@ namespace Game.UI.Session
       if (_lastPrestige != prestige)
       {
         _lastPrestige = prestige;
-        go.GetTextMesh("TextPrestige").text = WrapWithAlpha(prestige > 0, Loc.Get("ui.withicon.prestige", "x", prestige));
+        UIUtil.GetTextMesh(_go, "TextPrestige").text = WrapWithAlpha(prestige > 0, Loc.Get("ui.withicon.prestige", "x", prestige));
       }
       RefreshFavors();
 
@@ -239,7 +239,7 @@ namespace Game.UI.Session
       {
         _lastFavors = favors;
         bool favorsavailable = Game.ctx.sim.consultants.GetNextUpgradeCost() <= favors;
-        var tmp = go.GetTextMesh("RatingsTextFavors");
+        var tmp = UIUtil.GetTextMesh(_go, "RatingsTextFavors");
         tmp.text = WrapWithAlpha(favors > 0, Loc.Get("ui.clock.favors", "x", Loc.FormatNumber(favors)));
         tmp.gameObject.GetComponent<HUDClockPulse>().Show(favorsavailable);
       }
@@ -273,7 +273,7 @@ namespace Game.UI.Session
           break;
       }
 
-      var tmp = go.GetTextMesh("RatingsTextBuzz");
+      var tmp = UIUtil.GetTextMesh(_go, "RatingsTextBuzz");
       tmp.text = WrapWithAlpha(buzzavailable, s);
       tmp.gameObject.GetComponent<HUDClockPulse>().Show(acthighlight);
     }
@@ -309,7 +309,7 @@ namespace Game.UI.Session
       }
       else
       {
-        go.GetTextMesh("Text").text = btnctx.Explain();
+        UIUtil.GetTextMesh(go, "Text").text = btnctx.Explain();
       }
     }
   }

@@ -1,10 +1,10 @@
 namespace Game.UI.Session {
 
 	using System;
-	using Game.Session.Entities;
-	using Game.Session.Board;
-	using Game.UI.Session.HUD;
-	using Game.Util;
+	using global::Game.Session.Entities;
+	using global::Game.Session.Board;
+	using global::Game.UI.Session.HUD;
+	using global::Game.Util;
 
 
 	/// <summary>

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MideTra.Math;
+using Logger = Game.Logger;
  
 namespace Assets.Code.Music
 {

@@ -79,7 +79,7 @@ public class CollectorComponent : BaseComponent
 
 		// The collect task is queued even when this consume failed, as long as the bin is already
 		// half full.
-		if (isAtLeastHalfFull && config.type == CollectorConfig.UnitType.TrashBin)
+		if (isAtLeastHalfFull && config.type == CollectorConfig.UnitType.Bin)
 			StartTaskIfNotStarted(SupportTaskType.TaskTrashCollect, _entity.id, config.npcworkhours);
 		
 		RefreshVisuals();

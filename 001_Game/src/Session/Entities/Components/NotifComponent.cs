@@ -96,7 +96,7 @@ namespace Game.Session.Entities.Components
 			}
 			if (newtop != NotifType.None) {
 				GridPosF center;
-				this._entity.components.placement.GetFootprintCenter(out center, expand: false);
+				this._entity.components.placement.GetFootprintCenter(out center, false);
 				WorldPos s = Game.ctx.board.grid.GridPosFToWorldPos(center);
 
 				this._state.def = Game.serv.globals.settings.notifs.Find(newtop);

@@ -162,7 +162,7 @@ namespace Game.Session.Entities.Components
 		void BreakOrFix(bool broken) {
 			_entity.data.path.broken = broken;
 			this.UpdateBrokenVisuals();
-			Game.ctx.events.Send(broken ? GameEventType.EntityBroken : GameEventType.EntityFixed, _entity.id);
+			Game.ctx.events.Send(broken ? GameEventType.EntityBroken : GameEventType.EntityUnbroken, _entity.id);
 			if (broken) {
 				switch (config.type) {
 				case PathModType.Elevator:

@@ -587,7 +587,7 @@ namespace Game.Session.Entities.Components
 			}
 			if (work.config.office != null)
 				return PeepType.OfficeWorker;
-			if (work.config.service != null && work.config.service.servicetype == ServiceType.FOOD)
+			if (work.config.service != null && work.config.service.servicetype == ScoringType.Restaurant)
 				return PeepType.ServiceWorker;
 			return PeepType.OtherWorker;
 		}

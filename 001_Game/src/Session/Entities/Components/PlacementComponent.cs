@@ -234,13 +234,13 @@ namespace Game.Session.Entities.Components
 		/// event at once. Otherwise a construction support task is queued, and FinishBuilding runs
 		/// later.
 		/// </summary>
-		public void StartBuilding(bool instant) {
+		public void StartBuilding(bool instant = true) {
 			if (instant || Game.serv.globals.settings.cheats.forceinstantbuild) {
 				_entity.data.placement.isbuilt = true;
 				Game.ctx.events.Send(GameEventType.EntityConstructionFinish, _entity.id);
 
 			} else {
-				SupportTaskType type = _entity.components.floor != null ? SupportTaskType.ConstructFloor : SupportTaskType.Construct;
+				SupportTaskType type = _entity.components.floor != null ? SupportTaskType.TaskBuildWall : SupportTaskType.TaskBuild;
 				float buildhours = _entity.config.placement.buildhours;
 
 				// During the tutorial, cut building time down so it's a little more bearable.
@@ -436,7 +436,7 @@ namespace Game.Session.Entities.Components
 		}
 
 		private void AddTrash(GridPos pos) {
-			Entity trash = Game.ctx.board.CreateEntity("trash-moveout", pos);
+			Entity trash = Game.ctx.board.CreateEntity("trash-moveout", pos, true);
 			Game.ctx.events.Send(GameEventType.TrashAdded, trash.id, pos);
 		}
 	}

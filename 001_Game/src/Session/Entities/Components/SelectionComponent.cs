@@ -71,7 +71,7 @@ namespace Game.Session.Entities.Components
 				case SelectionMode.Closet: return new SelectionResult(Game.ctx.sim.infra.ShowClosetDialog, Game.ctx.sim.infra.HideClosetDialog);
 				case SelectionMode.Support:
 					// Collector wins over dock; a support unit with neither is silent.
-					var sfx = _entity.components.collector ? UIEffectType.UnitClickRestaurantTrash : (_entity.components.dock ? UIEffectType.UnitClickDeliveryLoading : UIEffectType.None);
+					var sfx = _entity.components.collector ? UIEffectType.UnitClickGarbage : (_entity.components.dock ? UIEffectType.UnitClickLoadingDock : UIEffectType.None);
 					return new SelectionResult(Game.ctx.hud.unitinfo, sfx);
 				case SelectionMode.Infrastructure:
 					// Only elevator paths click; other infrastructure stays silent.

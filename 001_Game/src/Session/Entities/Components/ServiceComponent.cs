@@ -253,7 +253,7 @@ namespace Game.Session.Entities.Components
 		{
 			// Overload needs a real task type, a unit older than two days that is already built,
 			// and a timed-out need reported by the support system.
-			return type != SupportTaskType.NoSupport && e.data.unit.GetUnitAgeInDays() > 2 && !e.components.placement.NeedsToBeBuilt() && Game.ctx.sim.support.IsServiceNeededAndTimedOut(type, true, false, 3);
+			return type != SupportTaskType.None && e.data.unit.GetUnitAgeInDays() > 2 && !e.components.placement.NeedsToBeBuilt() && Game.ctx.sim.support.IsServiceNeededAndTimedOut(type, true, false, 3);
 		}
 
 		public void DoUpdateServiceOverload()

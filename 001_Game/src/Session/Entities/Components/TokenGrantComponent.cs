@@ -106,7 +106,7 @@ namespace Game.Session.Entities.Components
 
             // potentially uses a multiplier based on number of residents.
             if (this._entity.components.residence != null) {
-                HomeResidentsComponent homecomponent = _entity.components.residence;
+                ResidenceComponent homecomponent = _entity.components.residence;
                 bool haveResidents = homecomponent.HasResidents;
 
                 if (!haveResidents) {

@@ -52,7 +52,7 @@ namespace Game.Session.Entities.Components
 			//HANDLE GET RENT FOR INVALID INSTANCE DATA
 			if (data.instance == null)
 			{
-				return UnitConfig.GetRentMarketRate(gridPos, entity.config);
+				return UnitConfig.GetRentMarketRate(gridPos, entity.config, null);
 			}
 
 			return UnitConfig.GetRentMarketRate(gridPos, data.instance);
@@ -374,7 +374,7 @@ namespace Game.Session.Entities.Components
 			// If we set this reason, it doesn't count against us 
 			if (0 != satDelta)
 			{
-				_entity.data.unit.satreasons[(int) SatisfactionReason.FailedReqs] = satDelta;
+				_entity.data.unit.satreasons[(int) SatisfactionReason.ReasonPlacementReq] = satDelta;
 			}
 			return satDelta;
 		}
@@ -1006,8 +1006,8 @@ namespace Game.Session.Entities.Components
 				}
 			}
 
-			// No bins at all reports NoCans; bins that exist but all refused report NoCapacity.
-			return bins.Count == 0 ? TrashTransferResult.NoCans : TrashTransferResult.NoCapacity;
+			// No bins at all reports NoUnitsAvailable; bins that exist but all refused report AllUnitsFull.
+			return bins.Count == 0 ? TrashTransferResult.NoUnitsAvailable : TrashTransferResult.AllUnitsFull;
 		}
 	}
 }

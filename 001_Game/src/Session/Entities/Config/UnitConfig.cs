@@ -81,12 +81,12 @@ namespace Game.Session.Entities.Config
 			// Step size is 10 above a base of 200, else 5; e.g. base 300 with wobble -0.95 gives
 			// 300 - 20 = 280.
 			float newrate = baserate + factor * (baserate > 200 ? 10 : 5);
-			return newrate;
+			return (Money)newrate;
 		}
 
 		public static Money GetBuildCost(GridPos pos, EntityTemplate template)
 		{
-			return template.unit.buildcost.Evaluate(pos, template, null);
+			return (Money)template.unit.buildcost.Evaluate(pos, template, null);
 		}
 
 		public string GetLocalizedNameOrCategory()

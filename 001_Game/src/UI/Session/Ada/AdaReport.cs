@@ -18,7 +18,7 @@ using Game.UI.Popups;
 using Game.UI.Session;
 using Game.UI.Session.Ada;
 using Game.Util;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;

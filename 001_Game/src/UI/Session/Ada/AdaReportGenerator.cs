@@ -425,7 +425,7 @@ namespace Game.UI.Session.Ada {
 
             // This is the starting value for a template seen for the first time, so its first
             // entry gives count 1 and spend equal to that entry's amount.
-            var zero = new InfraSpend() { count = 0, spend = 0L };
+            var zero = new InfraSpend() { count = 0, spend = 0 };
             foreach (var ledgerEntry in Game.ctx.sim.player.history.today.entries) {
                 var amt = ledgerEntry.amt;
                 if (amt == 0L) {

@@ -7,7 +7,7 @@
  */
 using System.Linq;
 using System.Text;
-using Logger = global::Logger;
+using Logger = Game.Logger;
 using Game.Services;
 using Game.Session.Sim;
 using Game.Util;

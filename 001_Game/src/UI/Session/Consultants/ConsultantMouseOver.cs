@@ -62,7 +62,7 @@ namespace Game.UI.Session.Consultants
 			_sb.AppendLine(Game.ctx.sim.consultants.GetUpgradeInfo(ctx.up));
 			_sb.AppendLine();
 
-			Money cost = ctx.up.cashcost.Evaluate();
+			Money cost = (Money)ctx.up.cashcost.Evaluate();
 			_sb.AppendLine(FeedbackUtil.MakeCostFeedbackString(cost));
 
 			// The favour price is passed negated, so the cost appears as a token deduction.

@@ -1,11 +1,11 @@
 namespace Game.UI.Session.Economy {
 	using System.Text;
 
-	using Game.UI.MouseOvers;
-	using Game.Services;
-	using Game.Services.Settings;
-	using Game.Session.Sim;
-	using Game.Util;
+	using global::Game.UI.MouseOvers;
+	using global::Game.Services;
+	using global::Game.Services.Settings;
+	using global::Game.Session.Sim;
+	using global::Game.Util;
 
 	using UnityEngine;
 	using UnityEngine.UI;

@@ -3,12 +3,12 @@ namespace Game.UI.Session.Economy {
 	using UnityEngine;
 	using UnityEngine.UI;
 
-	using Game.Services;
-	using Game.Services.Settings;
-	using Game.Session.Sim;
-	using Game.UI.MouseOvers;
-	using Game.UI.Popups;
-	using Game.Util;
+	using global::Game.Services;
+	using global::Game.Services.Settings;
+	using global::Game.Session.Sim;
+	using global::Game.UI.MouseOvers;
+	using global::Game.UI.Popups;
+	using global::Game.Util;
 
 
 	/// <summary>

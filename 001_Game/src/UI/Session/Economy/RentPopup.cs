@@ -3,15 +3,15 @@ namespace Game.UI.Session.Economy {
 	using UnityEngine;
 	using UnityEngine.UI;
 
-	using Game.Session;
-	using Game.Session.Board;
-	using Game.Services;
-	using Game.Services.Settings;
-	using Game.Session.Sim;
-	using Game.Systems;
-	using Game.UI.MouseOvers;
-	using Game.UI.Popups;
-	using Game.Util;
+	using global::Game.Session;
+	using global::Game.Session.Board;
+	using global::Game.Services;
+	using global::Game.Services.Settings;
+	using global::Game.Session.Sim;
+	using global::Game.Systems;
+	using global::Game.UI.MouseOvers;
+	using global::Game.UI.Popups;
+	using global::Game.Util;
 
 
 	/// <summary>

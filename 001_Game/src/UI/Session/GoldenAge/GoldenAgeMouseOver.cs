@@ -2,12 +2,12 @@ namespace Game.UI.Session.GoldenAge {
 	using System.Text;
 	using UnityEngine;
 
-	using Game.UI.MouseOvers;
-	using Game.Services;
-	using Game.Services.Settings;
-	using Game.Systems.Requirements;
-	using Game.Session.Sim;
-	using Game.Util;
+	using global::Game.UI.MouseOvers;
+	using global::Game.Services;
+	using global::Game.Services.Settings;
+	using global::Game.Systems.Requirements;
+	using global::Game.Session.Sim;
+	using global::Game.Util;
 
 
 	/// <summary>

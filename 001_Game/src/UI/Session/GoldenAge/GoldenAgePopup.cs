@@ -15,7 +15,7 @@ namespace Game.UI.Session.GoldenAge
     {
         protected override GameObject CreateAndAttachGameObject()
         {
-            return UIPrefab.GoldenAgePopup.MakeUIPrefab(UIUtil.FindCanvas());
+            return UIUtil.MakeUIPrefab(UIPrefab.GoldenAgePopup, UIUtil.FindCanvas());
         }
 
         protected override void InitializeGameObject()
@@ -60,7 +60,7 @@ namespace Game.UI.Session.GoldenAge
 
         private void GenerateRow(GameObject rows, Services.Settings.GoldenAgeOptionList options)
         {
-            GameObject row = UIPrefab.GoldenAgeRow.MakeUIPrefab(rows);
+            GameObject row = UIUtil.MakeUIPrefab(UIPrefab.GoldenAgeRow, rows);
             UIUtil.GetTextMesh(row, "Title").text = Loc.Get(options.locname);
 
             for (int i = 0, count = options.list.Count; i < count; i++)
@@ -79,7 +79,7 @@ namespace Game.UI.Session.GoldenAge
 
         private GameObject GenerateButton(GameObject row, Services.Settings.GoldenAgeOption option)
         {
-            var entry = UIPrefab.GoldenAgeButton.MakeUIPrefab(row);
+            var entry = UIUtil.MakeUIPrefab(UIPrefab.GoldenAgeButton, row);
             // The closure captures this entry, so each button reports its own GameObject to
             // OnEntryClick.
             entry.GetComponent<Button>().onClick.AddListener(() => { OnEntryClick(entry); });
@@ -123,7 +123,7 @@ namespace Game.UI.Session.GoldenAge
             entry.GetComponent<Button>().enabled = valid;
 
             string itemtitle = Loc.Get(context.option.locname);
-            UIUtil.GetTextMesh(entry, "Text").text = !valid ? itemtitle.ColorifyTextMesh("808080FF") : itemtitle;
+            UIUtil.GetTextMesh(entry, "Text").text = !valid ? TextUtil.ColorifyTextMesh(itemtitle, "808080FF") : itemtitle;
             UIUtil.GetTextMesh(entry, "Icon").text = !valid ? Loc.Get("ui.icon.lock") : Loc.Get("ui.icon.buzz");
         }
 

@@ -23,7 +23,7 @@ namespace Game.UI.Session.HUD
 
         protected override GameObject CreateGameObject()
         {
-            return UIPrefab.BuildRibbon.MakeUIPrefab(UIUtil.FindCanvas());
+            return UIUtil.MakeUIPrefab(UIPrefab.BuildRibbon, UIUtil.FindCanvas());
         }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Game.UI.Session.HUD
 
             foreach (var group in bar)
             {
-                var labelledgroup = UIPrefab.BuildRibbonButtonGroup.MakeUIPrefab(container);
+                var labelledgroup = UIUtil.MakeUIPrefab(UIPrefab.BuildRibbonButtonGroup, container);
 
                 BuildRibbonUtils.RecreateElements(labelledgroup, group.group, OnButtonClick);
             }
@@ -181,7 +181,7 @@ namespace Game.UI.Session.HUD
 
                 BuildButtonState.GetConfig(ctx).ClearNewlyEnabledState();
 
-            }, includeinactive: true);
+            }, recursive: true);
             RefreshButtons();
             SetActive(null);
         }

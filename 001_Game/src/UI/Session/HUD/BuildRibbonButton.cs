@@ -1,5 +1,6 @@
 using Game.Session.Entities;
 using Game.Util;
+using Game.Services.Settings;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,5 @@
 using System.Text;
+using Game.Services;
 using Game.Services.Settings;
 using Game.Session.Entities;
 using Game.Session.Entities.Components;
@@ -28,7 +29,7 @@ namespace Game.UI.Session.HUD
 
         protected override GameObject CreateGameObject()
         {
-            return UIPrefab.BuildRibbonMouseOver.MakeUIPrefab();
+            return UIUtil.MakeUIPrefab(UIPrefab.BuildRibbonMouseOver);
         }
 
         public override void OnDestroy()
@@ -57,7 +58,7 @@ namespace Game.UI.Session.HUD
                 _sb.Append("?!");
 
             // ToStringAndReset empties the shared builder, so the next hover starts from nothing.
-            go.GetTextMesh("Text").text = _sb.ToStringAndReset();
+            UIUtil.GetTextMesh(go, "Text").text = _sb.ToStringAndReset();
         }
 
         private EntityTemplate FindTemplate(BuildButtonContext ctx)

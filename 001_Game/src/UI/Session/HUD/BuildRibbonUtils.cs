@@ -38,7 +38,7 @@ namespace Game.UI.Session.HUD
             else
             {
                 headerpanel.SetActive(true);
-                headerpanel.GetTextMesh("Text").text = Loc.Get(tab.tabheader);
+                UIUtil.GetTextMesh(headerpanel, "Text").text = Loc.Get(tab.tabheader);
             }
         }
         ///<summary>Updates the status of all elements in that container, based on their requirements and such.
@@ -75,7 +75,7 @@ namespace Game.UI.Session.HUD
 
         public static GameObject MakeSeparator(UIBuildElementDef def)
         {
-            var go = UIPrefab.BuildRibbonSeparator.MakeUIPrefab();
+            var go = UIUtil.MakeUIPrefab(UIPrefab.BuildRibbonSeparator);
             if (def.width != 0)
                 Logger.Warning("TODO: implement separator width override");
             return go;
@@ -83,7 +83,7 @@ namespace Game.UI.Session.HUD
 
         public static GameObject MakeText(UIBuildElementDef def)
         {
-            var go = UIPrefab.BuildRibbonText.MakeUIPrefab();
+            var go = UIUtil.MakeUIPrefab(UIPrefab.BuildRibbonText);
             if (def.width != 0)
                 Logger.Warning("TODO: implement text width override");
             go.GetComponent<TMPro.TextMeshProUGUI>().text = Loc.Get(def.locname);
@@ -92,7 +92,7 @@ namespace Game.UI.Session.HUD
 
         public static GameObject MakeButton(UIBuildElementDef def, Action<GameObject> action)
         {
-            var element = (def.type == UIBuildElementType.Button ? UIPrefab.BuildRibbonButton : UIPrefab.BuildRibbonButtonPreview).MakeUIPrefab();
+            var element = UIUtil.MakeUIPrefab(def.type == UIBuildElementType.Button ? UIPrefab.BuildRibbonButton : UIPrefab.BuildRibbonButtonPreview);
             if (def.width != 0)
                 Logger.Warning("TODO: implement button width override");
 
@@ -101,7 +101,7 @@ namespace Game.UI.Session.HUD
 
             var btn = element.GetComponent<Button>();
             btn.onClick.AddListener(() => { action(element); });
-            element.AttachSFXToGameObject();
+            UIUtil.AttachSFXToGameObject(element);
             element.GetComponent<Assets.Code.Music.PlayUISound>().EffectCategory = def.sfx;
 
             // The colour and enabled state are set when the button is made; BuildButtonState must
@@ -179,10 +179,10 @@ namespace Game.UI.Session.HUD
             }
 
             element.name = ctx.def.locname;
-            btn.GetButtonTextMesh().text = name;
+            UIUtil.GetButtonTextMesh(btn).text = name;
 
             // Locked items take the grey colour even when their sub-menu holds new items.
-            btn.GetButtonTextMesh().color = invalid ? InvalidButtonColor : (highlight ? NewButtonColor : ValidButtonColor);
+            UIUtil.GetButtonTextMesh(btn).color = invalid ? InvalidButtonColor : (highlight ? NewButtonColor : ValidButtonColor);
         }
     }
 

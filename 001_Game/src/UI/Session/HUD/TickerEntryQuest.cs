@@ -29,12 +29,12 @@ namespace Game.UI.Session.HUD
 
     protected override GameObject CreateGameObject(GameObject container)
     {
-      return go.MakeUIPrefab(UIPrefab.TickerEntryQuest, container);
+      return UIUtil.MakeUIPrefab(UIPrefab.TickerEntryQuest, container);
     }
     protected override void InitializeGameObject()
     {
-      go.GetTextMesh("Title").text = _title;
-      go.GetTextMesh("Text").text = string.Empty;
+      UIUtil.GetTextMesh(go, "Title").text = _title;
+      UIUtil.GetTextMesh(go, "Text").text = string.Empty;
 
       go.GetComponent<UnityEngine.UI.Button>().onClick.SetListener(Game.ctx.hud.quests.Toggle);
       // These subscriptions must be undone in ReleaseGameObject, or the quest service keeps
@@ -82,7 +82,7 @@ namespace Game.UI.Session.HUD
 
       // ToStringAndReset leaves the shared builder empty for the next entry; a quest with no goals
       // yields empty text.
-      string text = go.GetTextMesh("Text").text = sb.ToStringAndReset();
+      string text = UIUtil.GetTextMesh(go, "Text").text = sb.ToStringAndReset();
     }
   }
 }

@@ -37,15 +37,15 @@ namespace Game.UI.Session.HUD
 
     protected override GameObject CreateGameObject(GameObject container)
     {
-      return go.MakeUIPrefab(UIPrefab.TickerEntryText, container);
+      return UIUtil.MakeUIPrefab(UIPrefab.TickerEntryText, container);
     }
     protected override void InitializeGameObject()
     {
-      go.GetButton("Close").onClick.SetListener(OnClose);
-      go.GetTextMesh("Icon").text = Loc.Get(_iconkey);
-      go.GetTextMesh("Text").text = _text;
+      UIUtil.GetButton(go, "Close").onClick.SetListener(OnClose);
+      UIUtil.GetTextMesh(go, "Icon").text = Loc.Get(_iconkey);
+      UIUtil.GetTextMesh(go, "Text").text = _text;
 
-      var btn = go.GetButton("Ok Button");
+      var btn = UIUtil.GetButton(go, "Ok Button");
       // With no callback the examine button is hidden, so the prefab's button is reused in both
       // states.
       if (_callback == null)
@@ -54,7 +54,7 @@ namespace Game.UI.Session.HUD
       }
       else
       {
-        btn.GetButtonTextMesh().text = Loc.Get("button.examine");
+        UIUtil.GetButtonTextMesh(btn).text = Loc.Get("button.examine");
         btn.gameObject.SetActive(true);
         // The callback is invoked through a lambda, so nulling _callback on release leaves the
         // listener pointing at null rather than at the old target.
@@ -63,8 +63,8 @@ namespace Game.UI.Session.HUD
     }
     protected override void ReleaseGameObject()
     {
-      go.GetButton("Close").onClick.RemoveAllListeners();
-      go.GetButton("Ok Button").onClick.RemoveAllListeners();
+      UIUtil.GetButton(go, "Close").onClick.RemoveAllListeners();
+      UIUtil.GetButton(go, "Ok Button").onClick.RemoveAllListeners();
       go.GetComponent<UnityEngine.UI.Button>().onClick.RemoveAllListeners();
       // Dropping the callback releases whatever it captured once the entry leaves the screen.
       _callback = null;

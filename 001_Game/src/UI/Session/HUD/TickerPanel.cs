@@ -23,7 +23,7 @@ namespace Game.UI.Session.HUD
 
     protected override GameObject CreateGameObject()
     {
-      return go.MakeUIPrefab(UIPrefab.TickerPanel, go.FindCanvas());
+      return UIUtil.MakeUIPrefab(UIPrefab.TickerPanel, UIUtil.FindCanvas());
     }
     protected override void InitializeGameObject()
     {
@@ -63,7 +63,7 @@ namespace Game.UI.Session.HUD
       // Must run before reading ticker.go below, since the entry's game object is set up here.
       ticker.BeforeTweeningIn(this);
 
-      RectTransform panelRT = _go.GetUIElementRect();
+      Rect panelRT = UIUtil.GetUIElementRect(_go);
       Transform t = ticker.go.transform;
       _entries.Sort();
 
@@ -72,7 +72,7 @@ namespace Game.UI.Session.HUD
       float z = 0f;
       foreach (var it in _entries)
       {
-        z -= it.go.GetUIElementRect().height;
+        z -= UIUtil.GetUIElementRect(it.go).height;
         if (it == ticker)
         {
           break;
@@ -135,7 +135,7 @@ namespace Game.UI.Session.HUD
       foreach (var ticker in _entries)
       {
         TweenTickerToListPosition(ticker, z);
-        RectTransform rt = ticker.go.GetUIElementRect();
+        Rect rt = UIUtil.GetUIElementRect(ticker.go);
         z -= rt.height;
       }
     }
@@ -160,7 +160,7 @@ namespace Game.UI.Session.HUD
 
     private void TweenTickerOffScreen(TickerEntry ticker)
     {
-      RectTransform panelRT = _go.GetUIElementRect();
+      Rect panelRT = UIUtil.GetUIElementRect(_go);
       Transform t = ticker.go.transform;
       var end = t.localPosition;
 

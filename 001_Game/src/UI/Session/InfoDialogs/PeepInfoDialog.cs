@@ -145,7 +145,7 @@ public class PeepInfoDialog : EntityInfoDialog, IKeyboardHandler
 		// The false argument asks for the non-fractional footprint centre, so the camera lands on
 		// a whole cell.
 		place.components.placement.GetFootprintCenter (out center, false);
-		Vector2 pos = center.ToWorldPos ();
+		Vector2 pos = (Vector2)center.ToWorldPos ();
 		// now pixel perfect
 		pos = new Vector2 ((float)(int)pos.x, (float)(int)pos.y);
 		// move
@@ -252,7 +252,7 @@ public class PeepInfoDialog : EntityInfoDialog, IKeyboardHandler
 	private void OnGenderClick() {
 		var entity = GetEntity ();
 		var gender = entity.data.peep.gender;
-		entity.data.peep.gender = gender == Gender.Male ? Gender.Female : Gender.Male;
+		entity.data.peep.gender = gender == Gender.M ? Gender.F : Gender.M;
 		UIUtil.GetTextMesh (_go, "Debug/Gender/Text").text = entity.data.peep.gender.ToString ();
 		// update anim
 		var anim = (PeepAnim)_animindex;

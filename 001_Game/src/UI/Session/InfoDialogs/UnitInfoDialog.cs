@@ -383,6 +383,16 @@ namespace Game.UI.Session.InfoDialogs
       _inputField.ActivateInputField();
     }
 
+    private void OnEvictButton()
+    {
+      GetEntity().components.unit.StartEviction();
+    }
+
+    private void OnAdaButton()
+    {
+      Ada.AdaReport.Show(Ada.AdaReport.Type.TenantListing);
+    }
+
     private void OnEndEdit(string name)
     {
       string escaped = _inputField.text;
@@ -995,7 +1005,7 @@ namespace Game.UI.Session.InfoDialogs
         sb.AppendLine(Loc.Get("ui.unitinfo.collection", "hour", Loc.TimeFromHourOfDay(cconfig.destroytime)));
       }
 
-      if (cconfig.type == CollectorConfig.UnitType.Collector)
+      if (cconfig.type == CollectorConfig.UnitType.Bin)
       {
         Entity otherTruck = entity.components.collector.FindNextAvailableDestroyer();
 

@@ -136,7 +136,7 @@ namespace Game.UI.Session.Lot
                 // The first and last lines are the lot border and use the border prefab; the lines
                 // in between use the ruler prefab.
                 bool isBorder = i == 0 || i == c - 1;
-                UIPrefab prefab = isBorder ? UIPrefab.LotBorderVertical : UIPrefab.LotRulerVertical;
+                UIPrefab prefab = isBorder ? UIPrefab.LotVLineBorder : UIPrefab.LotVLine;
 
                 _vlines.Add(UIUtil.MakeUIPrefab(prefab, _container, 0, 0));
             }
@@ -144,7 +144,7 @@ namespace Game.UI.Session.Lot
             for (int i = 0, c = bounds.height + 1; i < c; i++)
             {
                 bool isBorder = i == 0 || i == c - 1;
-                UIPrefab prefab = isBorder ? UIPrefab.LotBorderHorizontal : UIPrefab.LotRulerHorizontal;
+                UIPrefab prefab = isBorder ? UIPrefab.LotHLineBorder : UIPrefab.LotHLine;
 
                 _hlines.Add(UIUtil.MakeUIPrefab(prefab, _container, 0, 0));
             }

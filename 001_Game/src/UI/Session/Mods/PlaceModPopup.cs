@@ -117,8 +117,8 @@ namespace Game.UI.Session.Mods
             }
             else
             {
-                UIUtil.GetTextMesh(go, "Icon").text = Loc.Get("ui.services.icon").ColorifyTextMesh("B0B0B0FF");
-                UIUtil.GetTextMesh(go, "Text").text = fulltext.ColorifyTextMesh("B0B0B0FF");
+                UIUtil.GetTextMesh(go, "Icon").text = TextUtil.ColorifyTextMesh(Loc.Get("ui.services.icon"), "B0B0B0FF");
+                UIUtil.GetTextMesh(go, "Text").text = TextUtil.ColorifyTextMesh(fulltext, "B0B0B0FF");
                 UIUtil.GetTextMesh(go, "Cost").text = Loc.Get("ui.icon.lock");
             }
 

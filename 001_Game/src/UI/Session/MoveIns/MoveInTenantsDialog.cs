@@ -39,7 +39,7 @@ public class MoveInTenantsDialog : EntityInfoDialog
     {
 		// _instant must already be set when the object is created, which is why Show(e, entryid,
 		// instant) stores it before calling Show(e).
-		UIPrefab prefab = _instant ? UIPrefab.MoveInsTenantsInstantDialog : UIPrefab.MoveInsTenantsDialog;
+		UIPrefab prefab = _instant ? UIPrefab.MoveInsTenantsDialogResidential : UIPrefab.MoveInsTenantsDialog;
         return UIUtil.MakeUIPrefab(prefab, UIUtil.FindCanvas());
     }
 
@@ -193,7 +193,7 @@ public class MoveInTenantsDialog : EntityInfoDialog
 	
     private GameObject MakeEntry()
     {
-		UIPrefab prefab = _instant ? UIPrefab.MoveInsInstantTenant : UIPrefab.MoveInsTenantEntry;
+		UIPrefab prefab = _instant ? UIPrefab.MoveInsTenantEntryResidential : UIPrefab.MoveInsTenantEntry;
         GameObject go = UIUtil.MakeUIPrefab(prefab);
 		TenantEntryContext context = go.AddComponent<TenantEntryContext>();
         go.GetComponent<Button>().onClick.AddListener(() => { OnEntryClick(context); });

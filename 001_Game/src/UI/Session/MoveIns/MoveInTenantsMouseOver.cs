@@ -76,7 +76,7 @@ namespace Game.UI.Session.MoveIns {
 				// The requirements list is appended only when PopulateMoveInRequirements returns
 				// true.
 				if (allsatisfied) {
-					_reqs.PopulateString(_sb);
+					_reqs.PopulateString(_sb, 1);
 				}
 
 				// The same comment list is filled and written once per category; its contents

@@ -69,7 +69,7 @@ namespace Game.UI.Session.MoveIns
 				foreach (CollectorConfig.Production entry in unit.trashproduced)
 				{
 					// Any item other than Trash is shown with the recycling text.
-					string stringKey = entry.item == CollectableItem.Trash ? "ui.trashproduced.trash" : "ui.trashproduced.recycling";
+					string stringKey = entry.item == TrashType.Trash ? "ui.trashproduced.trash" : "ui.trashproduced.recycling";
 					comments.Add(Loc.Get(stringKey));
 				} 
 			}

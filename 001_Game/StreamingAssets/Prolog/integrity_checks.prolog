@@ -1,0 +1,1 @@
+% Integrity checks for the tower, loaded into the global knowledge base at start.

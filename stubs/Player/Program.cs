@@ -1,0 +1,198 @@
+/*
+ * The host: does the engine's part for the game, headless. It builds the scene objects the game
+ * looks up, lets the engine stand-in call Awake/Start/Update, and reads commands, one a line, from
+ * standard input or from the file given as its argument:
+ *   frames N | click PATH | key NAME | mouse X Y | down | up | type PATH TEXT | screen | quit
+ * A PATH with spaces in `type` is written in double quotes. `screen` prints the active object tree
+ * with each text's content.
+ */
+using System;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using TMPro;
+
+public static class Program
+{
+    const float FRAME = 1f / 30f;
+
+    public static int Main(string[] args) {
+        TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+        BuildScene();
+        string line;
+        while (!EngineHost.quitRequested && (line = input.ReadLine()) != null) {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) continue;
+            if (!Run(line)) break;
+        }
+        return 0;
+    }
+
+    /// <summary>The scene the game expects: its canvas and camera, the Game object, the Prolog
+    /// knowledge base and the audio objects.</summary>
+    public static void BuildScene() {
+        var canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.tag = "MainCanvas";
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<CanvasScaler>();
+        ((RectTransform)canvas.transform).sizeDelta = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);
+
+        var camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+
+        var prolog = new GameObject("Prolog");
+        prolog.AddComponent<Prolog.PrologConsole>();
+        var kb = new GameObject("GlobalKB");
+        kb.transform.SetParent(prolog.transform, false);
+        kb.AddComponent<Prolog.KB>();
+
+        new GameObject("MusicPlayer").AddComponent<Assets.Code.Music.MusicPlayer>();
+        new GameObject("UI FX All").AddComponent<Assets.Code.Music.UIEffectsMixer>();
+        var audio = new GameObject("Audio");
+        new GameObject("Effects").transform.SetParent(audio.transform, false);
+
+        new GameObject("Game").AddComponent<global::Game.Game>();
+    }
+
+    /// <summary>Runs one command; false stops the host.</summary>
+    public static bool Run(string line) {
+        string cmd = line.Split(' ')[0];
+        string rest = line.Substring(cmd.Length).Trim();
+        switch (cmd) {
+            case "frames":
+                Frames(int.Parse(rest));
+                break;
+            case "click":
+                Click(rest);
+                Frames(1);
+                break;
+            case "key":
+                var key = (KeyCode)Enum.Parse(typeof(KeyCode), rest);
+                EngineHost.SetKey(key, true);
+                Frames(1);
+                EngineHost.SetKey(key, false);
+                break;
+            case "mouse":
+                var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                EngineHost.SetMousePosition(float.Parse(xy[0]), float.Parse(xy[1]));
+                Frames(1);
+                break;
+            case "down":
+            case "up":
+                EngineHost.SetMouseButton(0, cmd == "down");
+                Frames(1);
+                break;
+            case "type":
+                string path, text;
+                if (rest.StartsWith("\"")) {
+                    int end = rest.IndexOf('"', 1);
+                    path = rest.Substring(1, end - 1);
+                    text = rest.Substring(end + 1).Trim();
+                } else {
+                    int sp = rest.IndexOf(' ');
+                    path = sp < 0 ? rest : rest.Substring(0, sp);
+                    text = sp < 0 ? "" : rest.Substring(sp + 1);
+                }
+                Type(path, text);
+                Frames(1);
+                break;
+            case "screen":
+                Console.Write(Screen());
+                break;
+            case "quit":
+                return false;
+            default:
+                Console.Error.WriteLine("unknown command: " + line);
+                break;
+        }
+        return !EngineHost.quitRequested;
+    }
+
+    public static void Frames(int n) {
+        for (int i = 0; i < n && !EngineHost.quitRequested; i++) {
+            EngineHost.RunFrame(FRAME);
+        }
+    }
+
+    /// <summary>Clicks the active object at that path as the event system would: a Button that is
+    /// interactable fires onClick, a Toggle flips, and pointer-click handlers are called.</summary>
+    public static void Click(string path) {
+        var go = GameObject.Find(path);
+        if (go == null) {
+            Console.Error.WriteLine("click: no active object at " + path);
+            return;
+        }
+        var toggle = Get<Toggle>(go);
+        if (toggle != null && toggle.interactable) {
+            toggle.isOn = !toggle.isOn;
+        }
+        var button = Get<Button>(go);
+        if (button != null && button.interactable) {
+            button.onClick.Invoke();
+        }
+        var data = new PointerEventData(EventSystem.current);
+        foreach (var handler in go.GetComponents<IPointerClickHandler>()) {
+            handler.OnPointerClick(data);
+        }
+    }
+
+    /// <summary>Sets an input field's text and submits it.</summary>
+    public static void Type(string path, string text) {
+        var go = GameObject.Find(path);
+        var field = go != null ? Get<InputField>(go) : null;
+        if (field == null) {
+            Console.Error.WriteLine("type: no input field at " + path);
+            return;
+        }
+        field.text = text;
+        field.onEndEdit.Invoke(text);
+    }
+
+    /// <summary>The active object tree, two spaces a level, with each object's text and the state
+    /// of its controls.</summary>
+    public static string Screen() {
+        var sb = new StringBuilder();
+        foreach (var root in EngineHost.GetRootObjects()) {
+            Print(root.transform, 0, sb);
+        }
+        return sb.ToString();
+    }
+
+    static void Print(Transform tr, int depth, StringBuilder sb) {
+        var go = tr.gameObject;
+        if (!go.activeSelf) return;
+        sb.Append(' ', depth * 2).Append(go.name);
+        var button = Get<Button>(go);
+        if (button != null) sb.Append(button.interactable ? " [button]" : " [button, disabled]");
+        var toggle = Get<Toggle>(go);
+        if (toggle != null) sb.Append(toggle.isOn ? " [x]" : " [ ]");
+        var field = Get<InputField>(go);
+        if (field != null) sb.Append(" [input: ").Append(field.text).Append(']');
+        var slider = Get<Slider>(go);
+        if (slider != null) sb.Append(" [slider ").Append(slider.value).Append(']');
+        var tmp = Get<TextMeshProUGUI>(go);
+        if (tmp != null && !string.IsNullOrEmpty(tmp.text)) Label(sb, tmp.text, tmp.color);
+        var text = Get<Text>(go);
+        if (text != null && !string.IsNullOrEmpty(text.text)) Label(sb, text.text, text.color);
+        sb.Append('\n');
+        foreach (Transform child in tr) {
+            Print(child, depth + 1, sb);
+        }
+    }
+
+    /// <summary>The component the object holds, without the placeholder's adding one.</summary>
+    static T Get<T>(GameObject go) where T : Component {
+        foreach (var c in go.GetComponents<Component>()) {
+            if (c is T t) return t;
+        }
+        return null;
+    }
+
+    static void Label(StringBuilder sb, string text, Color color) {
+        sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+        if (color == Color.gray) sb.Append(" (grey)");
+    }
+}
