@@ -27,31 +27,32 @@ namespace MideTra.Math
     /// <summary>Marsaglia's xorshift128, its state spread from the seed by splitmix32.</summary>
     public class Xorshift : RandomBase
     {
-        uint _x, _y, _z, _w;
+        /// <summary>The state; public so the serializer saves and restores it.</summary>
+        public uint x, y, z, w;
 
         public Xorshift() { Init(0); }
 
         public override void Init(uint seed)
         {
             uint s = seed;
-            _x = Mix(ref s); _y = Mix(ref s); _z = Mix(ref s); _w = Mix(ref s);
-            if ((_x | _y | _z | _w) == 0) _w = 1;
+            x = Mix(ref s); y = Mix(ref s); z = Mix(ref s); w = Mix(ref s);
+            if ((x | y | z | w) == 0) w = 1;
         }
 
         static uint Mix(ref uint s)
         {
-            uint z = (s += 0x9E3779B9u);
-            z = (z ^ (z >> 16)) * 0x85EBCA6Bu;
-            z = (z ^ (z >> 13)) * 0xC2B2AE35u;
-            return z ^ (z >> 16);
+            uint m = (s += 0x9E3779B9u);
+            m = (m ^ (m >> 16)) * 0x85EBCA6Bu;
+            m = (m ^ (m >> 13)) * 0xC2B2AE35u;
+            return m ^ (m >> 16);
         }
 
         public override uint Generate()
         {
-            uint t = _x ^ (_x << 11);
-            _x = _y; _y = _z; _z = _w;
-            _w = _w ^ (_w >> 19) ^ t ^ (t >> 8);
-            return _w;
+            uint t = x ^ (x << 11);
+            x = y; y = z; z = w;
+            w = w ^ (w >> 19) ^ t ^ (t >> 8);
+            return w;
         }
     }
 

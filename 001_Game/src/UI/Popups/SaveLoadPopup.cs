@@ -1,9 +1,8 @@
 /*
  * Lists the save files, newest first, one slot each with its name, date and screenshot. In Load
  * mode the selected save is loaded into a new session; in Save mode the current session is saved
- * under the name typed in the new-save entry, or over the selected save after a confirmation, and
- * a screenshot of the tower can be shared. Delete asks first, then removes the selected save and
- * rebuilds the list.
+ * under the name typed in the new-save entry, or over the selected save after a confirmation.
+ * Delete asks first, then removes the selected save and rebuilds the list.
  */
 using System.Collections.Generic;
 using System.IO;
@@ -39,10 +38,6 @@ namespace Game.UI.Popups
 			UIUtil.GetButton(_go, "Panel/Close Button").onClick.SetListener(Close);
 			UIUtil.GetButton(_go, "Panel/Ok Button").onClick.SetListener(OnOk);
 			UIUtil.GetButton(_go, "Panel/Delete Button").onClick.SetListener(OnDelete);
-
-			var share = UIUtil.GetButton(_go, "Panel/Share Button");
-			share.onClick.SetListener(() => Game.serv.platform.screenshot.TakeAndShareScreenshot(true));
-			share.gameObject.SetActive(saving && Game.serv.platform.screenshot.CanShareScreenshot());
 
 			CreateEntries();
 		}
