@@ -174,9 +174,9 @@ public static class Program
         var slider = Get<Slider>(go);
         if (slider != null) sb.Append(" [slider ").Append(slider.value).Append(']');
         var tmp = Get<TextMeshProUGUI>(go);
-        if (tmp != null && !string.IsNullOrEmpty(tmp.text)) Label(sb, tmp.text, tmp.color);
+        if (tmp != null) Label(sb, tmp.text, tmp.color);
         var text = Get<Text>(go);
-        if (text != null && !string.IsNullOrEmpty(text.text)) Label(sb, text.text, text.color);
+        if (text != null) Label(sb, text.text, text.color);
         sb.Append('\n');
         foreach (Transform child in tr) {
             Print(child, depth + 1, sb);
@@ -192,7 +192,7 @@ public static class Program
     }
 
     static void Label(StringBuilder sb, string text, Color color) {
-        sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
+        if (!string.IsNullOrEmpty(text)) sb.Append(" \"").Append(text.Replace("\n", "\\n")).Append('"');
         if (color == Color.gray) sb.Append(" (grey)");
     }
 }

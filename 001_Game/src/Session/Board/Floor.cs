@@ -153,7 +153,7 @@ public class Floor
 				GridCell gridCell = Game.ctx.board.grid.FindGridCellOrNull(new GridPos(range.left, range.y));
 				if (gridCell != null && !gridCell.hasFloor)
 				{
-					RemoveRange(range);
+					Game.ctx.board.ranges.GetFloor(range).RemoveRange(range);
 				}
 			}
 		}

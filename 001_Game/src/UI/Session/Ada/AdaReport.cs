@@ -187,7 +187,7 @@ namespace Game.UI.Session.Ada
             GameObject parent = UIUtil.GetChild(_go, "Panel/Selections/Reports");
             // Each child of the Reports container is one AdaReportButton prefab, whose clickable
             // element sits under the same Button path that its Initialize wired up.
-            UIUtil.WalkChildren(parent, (tr) => UIUtil.GetButton(tr.gameObject, "Button").onClick.RemoveAllListeners());
+            UIUtil.WalkChildren(parent, (tr) => UIUtil.GetButton(tr.gameObject, "Button").onClick.RemoveAllListeners(), false);
 
             // Holding references might be a memory leak
             _model = null;
