@@ -74,6 +74,7 @@ public static class Program
                 EngineHost.SetKey(key, true);
                 Frames(1);
                 EngineHost.SetKey(key, false);
+                Frames(1);
                 break;
             case "mouse":
                 var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
