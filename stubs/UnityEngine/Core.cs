@@ -170,7 +170,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return m_go; } }
         public Transform transform { get { return m_go == null ? null : m_go.m_tr; } }
-        public string tag { get { return m_go.tag; } set { m_go.tag = value; } }
 
         internal virtual void OnAdded() { }
 

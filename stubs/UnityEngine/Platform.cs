@@ -111,7 +111,6 @@ namespace UnityEngine
         readonly byte[] m_bytes;
         internal TextAsset(byte[] bytes) { m_bytes = bytes; }
         public string text { get { using (var r = new StreamReader(new MemoryStream(m_bytes), Encoding.UTF8, true)) return r.ReadToEnd(); } }
-        public byte[] bytes { get { return m_bytes; } }
         public override string ToString() { return text; }
     }
 

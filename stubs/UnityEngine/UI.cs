@@ -263,16 +263,7 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable
     {
-        [Serializable]
-        public class ScrollEvent : UnityEvent<float> { }
-
-        public ScrollEvent onValueChanged = new ScrollEvent();
-        [SerializeField] float m_Value;
-
-        public float value {
-            get { return m_Value; }
-            set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); }
-        }
+        public float value;
     }
 
     public class ScrollRect : UIBehaviour

@@ -30,12 +30,10 @@ namespace MideTra.Collections
     {
         readonly List<T> _items = new List<T>();
 
-        public int Count { get { return _items.Count; } }
 
         /// <summary>The top element, or null when empty.</summary>
         public T Peek() { return _items.Count > 0 ? _items[_items.Count - 1] : null; }
 
-        public bool Contains(T element) { return _items.Contains(element); }
 
         public void Push(T element)
         {
@@ -57,20 +55,6 @@ namespace MideTra.Collections
             var below = Peek();
             if (below != null) below.OnActivated();
             return top;
-        }
-
-        /// <summary>Pops the top and pushes element in its place, without activating the one below.</summary>
-        public void Replace(T element)
-        {
-            var top = Peek();
-            if (top != null) {
-                top.OnDeactivated();
-                _items.Remove(top);
-                top.OnPopped();
-            }
-            _items.Add(element);
-            element.OnPushed(this);
-            element.OnActivated();
         }
 
         /// <summary>Removes an element from anywhere in the stack.</summary>

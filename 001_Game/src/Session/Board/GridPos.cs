@@ -66,15 +66,5 @@ namespace Game.Session.Board
         {
             return new GridPosF(pos.x, pos.y);
         }
-
-        public static bool operator ==(GridPos a, GridPos b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(GridPos a, GridPos b)
-        {
-            return !a.Equals(b);
-        }
     }
 }

@@ -121,7 +121,7 @@ namespace Game.Session.Sim {
         //
 
         private bool Crossed(float period, float offset) {
-            return Math.Floor((_previous - offset) / period) != Math.Floor((_state.seconds - offset) / period);
+            return MathUtil.CountIntervals(_previous - offset, _state.seconds - offset, period) != 0;
         }
 
         /// <summary>The offset is in sim seconds.</summary>
