@@ -145,7 +145,8 @@ namespace UnityEngine
             }
             bool named = leaf.EndsWith("Material", StringComparison.OrdinalIgnoreCase);
             if (type == typeof(Material) || (type == typeof(Object) && (named || File.Exists(baseName + ".mat"))))
-                return new Material((Shader)null) { name = leaf };
+                // The atlas texture behind a material is art: a blank texture of an atlas's size.
+                return new Material((Shader)null) { name = leaf, mainTexture = new Texture2D(2048, 2048) { name = leaf } };
             if (type == typeof(Object) || type == typeof(GameObject))
                 return new GameObject(leaf, false, true) { m_placeholder = true };
             // Missing art of any other kind is a blank asset of that kind.
