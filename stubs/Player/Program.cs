@@ -2,9 +2,10 @@
  * The host: does the engine's part for the game, headless. It builds the scene objects the game
  * looks up, lets the engine stand-in call Awake/Start/Update, and reads commands, one a line, from
  * standard input or from the file given as its argument:
- *   frames N | click PATH | key NAME | mouse X Y | down | up | type PATH TEXT | screen | quit
- * A PATH with spaces in `type` is written in double quotes. `screen` prints the active object tree
- * with each text's content.
+ *   frames N | click PATH | key NAME | mouse X Y | down | up | type PATH TEXT | set PATH VALUE |
+ *   screen | quit
+ * A PATH with spaces in `type` and `set` is written in double quotes. `screen` prints the active
+ * object tree with each text's content.
  */
 using System;
 using System.IO;
@@ -87,6 +88,7 @@ public static class Program
                 Frames(1);
                 break;
             case "type":
+            case "set":
                 string path, text;
                 if (rest.StartsWith("\"")) {
                     int end = rest.IndexOf('"', 1);
@@ -97,7 +99,7 @@ public static class Program
                     path = sp < 0 ? rest : rest.Substring(0, sp);
                     text = sp < 0 ? "" : rest.Substring(sp + 1);
                 }
-                Type(path, text);
+                if (cmd == "type") Type(path, text); else Set(path, text);
                 Frames(1);
                 break;
             case "screen":
@@ -152,6 +154,24 @@ public static class Program
         field.onEndEdit.Invoke(text);
     }
 
+    /// <summary>Picks a dropdown's item by index, moves a slider or sets a toggle, and fires its
+    /// change event, as the engine's UI does on a player's click.</summary>
+    public static void Set(string path, string value) {
+        var go = GameObject.Find(path);
+        var dropdown = go != null ? Get<Dropdown>(go) : null;
+        var slider = go != null ? Get<Slider>(go) : null;
+        var toggle = go != null ? Get<Toggle>(go) : null;
+        if (dropdown != null) {
+            dropdown.value = int.Parse(value);
+        } else if (slider != null) {
+            slider.value = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+        } else if (toggle != null) {
+            toggle.isOn = value == "1" || value.Equals("true", StringComparison.OrdinalIgnoreCase);
+        } else {
+            Console.Error.WriteLine("set: no dropdown, slider or toggle at " + path);
+        }
+    }
+
     /// <summary>The active object tree, two spaces a level, with each object's text and the state
     /// of its controls.</summary>
     public static string Screen() {
@@ -174,6 +194,15 @@ public static class Program
         if (field != null) sb.Append(" [input: ").Append(field.text).Append(']');
         var slider = Get<Slider>(go);
         if (slider != null) sb.Append(" [slider ").Append(slider.value).Append(']');
+        // Placeholders gain an empty dropdown wherever the game looks for one: only a filled one shows.
+        var dropdown = Get<Dropdown>(go);
+        if (dropdown != null && dropdown.options.Count > 0) {
+            sb.Append(" [dropdown");
+            for (int i = 0; i < dropdown.options.Count; i++) {
+                sb.Append(i == 0 ? ": " : " | ").Append(i == dropdown.value ? ">" : "").Append(dropdown.options[i].text);
+            }
+            sb.Append(']');
+        }
         var tmp = Get<TextMeshProUGUI>(go);
         if (tmp != null) Label(sb, tmp.text, tmp.color);
         var text = Get<Text>(go);

@@ -27,21 +27,23 @@ namespace Game.Tests
         [Fact]
         public void HourAndDayRollOverOnTheFrameThatCrossesThem() {
             var clock = StartClock();
+            // The clock starts at the economy's starting hour.
+            int start = clock.currentHourOfDay;
             int alarms = 0;
-            clock.ScheduleDailyAlarm(6f, () => alarms++);
+            clock.ScheduleDailyAlarm((start + 6) % 24, () => alarms++);
 
             Step(clock, GameClock.SIM_SECONDS_PER_CALENDAR_HOUR - 1f);
             Assert.False(clock.DidHourChangeOnLastFrame());
             Step(clock, 2f);
             Assert.True(clock.DidHourChangeOnLastFrame());
             Assert.False(clock.DidDayChangeOnLastFrame());
-            Assert.Equal(1, clock.currentHourOfDay);
+            Assert.Equal(start + 1, clock.currentHourOfDay);
 
             Step(clock, 5 * GameClock.SIM_SECONDS_PER_CALENDAR_HOUR);
             Assert.Equal(1, alarms);
             Step(clock, 18 * GameClock.SIM_SECONDS_PER_CALENDAR_HOUR);
             Assert.True(clock.DidDayChangeOnLastFrame());
-            Assert.Equal(0, clock.currentHourOfDay);
+            Assert.Equal(start, clock.currentHourOfDay);
             Assert.Equal(1, alarms);
         }
 
@@ -52,11 +54,12 @@ namespace Game.Tests
             clock.Pause(a);
             clock.Pause(b);
             clock.Unpause(a);
+            float start = clock.elapsedSimSeconds;
             Step(clock, 10f);
-            Assert.Equal(0f, clock.elapsedSimSeconds);
+            Assert.Equal(start, clock.elapsedSimSeconds);
             clock.Unpause(b);
             Step(clock, 10f);
-            Assert.Equal(10f, clock.elapsedSimSeconds);
+            Assert.Equal(start + 10f, clock.elapsedSimSeconds);
         }
     }
 }

@@ -67,9 +67,13 @@ namespace Game.Util
 
         /// <summary>
         /// True when the hour of day lies in [from, to); an interval whose end is before its start
-        /// runs over midnight, so 22 to 6 holds 23 and 2.
+        /// runs over midnight, so 22 to 6 holds 23 and 2; one of a whole day or more (0 to 24)
+        /// holds every hour.
         /// </summary>
         public static bool InsideDailyInterval(this float hour, float from, float to) {
+            if (to - from >= 24f) {
+                return true;
+            }
             hour = Modulus(hour, 24f);
             from = Modulus(from, 24f);
             to = Modulus(to, 24f);
