@@ -171,7 +171,7 @@ namespace Game.Services
             }
             Grid grid = Game.ctx.board.grid;
             float x = (grid.mapleft + grid.mapwidth * 0.5f) * Grid.CELLSIZE.x;
-            float y = grid.mapbottom * Grid.CELLSIZE.y + INITIAL_ZOOM * 0.5f;
+            float y = INITIAL_ZOOM * 0.5f;
             return new Vector2(x, y);
         }
 
