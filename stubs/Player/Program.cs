@@ -2,14 +2,17 @@
  * The host: does the engine's part for the game, headless. It builds the scene objects the game
  * looks up, lets the engine stand-in call Awake/Start/Update, and reads commands, one a line, from
  * standard input or from the file given as its argument:
- *   frames N | click PATH | key NAME | mouse X Y | down | up | type PATH TEXT | set PATH VALUE |
- *   screen | quit
+ *   frames N | click PATH | key NAME | mouse X Y | down [BUTTON] | up [BUTTON] | type PATH TEXT |
+ *   set PATH VALUE | screen | quit
+ * BUTTON is 0 for the left mouse button (the default) and 1 for the right one.
  * A PATH with spaces in `type` and `set` is written in double quotes. `screen` prints the active
  * object tree with each text's content.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -84,7 +87,7 @@ public static class Program
                 break;
             case "down":
             case "up":
-                EngineHost.SetMouseButton(0, cmd == "down");
+                EngineHost.SetMouseButton(rest.Length == 0 ? 0 : int.Parse(rest), cmd == "down");
                 Frames(1);
                 break;
             case "type":
@@ -123,7 +126,7 @@ public static class Program
     /// <summary>Clicks the active object at that path as the event system would: a Button that is
     /// interactable fires onClick, a Toggle flips, and pointer-click handlers are called.</summary>
     public static void Click(string path) {
-        var go = GameObject.Find(path);
+        var go = Find(path);
         if (go == null) {
             Console.Error.WriteLine("click: no active object at " + path);
             return;
@@ -142,9 +145,40 @@ public static class Program
         }
     }
 
+    /// <summary>The active object at that path, as the player sees it: where siblings share a name,
+    /// each is tried in turn, and nothing is made up where the path leads nowhere.</summary>
+    /// A part NAME[N] takes only the Nth (from 0) of the active siblings of that name.
+    static GameObject Find(string path) {
+        var parts = path.Split('/');
+        var roots = new List<Transform>();
+        foreach (var root in EngineHost.GetRootObjects()) roots.Add(root.transform);
+        return Find(roots, parts, 0);
+    }
+
+    static GameObject Find(List<Transform> siblings, string[] parts, int i) {
+        string name = parts[i];
+        int index = -1;
+        var m = Regex.Match(name, @"^(.*)\[(\d+)\]$");
+        if (m.Success) {
+            name = m.Groups[1].Value;
+            index = int.Parse(m.Groups[2].Value);
+        }
+        int seen = 0;
+        foreach (var tr in siblings) {
+            if (!tr.gameObject.activeSelf || tr.gameObject.name != name) continue;
+            if (index >= 0 && seen++ != index) continue;
+            if (i == parts.Length - 1) return tr.gameObject;
+            var children = new List<Transform>();
+            foreach (Transform child in tr) children.Add(child);
+            var found = Find(children, parts, i + 1);
+            if (found != null) return found;
+        }
+        return null;
+    }
+
     /// <summary>Sets an input field's text and submits it.</summary>
     public static void Type(string path, string text) {
-        var go = GameObject.Find(path);
+        var go = Find(path);
         var field = go != null ? Get<InputField>(go) : null;
         if (field == null) {
             Console.Error.WriteLine("type: no input field at " + path);
@@ -157,7 +191,7 @@ public static class Program
     /// <summary>Picks a dropdown's item by index, moves a slider or sets a toggle, and fires its
     /// change event, as the engine's UI does on a player's click.</summary>
     public static void Set(string path, string value) {
-        var go = GameObject.Find(path);
+        var go = Find(path);
         var dropdown = go != null ? Get<Dropdown>(go) : null;
         var slider = go != null ? Get<Slider>(go) : null;
         var toggle = go != null ? Get<Toggle>(go) : null;

@@ -53,9 +53,9 @@ namespace Game.Services
             _popups.Pop();
         }
 
+        /// <summary>Shows a dialog; its owner calls Initialize and Release once, around all its showings.</summary>
         public void ShowDialog(BaseDialog dialog)
         {
-            dialog.Initialize();
             dialog.OnShow();
             _dialogs.Add(dialog);
         }
@@ -64,7 +64,6 @@ namespace Game.Services
         {
             _dialogs.Remove(dialog);
             dialog.OnHide();
-            dialog.Release();
         }
     }
 }
