@@ -4,8 +4,9 @@
  * standard input or from the file given as its argument:
  *   frames N | click PATH | key NAME | mouse X Y | down | up | type PATH TEXT | set PATH VALUE |
  *   screen | quit
- * A PATH with spaces in `type` and `set` is written in double quotes. `screen` prints the active
- * object tree with each text's content.
+ * A PATH with spaces in `type` and `set` is written in double quotes; a part of a PATH written
+ * NAME[N] is the Nth active child of that name (from 1). `screen` prints the active object tree
+ * with each text's content.
  */
 using System;
 using System.IO;
@@ -123,7 +124,7 @@ public static class Program
     /// <summary>Clicks the active object at that path as the event system would: a Button that is
     /// interactable fires onClick, a Toggle flips, and pointer-click handlers are called.</summary>
     public static void Click(string path) {
-        var go = GameObject.Find(path);
+        var go = Find(path);
         if (go == null) {
             Console.Error.WriteLine("click: no active object at " + path);
             return;
@@ -142,9 +143,27 @@ public static class Program
         }
     }
 
+    /// <summary>The active object at that path; one part may be written NAME[N], the Nth active
+    /// child of that name (from 1), to tell apart entries of a list that share a name.</summary>
+    static GameObject Find(string path) {
+        int open = path.IndexOf('['), cut = open < 0 ? -1 : path.LastIndexOf('/', open);
+        if (cut < 0) return GameObject.Find(path);
+        int close = path.IndexOf(']', open);
+        var parent = GameObject.Find(path.Substring(0, cut));
+        string name = path.Substring(cut + 1, open - cut - 1), rest = path.Substring(close + 1).TrimStart('/');
+        int n = int.Parse(path.Substring(open + 1, close - open - 1));
+        if (parent == null) return null;
+        foreach (Transform child in parent.transform) {
+            if (child.gameObject.activeSelf && child.gameObject.name == name && --n == 0) {
+                return rest.Length == 0 ? child.gameObject : child.Find(rest)?.gameObject;
+            }
+        }
+        return null;
+    }
+
     /// <summary>Sets an input field's text and submits it.</summary>
     public static void Type(string path, string text) {
-        var go = GameObject.Find(path);
+        var go = Find(path);
         var field = go != null ? Get<InputField>(go) : null;
         if (field == null) {
             Console.Error.WriteLine("type: no input field at " + path);
@@ -157,7 +176,7 @@ public static class Program
     /// <summary>Picks a dropdown's item by index, moves a slider or sets a toggle, and fires its
     /// change event, as the engine's UI does on a player's click.</summary>
     public static void Set(string path, string value) {
-        var go = GameObject.Find(path);
+        var go = Find(path);
         var dropdown = go != null ? Get<Dropdown>(go) : null;
         var slider = go != null ? Get<Slider>(go) : null;
         var toggle = go != null ? Get<Toggle>(go) : null;

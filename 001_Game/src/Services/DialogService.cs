@@ -55,7 +55,6 @@ namespace Game.Services
 
         public void ShowDialog(BaseDialog dialog)
         {
-            dialog.Initialize();
             dialog.OnShow();
             _dialogs.Add(dialog);
         }
@@ -64,7 +63,6 @@ namespace Game.Services
         {
             _dialogs.Remove(dialog);
             dialog.OnHide();
-            dialog.Release();
         }
     }
 }

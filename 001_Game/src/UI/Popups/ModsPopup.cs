@@ -97,6 +97,8 @@ namespace Game.UI.Popups
 
 			ModsPopupSlot slot = obj.GetComponent<ModsPopupSlot>();
 			slot.modid = mod.modid;
+			slot.baseImage = obj.GetComponent<Image>();
+			slot.selectable = obj.GetComponent<Selectable>();
 			// Each slot stores only the mod id and reports clicks back through this callback.
 			slot.OnSelectCallback = SelectSlot;
 
