@@ -147,7 +147,7 @@ public static class Program
 
     /// <summary>The active object at that path, as the player sees it: where siblings share a name,
     /// each is tried in turn, and nothing is made up where the path leads nowhere.</summary>
-    /// A part NAME[N] takes only the Nth (from 0) of the active siblings of that name.
+    /// A part NAME[N] takes only the Nth (from 1) of the active siblings of that name.
     static GameObject Find(string path) {
         var parts = path.Split('/');
         var roots = new List<Transform>();
@@ -166,7 +166,7 @@ public static class Program
         int seen = 0;
         foreach (var tr in siblings) {
             if (!tr.gameObject.activeSelf || tr.gameObject.name != name) continue;
-            if (index >= 0 && seen++ != index) continue;
+            if (index >= 0 && ++seen != index) continue;
             if (i == parts.Length - 1) return tr.gameObject;
             var children = new List<Transform>();
             foreach (Transform child in tr) children.Add(child);
