@@ -70,7 +70,7 @@ public static class Program
                 Frames(int.Parse(rest));
                 break;
             case "click":
-                Click(rest);
+                Click(rest.Trim('"'));
                 Frames(1);
                 break;
             case "key":
