@@ -35,12 +35,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LoadIsEnabledOnceASaveExists() {
+        public void LoadIsEnabledOnceASaveExistsAndADamagedSaveLeavesTheMenuShowing() {
             var run = new HostRun();
             Directory.CreateDirectory(Path.Combine(run.dataDir, "saves"));
-            File.WriteAllText(Path.Combine(run.dataDir, "saves", "tower.sion"), "{ }");
-            run.Run("frames 10", "screen", "quit");
+            File.WriteAllText(Path.Combine(run.dataDir, "saves", "tower.sion"), "{ board: { grid");
+            run.Run("frames 10", "screen", "click " + MENU + "/Menu Panel/Buttons/Load",
+                "click Canvas/Load Save Popup(Clone)/Panel/Body/Container/Save File Panel(Clone)",
+                "click Canvas/Load Save Popup(Clone)/Panel/Ok Button", "frames 10", "screen", "quit");
             Assert.Contains("Load [button]", run.output);
+            Assert.Contains("Warning: Failed to load file tower", run.errors);
+            string after = run.output.Substring(run.output.LastIndexOf("Canvas\n"));
+            Assert.Contains("Main Menu(Clone)", after);
+            Assert.DoesNotContain("Loading Popup", after);
         }
 
         [Fact]

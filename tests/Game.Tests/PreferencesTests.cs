@@ -1,8 +1,9 @@
 /*
- * The player's preferences: options set in the options popup are written to the data folder when
- * it closes and read back at the next start, which also counts the start. The chosen language sets
- * how numbers are grouped (whole units, the default language's way until one is chosen) and the
- * clock format how times of day read.
+ * The player's preferences: options set in the options popup (volumes, clock format, and language,
+ * which relabels the menu at once) are written to the data folder when it closes and read back at
+ * the next start, which also counts the start. The chosen language sets how numbers are grouped
+ * (whole units, the default language's way until one is chosen) and the clock format how times of
+ * day read.
  */
 using System.IO;
 using Game.Services;
@@ -33,6 +34,9 @@ namespace Game.Tests
                 Control<Slider>("Music Slider").value = 0.2f;
                 Control<Slider>("SFX Slider").value = 0.75f;
                 Control<Dropdown>("Time Dropdown").value = 1;
+                Control<Dropdown>("Language Dropdown").value = LocalizationService.allLanguages.IndexOf("es");
+                TestGame.Frames(2, 1f / 30);
+                Assert.Contains("Versión 1.0.4", Program.Screen());
                 Program.Click(POPUP + "Close Button");
                 TestGame.Frames(1, 1f / 30);
 
@@ -44,12 +48,16 @@ namespace Game.Tests
                 run.Run("frames 10", "click Canvas/Main Menu(Clone)/Other Panel/Buttons/Options", "frames 1", "screen", "quit");
                 Assert.Contains("Music Slider [slider 0.2]", run.output);
                 Assert.Contains("SFX Slider [slider 0.75]", run.output);
+                Assert.Contains(">Español", run.output);
+                Assert.Contains("Version \"Versión 1.0.4 (v20160914)\"", run.output);
                 string prefs = File.ReadAllText(Path.Combine(run.dataDir, "prefs", "prefs.txt"));
                 Assert.Matches("timeformat: ?\"H24\"", prefs);
                 Assert.Matches("session: ?" + (session + 1) + "\\b", prefs);
             } finally {
                 game.music = game.sfx = 0.5f;
                 game.timeformat = GamePreferences.TimeFormat.H12;
+                game.langid = null;
+                G.serv.loc.SwitchAndLoadLanguage(LocalizationService.defaultLang);
                 G.serv.saveload.player.SavePrefs();
             }
         }

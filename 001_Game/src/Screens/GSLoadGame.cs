@@ -51,8 +51,11 @@ namespace Game.Screens {
                         Logger.Error("Unexpected load type: " + _loadtype);
                         break;
                 }
-                // The session is pushed even if loading failed. A null file starts a session
-                // without a save, since GSStartSession then treats it as not from a save.
+                // A file that failed to load (LoadGame has logged why) goes back to the menu.
+                if (file == null) {
+                    Game.serv.screens.Pop();
+                    return;
+                }
                 Game.serv.screens.Push(new GSStartSession(file));
             }
         }
