@@ -2,7 +2,6 @@
  * Building through the host: the ribbon's buttons, each input mode, the pointer turned into grid
  * cells by the camera, the charges, and the refusals with their reasons and no charge.
  */
-using System.Globalization;
 using System.Linq;
 using Xunit;
 using G = Game.Game;
@@ -16,21 +15,9 @@ namespace Game.Tests
 
         static int Cash => G.ctx.sim.player.cash;
 
-        /// The pointer over a cell's middle, in the session's starting view (standard lot).
-        static void Mouse(float x, int floor) {
-            Program.Run(string.Format(CultureInfo.InvariantCulture, "mouse {0} {1}", 982.5f + 45 * x, 337.5f + 135 * floor));
-        }
-
-        static void Click(float x, int floor) {
-            Mouse(x, floor);
-            Program.Run("down");
-            Program.Run("up");
-        }
-
-        static int Count(string template) {
-            var set = G.ctx.entityman.GetCachedEntitiesByTemplateUnsafe(template);
-            return set == null ? 0 : set.Count(e => e.enabled);
-        }
+        static void Mouse(float x, int floor) => TestGame.Mouse(x, floor);
+        static void Click(float x, int floor) => TestGame.Click(x, floor);
+        static int Count(string template) => TestGame.Count(template);
 
         static string Hint() {
             var hint = G.ctx.hud.placementmo;
