@@ -61,8 +61,18 @@ public static class Program
         new GameObject("Game").AddComponent<global::Game.Game>();
     }
 
-    /// <summary>Runs one command; false stops the host.</summary>
+    /// <summary>Runs one command; false stops the host. An exception thrown by the game while it
+    /// handles the command is logged, as the engine's event system does, and play goes on.</summary>
     public static bool Run(string line) {
+        try {
+            return RunCommand(line);
+        } catch (Exception e) when (!(e is FormatException)) {
+            Debug.LogException(e);
+            return !EngineHost.quitRequested;
+        }
+    }
+
+    static bool RunCommand(string line) {
         string cmd = line.Split(' ')[0];
         string rest = line.Substring(cmd.Length).Trim();
         switch (cmd) {
