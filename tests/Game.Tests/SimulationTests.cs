@@ -117,10 +117,14 @@ namespace Game.Tests
                 Place("support-janitor", 3, -1);
                 var bin = Place("support-trashbin", -5, 0);
                 var dumpster = Place("support-dumpster", 4, 0);
+                // A space placed by the player on floor 1, which only an elevator reaches, waits for
+                // the construction crew; the elevator is broken until maintenance repairs it, which
+                // stops no builder.
+                for (int x = -4; x <= 1; x++) G.ctx.board.grid.AddFloor(new GridPos(x, 1), true);
                 var elevator = Place("path-elevator", 1, 0);
-                // A space placed by the player waits for the construction crew.
-                var space = G.ctx.board.CreateEntity("space-office", new GridPos(-4, 0), false);
-                space.components.placement.Insert(new GridPos(-4, 0));
+                Place("path-elevator", 1, 1);
+                var space = G.ctx.board.CreateEntity("space-office", new GridPos(-4, 1), false);
+                space.components.placement.Insert(new GridPos(-4, 1));
                 space.enabled = true;
                 space.components.placement.StartBuilding(false);
                 Assert.False(space.data.placement.isbuilt);
