@@ -104,6 +104,11 @@ namespace Game.UI.Popups
 					image.SetActive(j == i);
 				}
 				
+				// The column holds a button for each upgrade.
+				if (categoryctx.def.upgrades.Count > 0)
+				{
+					UIUtil.GetChild(column, "Buttons").transform.GetChild(categoryctx.def.upgrades.Count - 1);
+				}
 				ForEachButton(column, (button, buttonindex) =>
 				{
 					var upctx = button.AddComponent<UpgradeContext>();

@@ -113,6 +113,8 @@ namespace Game.UI.Session.Economy {
 				var ctx = card.GetComponent<LoanCardContext>();
 				ctx.index = i;
 				ctx.loandef = def;
+				// The card holds a banner for each image index.
+				UIUtil.GetChild(card, "Banners").transform.GetChild(def.imageindex);
 				Button button = UIUtil.GetButton(card, "Accept Button");
 				// Captures the card rather than the loop variable, so each button acts on its own
 				// card.
