@@ -124,7 +124,8 @@ public static class Program
     }
 
     /// <summary>Clicks the active object at that path as the event system would: an enabled Button
-    /// that is interactable fires onClick, a Toggle flips, and pointer-click handlers are called.</summary>
+    /// that is interactable fires onClick, a Toggle flips, and pointer-click handlers are
+    /// called.</summary>
     public static void Click(string path) {
         var go = Find(path);
         if (go == null) {

@@ -1,9 +1,10 @@
 /*
  * The HUD's dialogs through the host: the money and loan buttons open the cashflow, rent and loans
  * popups, whose actions change the session (a loan past the cap is refused); selecting a unit or a
- * person opens its info dialog, where a unit is renamed, its rent shown at the rent level, renovated
- * and its tenant evicted with a flyout over it; the favors and buzz buttons open the consultants and
- * golden ages, where an office is placed, an upgrade bought (the lot's height) and an age entered.
+ * person opens its info dialog, where a unit is renamed, its rent shown at the rent level, the
+ * unit renovated and its tenant evicted with a flyout over it; the favors and buzz buttons open
+ * the consultants and golden ages, where an office is placed, an upgrade bought (the lot's
+ * height) and an age entered.
  */
 using System.Globalization;
 using System.Linq;
