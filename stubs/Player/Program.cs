@@ -134,7 +134,8 @@ public static class Program
     }
 
     /// <summary>Clicks the active object at that path as the event system would: a Button that is
-    /// interactable fires onClick, a Toggle flips, and pointer-click handlers are called.</summary>
+    /// enabled and interactable fires onClick, a Toggle flips, and pointer-click handlers are
+    /// called.</summary>
     public static void Click(string path) {
         var go = Find(path);
         if (go == null) {
@@ -146,7 +147,7 @@ public static class Program
             toggle.isOn = !toggle.isOn;
         }
         var button = Get<Button>(go);
-        if (button != null && button.interactable) {
+        if (button != null && button.enabled && button.interactable) {
             button.onClick.Invoke();
         }
         var data = new PointerEventData(EventSystem.current);
@@ -231,7 +232,7 @@ public static class Program
         if (!go.activeSelf) return;
         sb.Append(' ', depth * 2).Append(go.name);
         var button = Get<Button>(go);
-        if (button != null) sb.Append(button.interactable ? " [button]" : " [button, disabled]");
+        if (button != null) sb.Append(button.enabled && button.interactable ? " [button]" : " [button, disabled]");
         var toggle = Get<Toggle>(go);
         if (toggle != null) sb.Append(toggle.isOn ? " [x]" : " [ ]");
         var field = Get<InputField>(go);

@@ -1,10 +1,10 @@
 /*
  * Plain stand-in for the store platform's API: no store client, no account and no network. It
  * answers as the store would for an unpaid user: the API starts, no downloadable content is owned,
- * achievements are kept for the run only, the overlay does not open, and workshop uploads fail for
- * want of a connection (their results are delivered at once). Subscribed workshop items come from
- * a local folder: each subfolder of $GAME_WORKSHOP_DIR (default: "Workshop" beside the program)
- * named by a number is an installed item with that id.
+ * achievements are kept for the run only and each one set is reported in the log, the overlay does
+ * not open, and workshop uploads fail for want of a connection (their results are delivered at
+ * once). Subscribed workshop items come from a local folder: each subfolder of $GAME_WORKSHOP_DIR
+ * (default: "Workshop" beside the program) named by a number is an installed item with that id.
  */
 using System;
 using System.Collections.Generic;
@@ -108,9 +108,10 @@ namespace Steamworks
             return true;
         }
 
+        /// <summary>Records the achievement for this run and reports it in the log.</summary>
         public static bool SetAchievement(string name)
         {
-            _achieved.Add(name);
+            if (_achieved.Add(name)) Console.Error.WriteLine("Store: achievement " + name + " set");
             return true;
         }
 

@@ -93,12 +93,16 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        // The game's own behaviours that its code adds to objects it made itself: a placeholder
-        // never stands in for one of these, so a test for one finds none, as on the real asset.
+        // The game's own behaviours that its code adds itself: a placeholder never stands in for
+        // one of these, so a test for one finds none, as on the real asset.
         static readonly HashSet<Type> s_madeByCode = new HashSet<Type>();
 
         public Component AddComponent(Type t) {
-            if (!m_placeholder && t.Assembly != typeof(GameObject).Assembly) s_madeByCode.Add(t);
+            if (t.Assembly != typeof(GameObject).Assembly) s_madeByCode.Add(t);
+            return Add(t);
+        }
+
+        Component Add(Type t) {
             if (t == typeof(Transform)) return m_tr;
             if (t == typeof(RectTransform)) { if (!(m_tr is RectTransform)) Scene.MakeRect(this); return m_tr; }
             foreach (RequireComponent r in t.GetCustomAttributes(typeof(RequireComponent), true))
@@ -122,7 +126,7 @@ namespace UnityEngine
         // Inside a placeholder hierarchy a missing component is added, so lookups meet what they expect.
         internal Component FindOrStub(Type t) {
             var c = Find(t);
-            if (c == null && m_placeholder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !s_madeByCode.Contains(t)) c = AddComponent(t);
+            if (c == null && m_placeholder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !s_madeByCode.Contains(t)) c = Add(t);
             return c;
         }
 

@@ -1,51 +1,38 @@
 /*
- * Tutorials, through the host: picking one in the tutorials popup loads its start file and, once
- * the session is up, runs its actions in turn (a grid highlight shows, a pause runs); its exit
- * action stops it, hides the highlight and records it as done in the progress file.
- * The host reads the game's data with the tutorial of Data/Tutorials in place of the shipped ones.
+ * Tutorials, through the host: picking the shipped one in the tutorials popup loads its start file
+ * (a saved game), where the HUD's Save is off, and runs its steps in turn: each shows its text and
+ * arrow and waits for the player's action (a floor, then a janitor's closet) before the next; its
+ * exit hides them and records the tutorial as done in the progress file.
  */
-using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace Game.Tests
 {
     public class TutorialServiceTests
     {
-        static void CopyDir(string from, string to) {
-            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) {
-                string target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
-        }
-
-        static HostRun RunWithTutorials(string[] commands, [CallerFilePath] string here = "") {
-            string app = Path.Combine(Path.GetTempPath(), "game-tests-app-" + Guid.NewGuid().ToString("N"));
-            CopyDir(Path.Combine(AppContext.BaseDirectory, "Data"), app);
-            CopyDir(Path.Combine(Path.GetDirectoryName(here), "Data", "Tutorials"), Path.Combine(app, "StreamingAssets", "Tutorials"));
-            var saved = Environment.GetEnvironmentVariable("GAME_APP_DIR");
-            Environment.SetEnvironmentVariable("GAME_APP_DIR", app);
-            try {
-                return new HostRun().Run(commands);
-            } finally {
-                Environment.SetEnvironmentVariable("GAME_APP_DIR", saved);
-                Directory.Delete(app, true);
-            }
-        }
+        const string RIBBON = "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/";
 
         [Fact]
-        public void APickedTutorialRunsItsActionsAndIsRecordedWhenItExits() {
-            var run = RunWithTutorials(new[] {
+        public void TheTutorialAdvancesOnThePlayersActionsAndIsRecordedWhenItExits() {
+            var run = new HostRun().Run(
                 "frames 10", "click Canvas/Main Menu(Clone)/Other Panel/Buttons/Tutorial", "frames 1",
-                "click Canvas/Tutorials Popup(Clone)/Panel/Tutorials/tut.test", "frames 30", "screen",
-                "frames 300", "screen", "quit" });
+                "click Canvas/Tutorials Popup(Clone)/Panel/Tutorials/tut.basics", "frames 30", "frames 300", "screen",
+                RIBBON + "menu.floors", "mouse 982 472", "down", "mouse 1027 472", "up", "down 1", "up 1", "frames 5", "screen",
+                RIBBON + "menu.services", "click \"Canvas/Services Dialog(Clone)/Scroll View/Contents/Services Dialog Entry(Clone)[3]\"",
+                "mouse 914 337", "down", "up", "down 1", "up 1", "click Canvas/Clock(Clone)/SpeedButton3", "frames 900", "screen", "quit");
             var screens = run.output.Split("\nCanvas\n");
-            Assert.Contains("\n  Highlight(Clone)\n", screens[0]);
+            const string floors = "Text \"Welcome to your lot! A tower grows one floor at a time";
+            Assert.Contains(floors, screens[0]);
+            Assert.Contains("\n  Arrow Down(Clone)\n  Highlight(Clone)\n", screens[0]);
             Assert.DoesNotContain("Tutorials Popup", screens[0]);
+            Assert.Contains("Save [button, disabled]", screens[0]);
+            Assert.Contains("Text \"Well done. Someone has to keep the tower clean", screens[1]);
+            Assert.DoesNotContain(floors, screens[1]);
             Assert.DoesNotContain("Highlight(Clone)", screens[1]);
-            Assert.Contains("tut.test", File.ReadAllText(Path.Combine(run.dataDir, "prefs", "gameplay.txt")));
+            Assert.DoesNotContain("Info(Clone)", screens[2]);
+            Assert.DoesNotContain("Arrow Down(Clone)", screens[2]);
+            Assert.Contains("tut.basics: true", File.ReadAllText(Path.Combine(run.dataDir, "prefs", "gameplay.txt")));
         }
     }
 }

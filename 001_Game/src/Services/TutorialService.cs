@@ -1,8 +1,8 @@
 /*
  * Tutorials. Their definitions load from streaming assets at start. Starting one loads its start
- * file (a saved game); once the session's managers are ready, its actions run as a script, one
- * step after another, each frame. Steps show arrows and grid highlights through this service. A
- * tutorial stopped as completed is recorded in the progress file.
+ * file (a saved game) as a tutorial session; once the session's managers are ready, its actions
+ * run as a script, one step after another, each frame. Steps show arrows, grid highlights and a
+ * text box through this service. A tutorial stopped as completed is recorded in the progress file.
  */
 using System.Collections;
 using System.Collections.Generic;
@@ -28,6 +28,7 @@ namespace Game.Services
         private GameScriptQueue _queue;
         private TutorialArrow _arrow;
         private GameObject _highlight;
+        private GameObject _info;
         private GridPos _highlightpos, _highlightsize;
 
         public bool IsAnyRunning { get { return _running != null; } }
@@ -71,6 +72,10 @@ namespace Game.Services
             TutorialDefinition def = settings.Find(id);
             SteamingAssetsUtil.LoadAndParseSION(def.filename, data => {
                 _running = def;
+                var scenario = data["scenario"] as Hashtable;
+                if (scenario != null) {
+                    scenario["tutorial"] = true;
+                }
                 Game.serv.screens.Push(new GSLoadGame(data));
             });
         }
@@ -91,6 +96,7 @@ namespace Game.Services
             }
             HideArrow();
             HideHighlight();
+            HideInfo();
         }
 
         public void Update()
@@ -154,6 +160,23 @@ namespace Game.Services
                 _highlight.transform.SetParent(null);
                 Object.Destroy(_highlight);
                 _highlight = null;
+            }
+        }
+
+        /// <summary>Shows the text box prefab with the given text, in place of the one shown.</summary>
+        public void ShowInfo(UIPrefab prefab, string text)
+        {
+            HideInfo();
+            _info = UIUtil.MakeUIPrefab(prefab, UIUtil.FindCanvas());
+            UIUtil.GetTextMesh(_info, "Text").text = text;
+        }
+
+        public void HideInfo()
+        {
+            if (_info != null) {
+                _info.transform.SetParent(null);
+                Object.Destroy(_info);
+                _info = null;
             }
         }
 

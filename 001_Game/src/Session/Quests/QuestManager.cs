@@ -177,6 +177,7 @@ namespace Game.Session.Quests {
                 }
             }
             onQuestComplete.Invoke(completed);
+            Game.serv.achievements.OnAfterContractCompleted(record.id);
         }
 
         public override void Update() {

@@ -1,8 +1,9 @@
 /*
- * Medals popup for the current scenario: one column per medal, marked done or still in progress.
- * It opens as an overview when a session starts (level -1) and as a congratulation, naming the
- * medal, when one is won.
+ * Medals popup for the current scenario: one column per medal, marked done or still in progress
+ * with the count of each of its goals. It opens as an overview when a session starts (level -1)
+ * and as a congratulation, naming the medal, when one is won.
  */
+using System.Text;
 using UnityEngine;
 
 using Game.Services;
@@ -22,6 +23,7 @@ public class MedalsPopup : BasePopup
 	}
 
 	private int _level;
+	private readonly StringBuilder _sb = new StringBuilder();
 
 	public MedalsPopup(int level)
 	{
@@ -50,7 +52,14 @@ public class MedalsPopup : BasePopup
 			column.AddComponent<MedalsContext>().level = def.level;
 			bool done = Game.ctx.medals.IsMedalCompletedInScenario(def.id);
 			UIUtil.GetTextMesh(column, "Title").text = Loc.Get(def.locname);
-			UIUtil.GetTextMesh(column, "Description").text = Loc.Get(def.locdesc);
+			_sb.AppendLine(Loc.Get(def.locdesc));
+			var active = Game.ctx.medals.FindActiveUnsafe(def.id);
+			if (active != null)
+			{
+				foreach (string goalid in active.goalids)
+					Game.ctx.goal.ProduceGoalDescription(goalid, _sb);
+			}
+			UIUtil.GetTextMesh(column, "Description").text = _sb.ToStringAndReset();
 			UIUtil.GetTextMesh(column, "Icon").text = Loc.Get(done ? "ui.icon.check" : "ui.icon.lock");
 		}
 	}
