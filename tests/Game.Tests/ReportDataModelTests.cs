@@ -1,11 +1,15 @@
 /*
- * Sorting the assistant's report by a column, as a click on its header does: rows order by the
- * column's value, ascending first and flipped by a second click on the same column, equal values
- * keeping their order; a new column starts ascending, and a column past the last is ignored.
+ * The tower report on a living tower: the HUD's residents and visitors open it on their reports,
+ * and each of its buttons shows its report of the running session. Sorting the report by a
+ * column, as a click on its header does: rows order by the column's value, ascending first and
+ * flipped by a second click on the same column, equal values keeping their order; a new column
+ * starts ascending, and a column past the last is ignored.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Game.Session.Board;
 using Game.Session.Sim;
 using Game.UI.Session.Ada;
 using TMPro;
@@ -17,14 +21,61 @@ namespace Game.Tests
 {
     public class ReportDataModelTests
     {
-        const string BODY = "Canvas/Report Dialog(Clone)/Panel/Printout/ScrollView/Content/Text";
+        const string DIALOG = "Canvas/Report Dialog(Clone)/Panel/";
+        const string BODY = "Printout/ScrollView/Content/Text";
 
-        static string[] Rows() =>
-            GameObject.Find(BODY).GetComponent<TextMeshProUGUI>().text.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+        static string Text(string path) => GameObject.Find(DIALOG + path).GetComponent<TextMeshProUGUI>().text;
 
-        // Row names carry no digits; the numbers are the revenue, expense and other columns.
+        static string[] Rows() => Text(BODY).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+
+        // Row names carry no digits; the numbers are the columns after the first.
         static int Value(string row, int column) =>
             int.Parse(Regex.Matches(row, @"-?\d[\d,]*")[column - 1].Value.Replace(",", ""));
+
+        [Fact]
+        public void TheHudOpensTheReportAndEachButtonShowsTheSession() {
+            TestSession.Start();
+            try {
+                for (int x = 8; x < 14; x++) G.ctx.board.grid.AddFloor(new GridPos(x, -1), true);
+                foreach (var (template, x, floor) in new[] {
+                    ("closet-watermeter-l1", 0, -1), ("closet-gasmeter-l1", 2, -1), ("closet-cablemeter-l1", 4, -1),
+                    ("closet-phonemeter-l1", 12, -1), ("closet-plumbing", 6, 0), ("support-maintenance", 8, -1),
+                    ("office-small", -5, 0), ("restaurant-fastfood", -1, 0), ("apartment-studio", 3, 0) }) {
+                    SimulationTests.Place(template, x, floor);
+                }
+                foreach (var type in new[] { RangeType.UtilPower, RangeType.UtilWater, RangeType.UtilGas, RangeType.UtilCable }) {
+                    for (int x = 6; x >= -5; x--) G.ctx.sim.infra.DoPlacePipe(type, new GridPos(x, 0));
+                }
+                // A day and a half: yesterday's visitors and today's rents.
+                TestGame.Frames(36 * 60, 1f);
+
+                Program.Run("click Canvas/Clock(Clone)/TextVisitors");
+                string visitors = Text("Printout/Title");
+                Program.Run("click \"" + DIALOG + "Selections/Close Button\"");
+                Program.Run("click Canvas/Clock(Clone)/TextResidents");
+                Assert.True(AdaReport.IsShowing);
+                string residents = Text("Printout/Title");
+
+                // A report that throws leaves the previous one showing.
+                var titles = new List<string>();
+                var bodies = new List<string[]>();
+                for (int i = 1; i <= 12; i++) {
+                    Program.Run("click \"" + DIALOG + "Selections/Reports/Button Entry(Clone)[" + i + "]/Button\"");
+                    titles.Add(Text("Printout/Title"));
+                    bodies.Add(Rows());
+                }
+                Assert.Equal(12, titles.Distinct().Count());
+                Assert.Equal(titles[7], residents);
+                Assert.Equal(titles[8], visitors);
+                // The tenant overview counts one office, restaurant and apartment, and the
+                // population the office's two clerks.
+                Assert.Equal(new[] { 1, 1, 0, 1 }, bodies[2].Take(4).Select(r => Value(r, 1)));
+                Assert.Equal(2, Value(bodies[7][1], 1));
+            } finally {
+                while (G.serv.dialogs.TopPopupUnsafe != null) G.serv.dialogs.RemoveTopPopup();
+                TestSession.End();
+            }
+        }
 
         [Fact]
         public void ClickingAColumnSortsTheRowsByItAndAgainFlipsThem() {

@@ -31,7 +31,7 @@ namespace Game.Tests
         static float Hour => G.ctx.clock.currentHourOfDayF;
 
         /// Places a built unit as the starting lot's generator does.
-        static Entity Place(string template, int x, int floor) {
+        internal static Entity Place(string template, int x, int floor) {
             var e = G.ctx.board.CreateEntity(template, new GridPos(x, floor), true);
             e.components.placement.StartBuilding();
             G.ctx.events.Send(global::Game.Systems.Events.GameEventType.EntityAfterCreatedByPlayer, e.id, new GridPos(x, floor));

@@ -356,11 +356,12 @@ namespace Game.UI.Session.Ada {
                 new ReportHeaderCell(5,  8, Loc.Get("adarep.services.status"), Loc.Get("adarep.services.status.mo"), ReportCell.Alignment.Right),
             });
 
-            foreach (var type in SERVICES_BIZ) {
-                data.AddCells(Make(type));
-            }
-            foreach (var type in SERVICES_RES) {
-                data.AddCells(Make(type));
+            // A task type that no service in the data provides has no row.
+            foreach (var type in SERVICES_BIZ.Concat(SERVICES_RES)) {
+                var cells = Make(type);
+                if (cells != null) {
+                    data.AddCells(cells);
+                }
             }
 
             return data;
@@ -382,9 +383,8 @@ namespace Game.UI.Session.Ada {
             var statusText = ((missed != 0) ? ((available) ? Loc.Get("adarep.services.status.addmore") : Loc.Get("adarep.services.status.needed")) : string.Empty);
             if (template == null) {
                 Logger.Warning("Missing service for task type " + type);
+                return null;
             }
-            // The warning above does not return, so a null template still reaches this
-            // dereference.
             var providers = Game.ctx.entityman.GetCachedEntitiesByTemplateUnsafe(template.template);
             // The label falls back in order: service category, then unit category, then unit name.
             var providerLockey = template.service.servicecat ?? template.unit.loccat ?? template.unit.locname;
