@@ -382,9 +382,8 @@ namespace Game.UI.Session.Ada {
             var statusText = ((missed != 0) ? ((available) ? Loc.Get("adarep.services.status.addmore") : Loc.Get("adarep.services.status.needed")) : string.Empty);
             if (template == null) {
                 Logger.Warning("Missing service for task type " + type);
+                return null;
             }
-            // The warning above does not return, so a null template still reaches this
-            // dereference.
             var providers = Game.ctx.entityman.GetCachedEntitiesByTemplateUnsafe(template.template);
             // The label falls back in order: service category, then unit category, then unit name.
             var providerLockey = template.service.servicecat ?? template.unit.loccat ?? template.unit.locname;

@@ -45,9 +45,12 @@ namespace Game.UI.Session.Ada
             return (_options & option) == option && option != Options.InitialSortNone;
         }
 
+        /// <summary>A null line (a row the generator has nothing for) adds nothing.</summary>
         public void AddCells(params ReportCell[] cells)
         {
-            _lines.Add(new ReportLine(cells));
+            if (cells != null) {
+                _lines.Add(new ReportLine(cells));
+            }
         }
 
         /// <summary>
