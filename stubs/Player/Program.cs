@@ -42,6 +42,8 @@ public static class Program
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<CanvasScaler>();
         ((RectTransform)canvas.transform).sizeDelta = new Vector2(UnityEngine.Screen.width, UnityEngine.Screen.height);
+        // A screen-space canvas: its centre is the screen's, so a UI object's position is in pixels.
+        canvas.transform.position = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0);
 
         var camera = new GameObject("Main Camera");
         camera.tag = "MainCamera";

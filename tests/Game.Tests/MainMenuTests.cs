@@ -1,8 +1,10 @@
 /*
  * Start and main menu, through the host: Game.Start(), the services' initialization and the
- * menu the main-menu screen builds.
+ * menu the main-menu screen builds; the HUD's Quit back to it.
  */
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Game.Tests
@@ -23,6 +25,28 @@ namespace Game.Tests
             Assert.Contains("Version \"Version 1.0.4 (v20160914)\"", run.output);
             // Quit ends the host before the second screen command.
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(run.output, "Main Menu\\(Clone\\)"));
+        }
+
+        [Fact]
+        public void TheHudsQuitAutosavesToTheMenuAndASecondNewGameStartsAsTheFirstDid() {
+            string[] session = { "click " + MENU + "/Menu Panel/Buttons/Start", "click Canvas/New Game Popup(Clone)/Panel/Panel/Ok Button",
+                "frames 300", "key Space", "screen", "click Canvas/Clock(Clone)/Quit", "frames 5", "screen" };
+            var run = new HostRun().Run(new[] { "frames 10", "screen" }.Concat(session).Concat(session)
+                .Append("click " + MENU + "/Other Panel/Buttons/Quit").ToArray());
+            Assert.Equal(0, run.exitCode);
+            Assert.True(File.Exists(Path.Combine(run.dataDir, "saves", "Autosave 2.sion")));
+            Assert.DoesNotMatch("(?i)error|exception", run.errors);
+            // Back on the menu, only the objects the game started with are left; the second session
+            // shows what the first did, but for the backdrop's random buildings and clouds.
+            var screens = run.output.Split("\nCanvas\n").Select(s => Regex.Replace(s, "#\\d+|\"\\d+:\\d+ [AP]M\"", "")).ToArray();
+            Assert.Equal(5, screens.Length);
+            // The mouse-over service keeps its container; Load is enabled by the autosave.
+            string Menu(string screen) => Regex.Replace(screen, "^Canvas\n|  MouseOvers\n|Load \\[.*\\n.*", "").TrimEnd();
+            Assert.Equal(Menu(screens[0]), Menu(screens[2]));
+            Assert.Equal(Menu(screens[2]), Menu(screens[4]));
+            string Steady(string screen) => Regex.Replace(screen, "(?m)^ *(backdrop|building-|rock|cloud).*\n", "");
+            Assert.Contains("Clock(Clone)", screens[1]);
+            Assert.Equal(Steady(screens[1]), Steady(screens[3]));
         }
 
         [Fact]

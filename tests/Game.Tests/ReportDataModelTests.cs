@@ -1,7 +1,7 @@
 /*
  * The tower report on a living tower: the HUD's residents and visitors open it on their reports,
- * and each of its buttons shows its report of the running session. Sorting the report by a
- * column, as a click on its header does: rows order by the column's value, ascending first and
+ * and each of its buttons shows its report of the running session. Clicking a column's header
+ * sorts the report by it: rows order by the column's value, ascending first and
  * flipped by a second click on the same column, equal values keeping their order; a new column
  * starts ascending, and a column past the last is ignored.
  */
@@ -31,6 +31,16 @@ namespace Game.Tests
         // Row names carry no digits; the numbers are the columns after the first.
         static int Value(string row, int column) =>
             int.Parse(Regex.Matches(row, @"-?\d[\d,]*")[column - 1].Value.Replace(",", ""));
+
+        /// <summary>Points at the column's header link and clicks the header, as a player does:
+        /// the host lays the header out a character half the font size wide from its top left.</summary>
+        static void ClickColumn(int column) {
+            var header = GameObject.Find(DIALOG + "Printout/Header Text").GetComponent<TextMeshProUGUI>();
+            var rt = (RectTransform)header.transform;
+            float x = rt.position.x + rt.rect.xMin + header.fontSize * .5f * (header.textInfo.linkInfo[column].linkTextfirstCharacterIndex + .5f);
+            Program.Run(FormattableString.Invariant($"mouse {x} {rt.position.y + rt.rect.yMax - header.fontSize * .6f}"));
+            Program.Run("click \"" + DIALOG + "Printout/Header Text\"");
+        }
 
         [Fact]
         public void TheHudOpensTheReportAndEachButtonShowsTheSession() {
@@ -93,12 +103,12 @@ namespace Game.Tests
                 var shown = Rows();
                 Assert.Contains(shown, r => Value(r, 3) == -300);
 
-                report.SortCurrentReport(3);
+                ClickColumn(3);
                 Assert.Equal(shown.OrderBy(r => Value(r, 3)), Rows());
-                report.SortCurrentReport(3);
+                ClickColumn(3);
                 Assert.Equal(shown.OrderByDescending(r => Value(r, 3)), Rows());
                 var byExpense = Rows().OrderBy(r => Value(r, 2)).ToArray();
-                report.SortCurrentReport(2);
+                ClickColumn(2);
                 Assert.Equal(byExpense, Rows());
                 report.SortCurrentReport(4);
                 Assert.Equal(byExpense, Rows());

@@ -1,11 +1,15 @@
 /*
  * The services start and stop together: Initialize calls back once, and only after the services
  * that load asynchronously (language, scenarios, tutorials) have loaded; Release stops every
- * service, from the first made to the last.
+ * service, from the first made to the last. The Prolog service consults its checks into the
+ * knowledge base, and the mods options' console toggle turns the console's key on and off.
  */
 using System.Text.RegularExpressions;
 using Game.Services;
+using Game.UI.Popups;
 using Prolog;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using G = Game.Game;
 
@@ -21,6 +25,27 @@ namespace Game.Tests
             Assert.DoesNotContain("Main Menu(Clone)", screens[0]);
             Assert.Single(Regex.Matches(screens[1], "Main Menu\\(Clone\\)"));
             Assert.Contains("Start [button]", screens[1]);
+        }
+
+        [Fact]
+        public void PrologLoadsItsChecksAndTheConsoleToggleSetsItsKeyAndIsKept() {
+            TestGame.Start();
+            Assert.Contains(GameObject.Find("GlobalKB").GetComponent<KB>().KnowledgeBase.sources, s => s.Contains("Integrity checks"));
+            const string TOGGLE = "Canvas/Mods Options Popup(Clone)/Panel/Container/Options/Console Toggle";
+            try {
+                G.serv.dialogs.AddPopup<ModsOptionsPopup>();
+                Assert.False(GameObject.Find(TOGGLE).GetComponent<Toggle>().isOn);
+                Program.Run("click \"" + TOGGLE + "\"");
+                Assert.True(G.serv.prolog.IsConsoleEnabled);
+                Assert.Equal(KeyCode.F2, GameObject.Find("Prolog").GetComponent<PrologConsole>().ActivationKey);
+                Program.Run("click \"Canvas/Mods Options Popup(Clone)/Panel/Close Button\"");
+                G.serv.dialogs.AddPopup<ModsOptionsPopup>();
+                Assert.True(GameObject.Find(TOGGLE).GetComponent<Toggle>().isOn);
+                Program.Run("click \"" + TOGGLE + "\"");
+                Assert.Equal(KeyCode.None, GameObject.Find("Prolog").GetComponent<PrologConsole>().ActivationKey);
+            } finally {
+                while (G.serv.dialogs.TopPopupUnsafe != null) G.serv.dialogs.RemoveTopPopup();
+            }
         }
 
         [Fact]
