@@ -3,10 +3,11 @@
  * looks up, lets the engine stand-in call Awake/Start/Update, and reads commands, one a line, from
  * standard input or from the file given as its argument:
  *   frames N | click PATH | key NAME | mouse X Y | down [BUTTON] | up [BUTTON] | type PATH TEXT |
- *   set PATH VALUE | screen | quit
+ *   set PATH VALUE | screen | fonts | quit
  * BUTTON is 0 for the left mouse button (the default) and 1 for the right one.
  * A PATH with spaces in `type` and `set` is written in double quotes. `screen` prints the active
- * object tree with each text's content.
+ * object tree with each text's content. `fonts` applies the font mod (PHRLoader) to each text on
+ * screen, as the game's text components host it.
  */
 using System;
 using System.Collections.Generic;
@@ -119,6 +120,9 @@ public static class Program
                 break;
             case "screen":
                 Console.Write(Screen());
+                break;
+            case "fonts":
+                foreach (var root in EngineHost.GetRootObjects()) Fonts(root.transform);
                 break;
             case "quit":
                 return false;
@@ -258,6 +262,20 @@ public static class Program
         foreach (Transform child in tr) {
             Print(child, depth + 1, sb);
         }
+    }
+
+    /// <summary>Loads the mod's font into each active text under the object and prints the size,
+    /// atlas and glyph count the text's font then has.</summary>
+    static void Fonts(Transform tr) {
+        if (!tr.gameObject.activeSelf) return;
+        var tmp = Get<TextMeshProUGUI>(tr.gameObject);
+        if (tmp != null) {
+            PHRLoader.PHRLoader.LoadFont(tmp);
+            var font = tmp.font;
+            Console.WriteLine("{0}: {1} {2} pt, atlas {3}x{4}, {5} glyphs", tr.gameObject.name, font.name, font.fontInfo.PointSize,
+                font.atlas.width, font.atlas.height, font.characterDictionary.Count);
+        }
+        foreach (Transform child in tr) Fonts(child);
     }
 
     /// <summary>The component the object holds, without the placeholder's adding one.</summary>
