@@ -23,6 +23,8 @@ namespace UnityEngine
         static int s_nextId;
         internal string m_name = "";
         internal bool m_destroyed;
+        // Handed to Destroy with no delay: it gets no more messages before it goes at the frame's end.
+        internal bool m_dying;
         int m_id = ++s_nextId;
 
         public string name {
@@ -43,10 +45,10 @@ namespace UnityEngine
         public static Object Instantiate(Object original) { return Scene.Clone(original, null, false); }
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
-        public static void Destroy(Object obj, float t) { if (Alive(obj)) Scene.pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); }
+        public static void Destroy(Object obj, float t) { if (Alive(obj)) { obj.m_dying |= t <= 0; Scene.pendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + t)); } }
         public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
 
-        internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o.m_destroyed = false; o.m_id = ++s_nextId; return o; }
+        internal Object ShallowCopy() { var o = (Object)MemberwiseClone(); o.m_destroyed = o.m_dying = false; o.m_id = ++s_nextId; return o; }
     }
 
     public class ScriptableObject : Object
@@ -590,24 +592,32 @@ namespace UnityEngine
             coroutines.RemoveAll(c => c.done);
         }
 
+        // A behaviour on an object handed to Destroy, or under one: it gets no more Start, Update or
+        // LateUpdate before it goes at the frame's end.
+        static bool Dying(MonoBehaviour mb) {
+            if (mb.m_dying) return true;
+            for (var t = mb.m_go == null ? null : mb.m_go.m_tr; t != null; t = t.m_parent) if (t.m_go.m_dying) return true;
+            return false;
+        }
+
         internal static void RunFrame(float dt) {
             Time.Advance(dt);
             Input.Latch();
             int n = behaviours.Count;
             for (int i = 0; i < n; i++) {
                 var mb = behaviours[i];
-                if (!mb.m_destroyed && mb.m_awoken && !mb.m_started && mb.isActiveAndEnabled) { mb.m_started = true; Call(mb, "Start"); }
+                if (!mb.m_destroyed && mb.m_awoken && !mb.m_started && mb.isActiveAndEnabled && !Dying(mb)) { mb.m_started = true; Call(mb, "Start"); }
             }
             n = behaviours.Count;
             for (int i = 0; i < n; i++) {
                 var mb = behaviours[i];
-                if (!mb.m_destroyed && mb.m_started && mb.isActiveAndEnabled) Call(mb, "Update");
+                if (!mb.m_destroyed && mb.m_started && mb.isActiveAndEnabled && !Dying(mb)) Call(mb, "Update");
             }
             StepCoroutines(false);
             n = behaviours.Count;
             for (int i = 0; i < n; i++) {
                 var mb = behaviours[i];
-                if (!mb.m_destroyed && mb.m_started && mb.isActiveAndEnabled) Call(mb, "LateUpdate");
+                if (!mb.m_destroyed && mb.m_started && mb.isActiveAndEnabled && !Dying(mb)) Call(mb, "LateUpdate");
             }
             StepCoroutines(true);
             var due = pendingDestroy.FindAll(p => p.Value <= Time.time);

@@ -8,6 +8,7 @@
  * reached are set with the store.
  */
 using System.Collections.Generic;
+using System.Linq;
 using Game.Screens;
 using Game.Services.Settings;
 using Game.Session;
@@ -138,6 +139,22 @@ namespace Game.Tests
             Program.Run("click \"" + SCENARIOS + "Body/Container/Scenario Entry(Clone)[2]\"");
             Assert.Contains("[x] Win a medal in First Steps", Program.Screen());
             Program.Run("click " + SCENARIOS + "Close Button");
+        }
+
+        [Fact]
+        public void AGoldMedalARepaidLoanAndWallpaperSetTheirStoreAchievements() {
+            var floors = Enumerable.Range(1, 4).SelectMany(f => new[] { "mouse 982 " + (337 + 135 * f), "down", "mouse 1027 " + (337 + 135 * f), "up" });
+            const string LOAN = "click \"Canvas/Loans Dialog(Clone)/Panel/Scroll View/Contents/Loan Card(Clone)[3]/Accept Button\"";
+            var run = new HostRun().Run(new[] { "frames 10", "click Canvas/Main Menu(Clone)/Menu Panel/Buttons/Scenarios",
+                "click " + SCENARIOS + "Start Button", "frames 30", MEDALS, "click Canvas/Clock(Clone)/LoanButton", LOAN, "key Escape", FLOORS }
+                .Concat(floors).Concat(new[] { "down 1", "up 1", "frames 60", MEDALS, "click Canvas/Clock(Clone)/LoanButton", LOAN,
+                "click \"Canvas/Ok Cancel Popup(Clone)/Panel/Ok Button\"", "key Escape",
+                "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/menu.decor",
+                "click Canvas/Ribbon(Clone)/Subpanel/menu.wallpaper.stripes", "mouse 802 337", "down", "up", "frames 5", "quit" }).ToArray());
+            foreach (var name in new[] { "ACH_MEDAL_GOLD", "ACH_LOAN_REPAID", "ACH_WALLPAPER" }) {
+                Assert.Contains("Store: achievement " + name + " set", run.errors);
+            }
+            Assert.DoesNotContain("Missing achievement", run.errors);
         }
 
         [Fact]

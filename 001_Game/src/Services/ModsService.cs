@@ -129,6 +129,7 @@ namespace Game.Services
             _settings.Remove(modid);
             Game.serv.saveload.player.SavePrefs();
             Game.serv.loc.ReloadModLocFiles();
+            Game.serv.achievements.OnAfterModAction(GetAllModDefinitions().Count > 0, CountEnabledMods() > 0);
         }
 
         /// <summary>Forgets an installed mod, e.g. after its files were deleted.</summary>
