@@ -129,7 +129,10 @@ namespace Game.Services
             _settings.Remove(modid);
             Game.serv.saveload.player.SavePrefs();
             Game.serv.loc.ReloadModLocFiles();
-            Game.serv.achievements.OnAfterModAction(GetAllModDefinitions().Count > 0, CountEnabledMods() > 0);
+            // As on the menu's showing: before the first session has loaded them there are no definitions.
+            if (Game.serv.achievements.IsReady) {
+                Game.serv.achievements.OnAfterModAction(GetAllModDefinitions().Count > 0, CountEnabledMods() > 0);
+            }
         }
 
         /// <summary>Forgets an installed mod, e.g. after its files were deleted.</summary>
