@@ -3,7 +3,9 @@
  * and each of its buttons shows its report of the running session. Clicking a column's header
  * sorts the report by it: rows order by the column's value, ascending first and
  * flipped by a second click on the same column, equal values keeping their order; a new column
- * starts ascending, and a column past the last is ignored.
+ * starts ascending, and a column past the last is ignored. Through the host: tenants' calls for
+ * their services, answered or missed, in the Services report and the tenant's info, and a
+ * decoration in its info, the Art report and the Visitors report.
  */
 using System;
 using System.Collections.Generic;
@@ -85,6 +87,50 @@ namespace Game.Tests
                 while (G.serv.dialogs.TopPopupUnsafe != null) G.serv.dialogs.RemoveTopPopup();
                 TestSession.End();
             }
+        }
+
+        const string RIBBON = "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/";
+        const string REPORT = "click \"" + DIALOG + "Selections/Reports/Button Entry(Clone)[";
+
+        // A new standard lot from the menu, with a fixed seed; the commands, then a quit.
+        static HostRun Play(params string[] commands) => new HostRun().Run(new[] { "frames 10",
+            "click Canvas/Main Menu(Clone)/Menu Panel/Buttons/Start", "click \"Canvas/New Game Popup(Clone)/Panel/Settings Button\"",
+            "type \"Canvas/New Game Popup(Clone)/Panel/Advanced/RNG Panel/Name Text\" 1",
+            "click Canvas/New Game Popup(Clone)/Panel/Panel/Ok Button", "frames 30" }.Concat(commands).Append("quit").ToArray());
+
+        static string[] Tenant(string x) => new[] { "mouse " + x + " 337.5", "down", "up",
+            "click \"Canvas/Ad Dialog(Clone)/Scroll View/Contents/Ad Entry(Clone)\"",
+            "click \"Canvas/Move In Dialog(Clone)/Scroll View/Contents/Move In Entry(Clone)[1]\"", "key Escape" };
+
+        [Fact]
+        public void TenantsCallTheirServicesWhoseProvidersAnswerAndAMissedCallShowsInTheTenantsInfo() {
+            // An office with the courier's office beside it, and an apartment with no handyman.
+            var run = Play(new[] { RIBBON + "menu.offices", "click Canvas/Ribbon(Clone)/Subpanel/menu.space.office", "mouse 1005 337.5", "down", "up",
+                "click Canvas/Ribbon(Clone)/Subpanel/menu.services.office",
+                "click \"Canvas/Services Dialog(Clone)/Scroll View/Contents/Services Dialog Entry(Clone)[1]\"", "mouse 1140 337.5", "down", "up",
+                RIBBON + "menu.residential", "click Canvas/Ribbon(Clone)/Subpanel/menu.space.apartment", "mouse 825 337.5", "down", "up",
+                "key Escape", "click Canvas/Clock(Clone)/SpeedButton3", "frames 3000", "click Canvas/Clock(Clone)/SpeedButton1" }
+                .Concat(Tenant("1005")).Concat(Tenant("825")).Concat(new[] { "click Canvas/Clock(Clone)/SpeedButton3", "frames 20000",
+                "click Canvas/Clock(Clone)/SpeedButton1", "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[2]/menu.ada",
+                REPORT + "6]/Button\"", "screen", "click \"" + DIALOG + "Selections/Close Button\"", "mouse 825 337.5", "down", "up", "screen" }).ToArray());
+            var screens = run.output.Split("\nCanvas\n");
+            var courier = Regex.Match(screens[0], @"Courier Office +1 +(\d+) +(\d+) +0 ");
+            Assert.True(courier.Success && int.Parse(courier.Groups[1].Value) > 0);
+            Assert.Equal(courier.Groups[1].Value, courier.Groups[2].Value);
+            Assert.Matches(@"Handyman +0 +[1-9]\d* +0 +[1-9]\d* +Needed", screens[0]);
+            Assert.Contains("No handyman came.", screens[1]);
+        }
+
+        [Fact]
+        public void ADecorationShowsItsInfoAndIsListedInTheArtAndVisitorsReports() {
+            var run = Play(RIBBON + "menu.decor", "click Canvas/Ribbon(Clone)/Subpanel/menu.deco.plant", "mouse 1230 337.5", "down", "up", "key Escape",
+                "click Canvas/Clock(Clone)/SpeedButton3", "frames 20000", "click Canvas/Clock(Clone)/SpeedButton1", "down", "up", "screen", "key Escape",
+                "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[2]/menu.ada", REPORT + "10]/Button\"", "screen", REPORT + "9]/Button\"", "screen");
+            var screens = run.output.Split("\nCanvas\n");
+            Assert.Contains("Config Name \"Potted Plant\"", screens[0]);
+            var art = Regex.Match(screens[1], @"Potted Plant +0 +0\.0 +\$-10 +(\d+)\\n");
+            Assert.True(art.Success && int.Parse(art.Groups[1].Value) > 0);
+            Assert.Matches(@"\\nArt +\d+ +" + art.Groups[1].Value + @"\\n", screens[2]);
         }
 
         [Fact]

@@ -54,6 +54,10 @@ namespace Game.Tests
                 Program.Run(RIBBON + "menu.offices");
                 Program.Run(SUB + "menu.space.office");
                 TestGame.Click(-2.5f, 0);
+                // Its calls for a courier are answered from the courier's office.
+                Program.Run(SUB + "menu.services.office");
+                Program.Run("click \"Canvas/Services Dialog(Clone)/Scroll View/Contents/Services Dialog Entry(Clone)[1]\"");
+                TestGame.Click(3.5f, 0);
                 Assert.True(RunUntil(() => First("space-office").data.placement.isbuilt));
 
                 TestGame.Click(-3, 0);
