@@ -5,6 +5,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace Game.Tests
 {
@@ -13,6 +14,18 @@ namespace Game.Tests
         public string dataDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         public string appDir, output, errors;
         public int exitCode;
+
+        /// <summary>A new game on the standard lot from the menu, with a fixed seed; the commands,
+        /// then a quit.</summary>
+        public static HostRun NewGame(params string[] commands) => new HostRun().Run(new[] { "frames 10",
+            "click Canvas/Main Menu(Clone)/Menu Panel/Buttons/Start", "click \"Canvas/New Game Popup(Clone)/Panel/Settings Button\"",
+            "type \"Canvas/New Game Popup(Clone)/Panel/Advanced/RNG Panel/Name Text\" 1",
+            "click Canvas/New Game Popup(Clone)/Panel/Panel/Ok Button", "frames 30" }.Concat(commands).Append("quit").ToArray());
+
+        /// <summary>Takes the first candidate for the empty space under the pointer at x on the ground floor.</summary>
+        public static string[] Tenant(string x) => new[] { "mouse " + x + " 337.5", "down", "up",
+            "click \"Canvas/Ad Dialog(Clone)/Scroll View/Contents/Ad Entry(Clone)\"",
+            "click \"Canvas/Move In Dialog(Clone)/Scroll View/Contents/Move In Entry(Clone)[1]\"", "key Escape" };
 
         public HostRun Run(params string[] commands) {
             Directory.CreateDirectory(Path.GetTempPath());

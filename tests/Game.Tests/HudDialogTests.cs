@@ -151,28 +151,22 @@ namespace Game.Tests
             }
         }
 
-        static readonly string[] NEWGAME = { "frames 10", "click Canvas/Main Menu(Clone)/Menu Panel/Buttons/Start",
-            "click Canvas/New Game Popup(Clone)/Panel/Panel/Ok Button", "frames 30" };
-
-        static string[] Session(params string[] commands) => NEWGAME.Concat(commands).Append("quit").ToArray();
-
         [Fact]
         public void AnUnpoweredUnitsInfoGivesItsReasonsInText() {
-            var run = new HostRun().Run(Session("click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/menu.commercial",
+            var run = HostRun.NewGame(new[] { "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/menu.commercial",
                 "click Canvas/Ribbon(Clone)/Subpanel/menu.space.restaurant", "mouse 1185 337.5", "down", "up", "key Escape",
-                "click " + CLOCK + "SpeedButton3", "frames 3000", "click " + CLOCK + "SpeedButton1", "down", "up",
-                "click \"Canvas/Ad Dialog(Clone)/Scroll View/Contents/Ad Entry(Clone)\"",
-                "click \"Canvas/Move In Dialog(Clone)/Scroll View/Contents/Move In Entry(Clone)[1]\"", "key Escape",
-                "click " + CLOCK + "SpeedButton3", "frames 3000", "click " + CLOCK + "SpeedButton1", "down", "up", "frames 3", "screen"));
+                "click " + CLOCK + "SpeedButton3", "frames 3000", "click " + CLOCK + "SpeedButton1" }
+                .Concat(HostRun.Tenant("1185")).Concat(new[] {
+                "click " + CLOCK + "SpeedButton3", "frames 3000", "click " + CLOCK + "SpeedButton1", "down", "up", "frames 3", "screen" }).ToArray());
             Assert.Contains("No power line reaches it.\\nNo water pipe reaches it.", run.output);
             Assert.DoesNotMatch("(?i)error|exception", run.errors);
         }
 
         [Fact]
         public void ATrashBinsInfoShowsHowFullItIs() {
-            var run = new HostRun().Run(Session("click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/menu.services",
+            var run = HostRun.NewGame("click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/menu.services",
                 "click \"Canvas/Services Dialog(Clone)/Scroll View/Contents/Services Dialog Entry(Clone)[4]\"",
-                "mouse 1072.5 337.5", "down", "up", "key Escape", "click " + CLOCK + "SpeedButton3", "frames 1500", "down", "up", "screen"));
+                "mouse 1072.5 337.5", "down", "up", "key Escape", "click " + CLOCK + "SpeedButton3", "frames 1500", "down", "up", "screen");
             Assert.Contains("Other Text \"Trash: 0% full\\n\\nNo dumpster takes the trash from this bin.", run.output);
             Assert.DoesNotMatch("(?i)error|exception", run.errors);
         }
@@ -181,10 +175,10 @@ namespace Game.Tests
         public void ThePersonPanelClosesByItsButtonAndByEscape() {
             // The construction crew stands at (825, 160) once it has walked to the restaurant's site.
             string[] open = { "mouse 825 160", "down", "up", "screen" };
-            var run = new HostRun().Run(Session(new[] { "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/menu.commercial",
+            var run = HostRun.NewGame(new[] { "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/menu.commercial",
                 "click Canvas/Ribbon(Clone)/Subpanel/menu.space.restaurant", "mouse 1185 337.5", "down", "up", "key Escape", "frames 1500" }
                 .Concat(open).Concat(new[] { "click Canvas/PeepInfo(Clone)/Close Button", "screen" })
-                .Concat(open).Concat(new[] { "key Escape", "screen" }).ToArray()));
+                .Concat(open).Concat(new[] { "key Escape", "screen" }).ToArray());
             var screens = run.output.Split("\nCanvas\n");
             Assert.Contains("Contents \"Works at Construction Office\"", screens[0]);
             Assert.DoesNotContain("PeepInfo", screens[1]);

@@ -92,25 +92,15 @@ namespace Game.Tests
         const string RIBBON = "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[1]/";
         const string REPORT = "click \"" + DIALOG + "Selections/Reports/Button Entry(Clone)[";
 
-        // A new standard lot from the menu, with a fixed seed; the commands, then a quit.
-        static HostRun Play(params string[] commands) => new HostRun().Run(new[] { "frames 10",
-            "click Canvas/Main Menu(Clone)/Menu Panel/Buttons/Start", "click \"Canvas/New Game Popup(Clone)/Panel/Settings Button\"",
-            "type \"Canvas/New Game Popup(Clone)/Panel/Advanced/RNG Panel/Name Text\" 1",
-            "click Canvas/New Game Popup(Clone)/Panel/Panel/Ok Button", "frames 30" }.Concat(commands).Append("quit").ToArray());
-
-        static string[] Tenant(string x) => new[] { "mouse " + x + " 337.5", "down", "up",
-            "click \"Canvas/Ad Dialog(Clone)/Scroll View/Contents/Ad Entry(Clone)\"",
-            "click \"Canvas/Move In Dialog(Clone)/Scroll View/Contents/Move In Entry(Clone)[1]\"", "key Escape" };
-
         [Fact]
         public void TenantsCallTheirServicesWhoseProvidersAnswerAndAMissedCallShowsInTheTenantsInfo() {
             // An office with the courier's office beside it, and an apartment with no handyman.
-            var run = Play(new[] { RIBBON + "menu.offices", "click Canvas/Ribbon(Clone)/Subpanel/menu.space.office", "mouse 1005 337.5", "down", "up",
+            var run = HostRun.NewGame(new[] { RIBBON + "menu.offices", "click Canvas/Ribbon(Clone)/Subpanel/menu.space.office", "mouse 1005 337.5", "down", "up",
                 "click Canvas/Ribbon(Clone)/Subpanel/menu.services.office",
                 "click \"Canvas/Services Dialog(Clone)/Scroll View/Contents/Services Dialog Entry(Clone)[1]\"", "mouse 1140 337.5", "down", "up",
                 RIBBON + "menu.residential", "click Canvas/Ribbon(Clone)/Subpanel/menu.space.apartment", "mouse 825 337.5", "down", "up",
                 "key Escape", "click Canvas/Clock(Clone)/SpeedButton3", "frames 3000", "click Canvas/Clock(Clone)/SpeedButton1" }
-                .Concat(Tenant("1005")).Concat(Tenant("825")).Concat(new[] { "click Canvas/Clock(Clone)/SpeedButton3", "frames 20000",
+                .Concat(HostRun.Tenant("1005")).Concat(HostRun.Tenant("825")).Concat(new[] { "click Canvas/Clock(Clone)/SpeedButton3", "frames 20000",
                 "click Canvas/Clock(Clone)/SpeedButton1", "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[2]/menu.ada",
                 REPORT + "6]/Button\"", "screen", "click \"" + DIALOG + "Selections/Close Button\"", "mouse 825 337.5", "down", "up", "screen" }).ToArray());
             var screens = run.output.Split("\nCanvas\n");
@@ -123,7 +113,7 @@ namespace Game.Tests
 
         [Fact]
         public void ADecorationShowsItsInfoAndIsListedInTheArtAndVisitorsReports() {
-            var run = Play(RIBBON + "menu.decor", "click Canvas/Ribbon(Clone)/Subpanel/menu.deco.plant", "mouse 1230 337.5", "down", "up", "key Escape",
+            var run = HostRun.NewGame(RIBBON + "menu.decor", "click Canvas/Ribbon(Clone)/Subpanel/menu.deco.plant", "mouse 1230 337.5", "down", "up", "key Escape",
                 "click Canvas/Clock(Clone)/SpeedButton3", "frames 20000", "click Canvas/Clock(Clone)/SpeedButton1", "down", "up", "screen", "key Escape",
                 "click Canvas/Ribbon(Clone)/Main Panel/Ribbon Button Group(Clone)[2]/menu.ada", REPORT + "10]/Button\"", "screen", REPORT + "9]/Button\"", "screen");
             var screens = run.output.Split("\nCanvas\n");
