@@ -253,7 +253,7 @@ namespace Game.AI.Actions
 
         static bool IsWalkLink(SearchLink link)
         {
-            return link.conn == null;
+            return GetLinkPath(link) == PathModType.None;
         }
 
         static PathModType GetLinkPath(SearchLink link)
