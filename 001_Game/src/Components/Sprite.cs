@@ -634,7 +634,7 @@ namespace Game.Components
             // Reset our material, incase we had changed it somehow...
             if (hadChange) {
                 // Freshly created pieces have default tangents until the highlight is reapplied.
-                ClearHighlight();
+                RefreshShaderHighlightAndAlpha();
             }
         }
 
@@ -789,6 +789,8 @@ namespace Game.Components
         {
             for (int i = 0, len = _borderPieces.Count; i < len; ++i) {
                 var sub = _borderPieces[i];
+                Game.ctx.materials.animStates.Free(sub.state);
+                sub.state = null;
                 sub.transform.SetParent(null);
                 UnityEngine.Object.Destroy(sub.gameObject);
             }
