@@ -32,16 +32,16 @@ namespace Game.Services.Input
             // Ctrl + left mouse button => behaves like right mouse button
             bool emulateNext = UnityEngine.Input.GetKey(KeyCode.LeftControl) || UnityEngine.Input.GetKey(KeyCode.RightControl);
             
-            // With Ctrl held, the left button reads as up, and cancel fires on every frame the
-            // button stays held, not only the first.
+            // With Ctrl held, the left button reads as up, and cancel fires only on the frame
+            // the button is pressed.
             if (fakeDown)
             {
                 if (emulateNext)
                 {
                     // "right mouse" equivalent - nullify "left mouse"
                     fakeDown = false;
+                    nextfake = nextfake || fakeDownBegin;
                     fakeDownBegin = false;
-                    nextfake = true;
                 }
             }
             
