@@ -294,7 +294,7 @@ namespace Game.Services
 				Logger.Error("Wrong number of parameters for " + key);
 			}
 			string raw = GetRawValue(key, rng);
-			for (int i = 0; i < replacements.Length; i += 2) {
+			for (int i = 0; i + 1 < replacements.Length; i += 2) {
 				object phvalue = replacements[i];
 				object value = replacements[i + 1];
 				string strValue = value as string;
