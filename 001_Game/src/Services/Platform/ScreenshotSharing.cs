@@ -107,7 +107,7 @@ namespace Game.Services.Platform
 
 		private static bool MyRemoteCertificateValidationCallback(System.Object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
 		{
-		    bool isOk = true;
+		    bool isOk = (sslPolicyErrors & SslPolicyErrors.RemoteCertificateNameMismatch) == 0;
 		    if (sslPolicyErrors != SslPolicyErrors.None)
 		    {
 		        for (int i=0; i<chain.ChainStatus.Length; i++)
@@ -117,7 +117,7 @@ namespace Game.Services.Platform
 		                chain.ChainPolicy.RevocationFlag = System.Security.Cryptography.X509Certificates.X509RevocationFlag.EntireChain;
 		                chain.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.Online;
 		                chain.ChainPolicy.UrlRetrievalTimeout = new System.TimeSpan(0, 1, 0);
-		                chain.ChainPolicy.VerificationFlags = System.Security.Cryptography.X509Certificates.X509VerificationFlags.AllFlags;
+		                chain.ChainPolicy.VerificationFlags = System.Security.Cryptography.X509Certificates.X509VerificationFlags.NoFlag;
 		                bool chainIsValid = chain.Build((System.Security.Cryptography.X509Certificates.X509Certificate2)certificate);
 		                if (!chainIsValid)
 		                {
