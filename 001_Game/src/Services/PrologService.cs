@@ -77,7 +77,7 @@ namespace Game.Services
 			{
 				var sr = new StringReader(str);
 				try { this.LoadFileIntoKB(sr, path); }	
-				catch(Exception) { }
+				catch(Exception ex) { Logger.Warning("Failed to load prolog file " + path + ": " + ex); }
 			});
 		}
 
