@@ -113,14 +113,19 @@ namespace Game.Session.Assets {
 		}
 
 		/// <summary>
-		/// The fallback material was created here rather than loaded, so it is destroyed
-		/// explicitly; the other materials are only dropped from the dictionaries.
+		/// The fallback and mod materials were created here rather than loaded, so they are destroyed
+		/// explicitly; the built-in materials are only dropped from the dictionaries.
 		/// </summary>
 		public override void Release() {
 			UnityEngine.Object.Destroy(_fallbackMaterial);
 			_fallbackMaterial = null;
 			animStates.Release();
 			animStates = null;
+			foreach (var modmats in _modmaterials.Values) {
+				foreach (var modmat in modmats.Values) {
+					UnityEngine.Object.Destroy(modmat);
+				}
+			}
 			DictionaryUtil.Clear(_modmaterials);
 			DictionaryUtil.Clear(_modatlases);
 			_materials.Clear();
