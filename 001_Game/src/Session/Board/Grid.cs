@@ -918,7 +918,10 @@ namespace Game.Session.Board
                         // position gives a null cell here.
                         Services.SaveLoadUtils.DeserializeSingleKey<GridPos>(celldef, "pos", (p) => {
                             GridCell cell = FindGridCellOrNull(p);
-                            cell.Load(celldef);
+                            if (cell != null)
+                            {
+                                cell.Load(celldef);
+                            }
                         });
                     }
                 }
