@@ -269,6 +269,7 @@ namespace Game.Session.Board
                     if (!added)
                     {
                         Logger.Error("Ran out of open set space");
+                        manager.linkpool.Free(neighborwithprev);
                     }
                 }
             }
