@@ -156,7 +156,9 @@ namespace Game.Session.Entities.Components
 			// The path breaks when the sample is below the evaluated chance, so a chance of 0
 			// never breaks it.
 			bool result = sample < evaluated;
-			BreakOrFix(result);
+			if (result) {
+				BreakOrFix(true);
+			}
 		}
 
 		void BreakOrFix(bool broken) {
