@@ -132,6 +132,8 @@ namespace Game.Session.Entities.Components
 		public bool IsFloating()
 		{
 			var gcell = Game.ctx.board.grid.FindGridCellOrNull(_entity);
+			if (gcell == null)
+				return _entity.data.placement.gridpos.y != 0;
 			return gcell.pos.y != 0 && !gcell.hasFloor;
 		}
 
