@@ -32,7 +32,7 @@ namespace Game.Session.Entities.Components {
 
 		/// <summary>
 		/// The archetype is cached on first call and read from data.residents, so it must not be
-		/// called before move-in. The cache is never reset on move-out.
+		/// called before move-in. The cache is reset on move-out.
 		/// </summary>
 		public ArchetypeDefinition GetArchetype() {
 			if(_arch == null) {
@@ -126,6 +126,7 @@ namespace Game.Session.Entities.Components {
 			// This is cleared and the event is sent even when there were no residents, so repeat
 			// calls still fire ApartmentMoveOut.
 			data.residents = null;
+			_arch = null;
 			Game.ctx.events.Send(GameEventType.ApartmentMoveOut, _entity.id);
 		}
 
