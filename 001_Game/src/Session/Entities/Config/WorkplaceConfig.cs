@@ -88,15 +88,15 @@ namespace Game.Session.Entities.Config
 		}
 
 		/// <summary>
-		/// Base workers plus the floored modifier value; a negative modifier cast to uint would
-		/// wrap to a huge count.
+		/// Base workers plus the floored modifier value; a negative modifier lowers the count,
+		/// but never below zero.
 		/// </summary>
 		public uint GetWorkerCount()
 		{
 			uint total = workers;
 			if (extraworkers != null) {
-				uint extra = (uint)Math.Floor(extraworkers.Evaluate());
-				total += extra;
+				double extra = Math.Floor(extraworkers.Evaluate());
+				total = (uint)Math.Max(0.0, total + extra);
 			}
 
 			return total;
