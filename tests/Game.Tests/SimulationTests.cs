@@ -6,6 +6,7 @@
 using System.Linq;
 using Game.Session.Board;
 using Game.Session.Entities;
+using Game.Session.Entities.Data;
 using Game.Session.Sim;
 using Xunit;
 using G = Game.Game;
@@ -108,6 +109,15 @@ namespace Game.Tests
                 // Lunch brings visitors from the bus stop, who pay and leave.
                 Assert.True(RunUntil(() => restaurant.data.service.today.customers > 0 || restaurant.data.service.yesterday.customers > 0));
                 Assert.True(restaurant.data.service.today.revs + restaurant.data.service.yesterday.revs > 0);
+
+                // Showing a resident's last thought leaves its log in the order the thoughts came,
+                // so a full log still drops the oldest.
+                var resident = First("peep-resident");
+                resident.data.peep.AddThought(PeepThought.GoingToWork, 0.5f);
+                resident.data.peep.AddThought(PeepThought.GoingHome, -0.5f);
+                var log = resident.data.peep.log.Select(e => e.thought).ToList();
+                PeepData.GetLastThought(resident);
+                Assert.Equal(log, resident.data.peep.log.Select(e => e.thought));
             } finally {
                 TestSession.End();
             }

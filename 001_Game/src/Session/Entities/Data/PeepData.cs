@@ -29,7 +29,7 @@ namespace Game.Session.Entities.Data
 			{
 				if (Math.Sign(valence) == 0) return 1;
 				if (Math.Sign(other.valence) == 0) return -1;	
-				return Math.Sign(valence);
+				return -Math.Sign(valence);
 			}
 		}
 	};
@@ -288,10 +288,11 @@ namespace Game.Session.Entities.Data
 		{
 			// Seeding from the peep id keeps the chosen wording stable for each peep.
 			_randommock.Init((uint)peep.id);
-			// Sorts the log in place, so entry 0 becomes the most recent positive thought and log
-			// order no longer matches insertion.
-			peep.data.peep.log.Sort();
-			return peep.data.peep.log.Count > 0 ? Loc.PeepThought(peep.data.peep.log[0].thought, _randommock) : Loc.Get("peep.thought.noop", _randommock);
+			// Sorts a copy of the log, so entry 0 becomes the most recent positive thought and log
+			// order still matches insertion.
+			var sorted = new List<PeepLogEntry>(peep.data.peep.log);
+			sorted.Sort();
+			return sorted.Count > 0 ? Loc.PeepThought(sorted[0].thought, _randommock) : Loc.Get("peep.thought.noop", _randommock);
 		}
 	}
 }
