@@ -36,9 +36,9 @@ namespace Game.Session.Entities
 
 		public string GetUniqueName()
 		{
-			// The discriminator is a constant, so every entity of the same template gets the same
-			// name.
-			string discriminator = "_";
+			// The discriminator is the entity id, so entities of the same template get distinct
+			// names.
+			string discriminator = id.ToString();
 			return config.template + ":" + discriminator;
 		}
 
