@@ -120,6 +120,8 @@ namespace Game.Tests
                 Program.Run("click " + RIBBON + "menu.transport");
                 Program.Run("click " + SUB + "menu.elevator");
                 Click(0, 1);
+                Assert.Equal("    Text \"This needs a floor under it.\\n\"", Hint());
+                Click(0, -1);
                 Assert.Equal("    Text \"Elevators start on the ground floor and stack up or down.\"", Hint());
                 Program.Run("click " + RIBBON + "menu.floors");
                 Click(16, 0);

@@ -67,7 +67,7 @@ namespace Game.Session.Input {
         }
 
         protected override void OnFailedPaint(bool dragging) {
-            if (!CanPaint()) {
+            if (base.CanPaint() && _cursortemplate.path != null && !CanPaint()) {
                 // An elevator-specific stacking hint is shown whenever the rule fails; other
                 // failures use the base hints.
                 bool fancy = _cursortemplate.path.stacking == PathConfig.Stacking.ElevatorFromAnyFloor;
