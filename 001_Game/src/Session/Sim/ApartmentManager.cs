@@ -94,7 +94,11 @@ namespace Game.Session.Sim {
                 int to = ppl.count.to + 1;
                 int count = residence.data.ident.rng.Generate(from, to);
                 for (int i = 0; i < count; i++) {
-                    data.peeps.Add(MakeResident(archname, ppl, residence));
+                    var resident = MakeResident(archname, ppl, residence);
+                    if (resident == null) {
+                        return null;
+                    }
+                    data.peeps.Add(resident);
                 }
                 // tospawn adds up every generated person across all people definitions.
                 data.tospawn += count;
@@ -108,9 +112,10 @@ namespace Game.Session.Sim {
 
             // Choose a template from the library
             var templates = ppl.templategroups.GetCachedTemplates();
-            // Both checks only log. A null or empty template list still reaches PickElement.
+            // A null template list returns null. An empty template list only logs and still reaches PickElement.
             if (templates == null) {
                 Logger.Error("No cached templates for ppl def " + archname);
+                return null;
             }
             if (templates.Count == 0) {
                 Logger.Error("Found zero templates for ppl def " + archname);
