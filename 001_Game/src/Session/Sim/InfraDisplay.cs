@@ -341,7 +341,7 @@ namespace Game.Session.Sim
                 
                 foreach (var provides in supplier.components.closet.config.provides)
                 {
-                    if (PipeHasShowersOrIsOverride(provides.type))
+                    if (showing && PipeHasShowersOrIsOverride(provides.type))
                     {
                         top = true;
                     }
@@ -412,7 +412,7 @@ namespace Game.Session.Sim
 
             // New segments take their visibility from the current showers and overrides, so a
             // regeneration keeps whatever was on screen.
-            var show = PipeHasShowersOrIsOverride(type);
+            var show = showing && PipeHasShowersOrIsOverride(type);
 
             // Get pipe definition
             var def = Game.serv.globals.settings.infra.FindPipeDef(type);
