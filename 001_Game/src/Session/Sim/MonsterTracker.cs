@@ -95,12 +95,17 @@ namespace Game.Session.Sim
 
             // Get out of the walking animation for time calculations
             global::Game.Util.TimerUtil.RunNextFrame(() => {
-                _monster.components.sprite.ActivateLayout(LayoutType.Closed);
+                if (_monster != null)
+                    _monster.components.sprite.ActivateLayout(LayoutType.Closed);
             });
 
             // when we resume control of the character, move off screen.
             global::Game.Util.TimerUtil.RunAfterTime(() =>
             {
+                if (_monster == null)
+                {
+                    return;
+                }
                 // The monster flees to whichever side is nearer: right if it is past x = 0,
                 // otherwise off the left.
                 float target = _monster.components.sprite.GetAnimationPosition().x > 0 ? _bounds.xMax : _bounds.xMin - 1000;
