@@ -196,9 +196,9 @@ namespace Game.Session.Sim
 
 			var entries = DictionaryUtil.FindOrNull( _entries, def.id );
 			if ( entries != null ) {
-				for ( int j = 0, m = entries.Count; j < m; ++j ) {
-					// Returns the first match in list order, so with duplicate ids across base and
-					// mods the base entry is found first.
+				for ( int j = entries.Count - 1; j >= 0; --j ) {
+					// Scans from the end of the list, so with duplicate ids across base and
+					// mods the appended mod entry is found first.
 					if ( entries[j].id == entryid ) {
 						return entries[j];
 					}
