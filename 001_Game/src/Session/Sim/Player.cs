@@ -228,6 +228,12 @@ namespace Game.Session.Sim {
 	// conversions in other math operations will convert the type unintentionally
 	[TestClass]
 	class MoneyTest {
+		private static void Equals(Money actual, Money expected) {
+			if (actual != expected) {
+				throw new System.Exception("Expected " + expected + " but got " + actual);
+			}
+		}
+
 		[TestMethod]
 		public void ConverserionTests() {
 			Equals(new Money(0.0f), (Money)0);
