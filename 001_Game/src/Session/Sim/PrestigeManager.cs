@@ -153,17 +153,17 @@ namespace Game.Session.Sim {
             float first = 0;
             float second = 0;
             // Finds the first curve x greater than the population. For example, with x = [10, 50,
-            // 100] and a population of 30, the loop stops at 50 and returns (0, 50). The lower
-            // bound is always 0 here, because "second" is still 0 when it is copied into "first".
+            // 100] and a population of 30, the loop stops at 50 and returns (10, 50). The lower
+            // bound is the previous curve x, or 0 below the first point.
             for (int i = 0; i < f.x.Count; i++) {
                 if ( pop < f.x[i]) {
-                    first = second;
                     second = f.x[i];
                     break;
                 }
+                first = second = f.x[i];
             }
-            // If the population reaches or passes the last x, nothing matches and (0, 0) is
-            // returned.
+            // If the population reaches or passes the last x, nothing matches and both bounds are
+            // the last x.
             return new global::Game.Util.Tuple<int, int>() { i1 = (int)first, i2 = (int)second };
         }
 
