@@ -124,6 +124,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AVisitorWhoFoundNoRoomCountsAsAttemptedNotSpawned() {
+            var history = new SpawningHistory();
+            history.Add(7, true);
+            history.Add(7, false);
+            Assert.Equal(2, history.today.Sum(e => e.s));
+            Assert.Equal(1, history.today.Sum(e => e.succ));
+        }
+
+        [Fact]
         public void SupportStaffBuildRepairAndTakeTheTrashOut() {
             TestSession.Start();
             try {

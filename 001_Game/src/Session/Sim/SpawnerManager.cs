@@ -99,7 +99,7 @@ namespace Game.Session.Sim {
             // succ comes out as 1 or 0.
             today.Add(new SpawningHistoryEntry {
                 t = targetId,
-                s = success ? 1 : 0,
+                s = 1,
                 f = success ? 0 : 1
             });
         }
