@@ -172,9 +172,9 @@ namespace Game.Session.Sim {
 		}
 
 		public bool IsTargetTaskAssigned(SupportTaskType type, int targetid) {
-			// The type argument is ignored here, so any assigned task whose target matches counts;
-			// a targetid of 0 matches every assigned task.
-			return _assigned.Values.Any(task => task.targetid == targetid || targetid == 0);
+			// Only assigned tasks of this type count; a targetid of 0 matches every assigned task
+			// of this type.
+			return _assigned.Values.Any(task => task.type == type && (task.targetid == targetid || targetid == 0));
 		}
 
 		public bool IsTargetTaskAssignedOrWaiting(SupportTaskType type, int targetid) {
