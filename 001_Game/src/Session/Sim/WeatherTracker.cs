@@ -105,10 +105,10 @@ namespace Game.Session.Sim {
             // At speed 0.05, going from 0 to full rain takes 20 sim seconds.
             float speed_now = Game.ctx.clock.deltaTimeSim * speed;
             float change = MathUtil.Clamp(delta, -speed_now, speed_now);
-            float new_now = MathUtil.Clamp(rainnow + change, 0f, 1f);
+            float new_now = MathUtil.Clamp(Math.Abs(delta) <= speed_now ? raingoal : rainnow + change, 0f, 1f);
 
             // For floating point safety, our change is quite small, so dont do visual updates every time
-            bool bigchange = Math.Abs(new_now - rainnow) > 0.0001;
+            bool bigchange = Math.Abs(new_now - rainnow) > 0.0001 || new_now == raingoal;
             if (bigchange) {
                 rainnow = new_now;
                 UpdateRainVisuals();
