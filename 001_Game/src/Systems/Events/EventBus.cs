@@ -81,7 +81,7 @@ namespace Game.Systems.Events {
 		private void DispatchAndFree(GameEvent gev) {
 			HashSet<Action<GameEvent>> listener = GetListener(gev.type);
 			if (listener != null) {
-				foreach (Action<GameEvent> caller in listener) {
+				foreach (Action<GameEvent> caller in new List<Action<GameEvent>>(listener)) {
 					caller(gev);
 				}
 			} else {
