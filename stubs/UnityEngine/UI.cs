@@ -42,6 +42,13 @@ namespace UnityEngine.Assertions
 
 namespace UnityEngine
 {
+    // Holds the alpha a UI graphic is drawn with; nothing is drawn.
+    public class CanvasRenderer
+    {
+        float m_alpha = 1f;
+        public void SetAlpha(float alpha) { m_alpha = alpha; }
+    }
+
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal, Vertical }
@@ -194,9 +201,10 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
 
-        // Nothing is drawn: the faded-to alpha is kept, the colour is left as it is.
-        internal float m_fadeAlpha = 1f;
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { m_fadeAlpha = alpha; }
+        public CanvasRenderer canvasRenderer { get; } = new CanvasRenderer();
+
+        // Nothing is drawn: the faded-to alpha is kept on the renderer, the colour is left as it is.
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
     }
 
     public class MaskableGraphic : Graphic { }

@@ -33,6 +33,7 @@ public class TextFlyout : BaseFlyout {
         TextMeshProUGUI tmtext = UIUtil.GetTextMesh(this.go, "Text");
         tmtext.color = color;
         tmtext.text = scrubbed;
+        tmtext.canvasRenderer.SetAlpha(1f);
         // Fades over duration, so Start must run before Set or the fade uses the old duration.
         tmtext.CrossFadeAlpha(0f, this.duration, true);
     }
