@@ -187,11 +187,14 @@ namespace Game.UI.Popups
 		/// frame, so the list is read again.
 		/// </summary>
 		private void DoDelete(ModDefinition def) {
+			bool wasEnabled = Game.serv.mods.IsModEnabled(def.modid);
 			Game.serv.mods.SetModEnabled(def.modid, false);
 			var worker = Game.serv.mods.localLoader.handler as LocalFilesystemModsProvider;
 			bool r = worker.DeleteModPermanently(def);
 			if (!r) {
+				Game.serv.mods.SetModEnabled(def.modid, wasEnabled);
 				UIUtil.GetTextMesh(_go, "Panel/Status").text = "ERROR!";
+				return;
 			}
 
 			Game.serv.mods.RemoveFromModsList(def.modid);
