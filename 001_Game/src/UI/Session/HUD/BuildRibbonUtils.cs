@@ -48,7 +48,11 @@ namespace Game.UI.Session.HUD
             var containertr = container.GetComponent<Transform>();
             containertr.WalkChildren(child =>
             {
-                RefreshValidState(((Transform)child).gameObject);
+                var childgo = ((Transform)child).gameObject;
+                var childctx = childgo.GetComponent<BuildButtonContext>();
+                if (childctx != null && childctx.def != null)
+                    childgo.SetActive(childctx.def.visreqs.AllSatisfied());
+                RefreshValidState(childgo);
             }, true);
         }
 
