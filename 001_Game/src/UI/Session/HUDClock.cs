@@ -343,6 +343,7 @@ namespace Game.UI.Session
       if (!show)
       {
         clicked = false;
+        SetTextColor(colorDefault);
       }
       showing = show && !clicked;
     }
