@@ -162,6 +162,7 @@ public class PeepInfoDialog : EntityInfoDialog, IKeyboardHandler
 			Logger.Warning ("Peep works and lives in the building, this is not yet supported by the peep info dialog");
 		}
 		// Visitors have no place to jump to, so the location button is hidden.
+		UIUtil.GetButton(_go, "Location/Button").gameObject.SetActive(true);
 		if (entity.data.peep.workid == 0 && entity.data.peep.homeid == 0) {
 			UIUtil.GetTextMesh (_go, "Location/Contents").text = Loc.Get ("ui.peep.visitor");
 			UIUtil.GetButton(_go, "Location/Button").gameObject.SetActive(false);
@@ -254,6 +255,7 @@ public class PeepInfoDialog : EntityInfoDialog, IKeyboardHandler
 		var gender = entity.data.peep.gender;
 		entity.data.peep.gender = gender == Gender.M ? Gender.F : Gender.M;
 		UIUtil.GetTextMesh (_go, "Debug/Gender/Text").text = entity.data.peep.gender.ToString ();
+		if (_animindex < 0) return;
 		// update anim
 		var anim = (PeepAnim)_animindex;
 		var animstr = PeepComponent.FindAnimation (entity.data.peep.gender, anim);
