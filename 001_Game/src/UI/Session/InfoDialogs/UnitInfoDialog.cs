@@ -721,6 +721,10 @@ namespace Game.UI.Session.InfoDialogs
       // 1, since currentPeep starts at 0.
       currentPeep = (currentPeep + 1) % peeps.Count;
       Entity peep = Game.ctx.entityman.Find(peeps[currentPeep]);
+      if (peep == null)
+      {
+        return;
+      }
 
       GridPosF pos;
       peep.components.placement.GetFootprintCenter(out pos);
