@@ -123,6 +123,7 @@ namespace Game.UI.Session.Lot
 
         internal void RecreateAllRulers()
         {
+            RepositionBackground(_overlay);
             RemoveRulers();
             AddRulers();
         }
