@@ -40,6 +40,11 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
     }
 
+    public struct Touch
+    {
+        public int fingerId;
+    }
+
     public static class Input
     {
         static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_prev = new HashSet<KeyCode>();
@@ -47,6 +52,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; internal set; }
         public static bool mousePresent { get { return true; } }
+        // The host has no touch screen, so no touch is ever down.
+        public static int touchCount { get { return 0; } }
+        public static Touch GetTouch(int index) { throw new ArgumentOutOfRangeException(nameof(index)); }
 
         public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }

@@ -151,6 +151,7 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get { return s_current ?? (s_current = new EventSystem()); } }
 
         public bool IsPointerOverGameObject() { return false; }
+        public bool IsPointerOverGameObject(int pointerId) { return false; }
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
     }
 

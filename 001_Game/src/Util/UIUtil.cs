@@ -26,7 +26,7 @@ namespace Game.Util
                 // With touch input, the mouse position is not relevant. So, we need to use the event system to ask
                 // if there's UI at this point
 
-                return EventSystem.current.IsPointerOverGameObject();
+                return Input.touchCount > 0 ? EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId) : EventSystem.current.IsPointerOverGameObject();
             }
         }
 
@@ -193,9 +193,12 @@ namespace Game.Util
         // that's added to the local position
         public static GameObject MakeUIPrefab(UIPrefab name, GameObject parent, int dx = 0, int dy = 0)
         {
-            // A null result from a failed load is not checked, so the SetParent line throws for a
-            // missing prefab.
+            // A failed load returns null.
             GameObject go = MakeUIPrefab(name);
+            if (go == null)
+            {
+                return null;
+            }
             // worldPositionStays false keeps the prefab's local layout, so it starts at its
             // authored local position. The offset is added to that position, not to zero.
             go.transform.SetParent(parent.transform, false);
@@ -514,9 +517,8 @@ namespace Game.Util
                 float height = rt.rect.height;
                 rt.offsetMin = new Vector2(x, top - height);
                 rt.offsetMax = new Vector2(width + x, top);
-                // The height is truncated to a whole number before dy is added, so fractional
-                // heights lose their fraction in the spacing.
-                top -= (int)rt.rect.height + dy;
+                // The full height, fraction included, is used before dy is added.
+                top -= rt.rect.height + dy;
             }
 
             RectTransform rt2 = container.GetComponent<RectTransform>();
