@@ -77,7 +77,11 @@ namespace PHRLoader
           string[] all = line.Split('\t');
           var s = Int32.Parse(all[0]);
           texData.Add(s, File.ReadAllBytes(path + all[1]));
-          var dict = binf.Deserialize(File.Open(path + all[2], FileMode.Open)) as Dictionary<int, TMP_Glyph>;
+          Dictionary<int, TMP_Glyph> dict;
+          using (var glyphStream = File.Open(path + all[2], FileMode.Open))
+          {
+            dict = binf.Deserialize(glyphStream) as Dictionary<int, TMP_Glyph>;
+          }
           chars.Add(s, dict);
         }
       }
