@@ -14,7 +14,6 @@ namespace Game.Screens {
         SaveFile savefile;
         ScenarioConfig scenario;
         bool _initialized = false;
-        bool _contextReady = false;
 
         public GSStartSession(ScenarioConfig scenario) {
             this.scenario = scenario;
@@ -39,33 +38,31 @@ namespace Game.Screens {
                 }
             } catch (Exception e) {
                 Logger.Error("GSStartSession error: " + e.ToString());
-                // On failure this screen pops itself. _contextReady stays false, so OnDeactivated
+                // On failure this screen pops itself. _initialized stays false, so OnDeactivated
                 // does not release a half-built context.
                 Game.serv.screens.Pop();
                 return;
             }
 
+            // Set before the managers' async setup, so the context is released in OnDeactivated
+            // even if the screen leaves before managers finish.
             var ctx = Game.ctx;
-            _contextReady = true;
+            _initialized = true;
             Game.ctx.StartInitializeManagers(savefile, () => {
                 // The screen left before managers finished; this context is no longer current.
                 if (ctx != Game.ctx) return;
                 // Tell input mode to start listening for events
                 DefaultInputMode.Start(false);
-                // Set only from the async callback. If the screen leaves before managers finish,
-                // the context is still released in OnDeactivated.
-                _initialized = true;
             });
             
         }
 
         public override void OnDeactivated() {
             Game.serv.input.Flush();
-            if (_contextReady)
+            if (_initialized)
             {
                 Game.ctx.Release();
             }
-            _contextReady = false;
             _initialized = false;
             Game.instance.SetSessionContext(null);
             base.OnDeactivated();
