@@ -171,7 +171,6 @@ namespace Game.UI.Session.Lot
 
             if (count_mismatch)
             {
-                RepositionBackground(_overlay);
                 RecreateAllRulers();
                 return;
             }
