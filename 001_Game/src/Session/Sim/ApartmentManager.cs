@@ -112,7 +112,8 @@ namespace Game.Session.Sim {
 
             // Choose a template from the library
             var templates = ppl.templategroups.GetCachedTemplates();
-            // A null template list returns null. An empty template list only logs and still reaches PickElement.
+            // A null template list returns null. An empty template list only logs and still reaches
+            // PickElement.
             if (templates == null) {
                 Logger.Error("No cached templates for ppl def " + archname);
                 return null;
