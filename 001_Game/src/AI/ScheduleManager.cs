@@ -115,8 +115,7 @@ namespace Game.AI {
                 return null;
             }
             TaskContext ctx = TaskContext.Make(peep, task);
-            GameScript script = gen(ctx);
-            return script;
+            return gen(ctx);
         }
 
         private static List<Action> MakeActionList() {

@@ -437,8 +437,7 @@ namespace Game.Components
             if(_hasLayerOverride) {
                 depth = AnimationEntry.FindDepth(_layerOverride);
             }
-            Vector3 v3 = new Vector3(pos.x + offset.x, pos.y + offset.y, depth);
-            transform.position = v3;
+            transform.position = new Vector3(pos.x + offset.x, pos.y + offset.y, depth);
         }
 
         private Vector2 FindAnimationOffset()
@@ -624,12 +623,12 @@ namespace Game.Components
             EnsureBorderPieceCount(shutdown);
 
             // ensure layout sprite count
-            var successObject = GetActiveLayoutEntries();
+            var layoutEntries = GetActiveLayoutEntries();
             // Shutdown forces zero pieces even when entries exist.
-            var desiredCount = (successObject == null || shutdown) ? 0 : successObject.Count;
+            var desiredCount = (layoutEntries == null || shutdown) ? 0 : layoutEntries.Count;
             bool hadChange = EnsureLayoutPieceCount(desiredCount);
             // Must run after EnsureLayoutPieceCount, since it indexes _layoutPieces up to count.
-            SetLayoutPieces(desiredCount, successObject);
+            SetLayoutPieces(desiredCount, layoutEntries);
 
             // Reset our material, incase we had changed it somehow...
             if (hadChange) {
@@ -767,8 +766,7 @@ namespace Game.Components
 
             // Set the correct material - at this point it's offically shared!
             Renderer renderer = sub.gameObject.GetComponent<Renderer>();
-            var material = matman.GetMaterial(matname, template, entry.img);
-            renderer.sharedMaterial = material;
+            renderer.sharedMaterial = matman.GetMaterial(matname, template, entry.img);
 
             // Do sizing dependent on the size of the created sprite, and positioning as well.
             if (sub.state.isValid)

@@ -15,7 +15,7 @@ namespace Game.Components
 
 		public VisibilityStack()
 		{
-			alphas = new float[2];
+			alphas = new float[(int)VisibilityConstraint.TOTAL];
 			minalpha = 1.0f;
 
 			for (int i = 0, n = alphas.Length; i < n; i++)

@@ -73,7 +73,7 @@ namespace Game.Util
             }
             else
             {
-                return (T) default(T);
+                return default(T);
             }
         }
 
@@ -147,8 +147,7 @@ namespace Game.Util
         {
             // The result is sized to the source count and keeps the source order, one output per
             // input.
-            int newCount = source.Count;
-            var result = new List<T>(newCount);
+            var result = new List<T>(source.Count);
             for (int i = 0, n = source.Count; i < n; ++i)
             {
                 result.Add(func(source[i]));

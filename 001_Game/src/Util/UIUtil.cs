@@ -423,13 +423,13 @@ namespace Game.Util
 
         // Hide all dropdowns.  This helps deal with Unity bugs where subsequent duplications of a dialog
         // can end up with the dropdown still visible.
-        static private Action<Transform> asm;
+        static private Action<Transform> s_hideDropdown;
         public static void ForceHideAllDropdowns(GameObject go)
         {
             GameObject dialog = go;            
-            if (asm == null)
+            if (s_hideDropdown == null)
             {
-                asm = (tr) =>
+                s_hideDropdown = (tr) =>
                 {
                     Dropdown dd = tr.gameObject.GetComponent<Dropdown>();
                     if (dd != null)
@@ -439,7 +439,7 @@ namespace Game.Util
                 };                
             }
 
-            dialog.WalkChildren(asm);
+            dialog.WalkChildren(s_hideDropdown);
         }
 
         // Used to have a container hold instances of a UI element prefab.

@@ -143,8 +143,7 @@ namespace Game.AI.Actions {
             // The anchor offset is added in world space and then turned into grid space without
             // snapping, so fractional positions stay.
             WorldPos anchor_pos = workplace_pos_world.Add(workstation.Value.GetPos(agent.data.ident.rng));
-            GridPosF anchor_pos_grid = Game.ctx.board.grid.WorldPosToGridPosFNotSnapping(anchor_pos);
-            return anchor_pos_grid;
+            return Game.ctx.board.grid.WorldPosToGridPosFNotSnapping(anchor_pos);
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace Game.Entities.Config {
         /// </summary>
         public float playhours = 32767;
         
-        private float _cachedLayer;
+        private float _cachedDepth;
         private bool _hasCached;
 
         public AnimationEntry() {}
@@ -90,10 +90,10 @@ namespace Game.Entities.Config {
                 // The depth is cached on first read, so changing layer afterwards has no effect on
                 // layerdepth.
                 if (!_hasCached) {
-                    _cachedLayer = AnimationEntry.depths[layer];
+                    _cachedDepth = AnimationEntry.depths[layer];
                     _hasCached = true;
                 }
-                return _cachedLayer;
+                return _cachedDepth;
             }
         }
 
@@ -103,8 +103,7 @@ namespace Game.Entities.Config {
         {
             // NONE defers to the sprite config's atlas.
             var hasOwnAtlas = atlas != MaterialName.NONE;
-            var atlasName = hasOwnAtlas ? atlas : config.atlas;
-            return atlasName;
+            return hasOwnAtlas ? atlas : config.atlas;
         }
     }
 }

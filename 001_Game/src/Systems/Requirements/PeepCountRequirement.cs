@@ -19,8 +19,8 @@ namespace Game.Systems.Requirements {
 
     public override bool IsSatisfied(Entity caller) {
       // When total is set, type is ignored.
-      int studentcount = total ? Game.ctx.board.peeppos.GetCountTotal() : Game.ctx.board.peeppos.GetCountByType(type);
-      return studentcount >= count;
+      int peepcount = total ? Game.ctx.board.peeppos.GetCountTotal() : Game.ctx.board.peeppos.GetCountByType(type);
+      return peepcount >= count;
     }
 
     public override RequirementExplanation Explain() {

@@ -16,8 +16,8 @@ namespace Game.Systems.Requirements {
 		}
 
 		public override bool IsSatisfied(Entity caller) {
-			int vanity = Game.ctx.sim.player.GetTokens(type);
-			return vanity >= value;
+			int tokens = Game.ctx.sim.player.GetTokens(type);
+			return tokens >= value;
 		}
 
 		public override RequirementExplanation Explain() {
