@@ -124,7 +124,7 @@ namespace Game.Services
 
 			float hourcur = Game.ctx.clock.currentHourOfDayF;
 			// Camera height expressed in grid cells: the y position divided by the cell height.
-			float doycur = ((float) Game.serv.camera.main.transform.position.y) / Session.Board.Grid.CELLSIZE.y;
+			float doycur = Game.serv.camera.main.transform.position.y / Session.Board.Grid.CELLSIZE.y;
 
 			foreach (int i in TRACKS) {
 				TrackFilter filter = settings.musictracks[i];

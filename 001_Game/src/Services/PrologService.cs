@@ -113,8 +113,7 @@ namespace Game.Services
 		{
 			_sb.Length = 0;
 			var things = _kb.SolveForParsed(script);
-			var res = _sb.ToStringAndReset();
-			return res;
+			return _sb.ToStringAndReset();
 		}
 
 		public void DebugDumpPrologOutput()
@@ -144,8 +143,7 @@ namespace Game.Services
 
 			object[] args = new object[list.Count - 1];
 			list.CopyTo(1, args, 0, list.Count - 1);
-			var ret = Loc.Get(str, args);
-			return ret;
+			return Loc.Get(str, args);
 		}
 
 		public void DoPrologPrint(string str, bool newline)

@@ -113,8 +113,7 @@ namespace Game.Services
                 string serialized = _handler.LoadGame(id);
                 // If the text parses to something other than a Hashtable, the as-cast gives the
                 // SaveFile null data instead of failing.
-                SaveFile savefile = new SaveFile(id, SION.Parse(serialized) as Hashtable);
-                return savefile;
+                return new SaveFile(id, SION.Parse(serialized) as Hashtable);
             }
             catch (Exception e)
             {
@@ -127,8 +126,7 @@ namespace Game.Services
         {
             try
             {
-                Texture2D ret = _handler.LoadScreenshot(id);
-                return ret;
+                return _handler.LoadScreenshot(id);
             }
             catch (Exception)
             {

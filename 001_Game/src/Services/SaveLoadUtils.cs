@@ -127,9 +127,7 @@ namespace Game.Services
                 .Where((id => ids.Contains(id)));
 
             // FirstOrDefault yields null when no save file matches an autosave id.
-            string result = oldestAutosavesEnumerable.FirstOrDefault();
-
-            return result;
+            return oldestAutosavesEnumerable.FirstOrDefault();
         }
 
         #endregion

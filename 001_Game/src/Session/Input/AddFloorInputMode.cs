@@ -80,8 +80,8 @@ namespace Game.Session.Input {
 				return false;
 			}
 			GridPos gridpos = this._cursor.data.placement.gridpos;
-			bool insand;
-			return _grid.CanAddFloor(gridpos, _floortemplate, out insand);
+			bool alreadyPlaced;
+			return _grid.CanAddFloor(gridpos, _floortemplate, out alreadyPlaced);
 		}
 
 		protected override bool CanPay() {

@@ -44,8 +44,7 @@ namespace Game.Session.Input {
         public override void GetInfoText(out string title, out string body, out bool delete) {
             var cost = GetBuildCost(_cursorpos);
             var util = _def.type;
-            Dictionary<RangeType, string> dict = InfrastructureManager.UTIL_LOC_STRINGS_PIPES;
-            string utilText = dict.FindOrNull(util);
+            string utilText = InfrastructureManager.UTIL_LOC_STRINGS_PIPES.FindOrNull(util);
             title = utilText == null ? string.Empty : Loc.Get("ui.mode.place", "name", Loc.Get(utilText));
             body = Loc.Get("ui.mode.cost", "cost", Loc.Money(cost));
             delete = false;

@@ -27,9 +27,7 @@ namespace Game.Session.Quests {
             var serv = Game.serv.serializer;
             Hashtable table = new Hashtable();
             foreach (var item in this.goals) {
-                var result = serv.Serialize(item.Value, true);
-
-                table[item.Key] = result;
+                table[item.Key] = serv.Serialize(item.Value, true);
             }
             return table;
         }

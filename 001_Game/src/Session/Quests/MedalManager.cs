@@ -253,7 +253,7 @@ namespace Game.Session.Quests
                 return FindMedalById(mid);
             })
             .Where((MedalDefinition def) => {
-                return def != null && def.level == 2;
+                return def != null && def.level == MedalDefinition.LEVEL_GOLD;
             })
             .Count();
         
