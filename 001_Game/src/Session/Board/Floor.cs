@@ -18,7 +18,7 @@ public class Floor
 		this.y = y;
 		rangelists = new List<List<Range>>();
 		// Six lists, one per RangeType value, indexed by the enum cast to int in GetRanges.
-		for (int i = 0, n = 6; i < n; i++)
+		for (int i = 0, n = (int)RangeType.TOTAL; i < n; i++)
 		{
 			rangelists.Add(new List<Range>());
 		}
@@ -83,12 +83,12 @@ public class Floor
 	public void MergeRanges(Range a, Range b)
 	{
 		RangeType type = a.type;
-		int num = Math.Min(a.left, b.left);
-		int num2 = Math.Max(a.right, b.right);
+		int left = Math.Min(a.left, b.left);
+		int right = Math.Max(a.right, b.right);
 		List<Range> ranges = GetRanges(type);
 		ranges.Remove(a);
 		ranges.Remove(b);
-		Range range = AddRange(type, this.y, num, num2);
+		Range range = AddRange(type, this.y, left, right);
 		MoveNodes(a, range);
 		MoveNodes(b, range);
 	}
@@ -118,8 +118,8 @@ public class Floor
 	private int MoveNodes(Range src, Range dest)
 	{
 		List<RangeNode> nodes = src.nodes;
-		int num = nodes.Count;
-		for (int i = num - 1; i >= 0; i--)
+		int remaining = nodes.Count;
+		for (int i = remaining - 1; i >= 0; i--)
 		{
 			RangeNode rangeNode = nodes[i];
 			if (dest.IsInsideRange(rangeNode.pos))
@@ -127,10 +127,10 @@ public class Floor
 				src.nodes.RemoveAt(i);
 				dest.nodes.Add(rangeNode);
 				rangeNode.range = dest;
-				num--;
+				remaining--;
 			}
 		}
-		return num;
+		return remaining;
 	}
 
 	/// <summary>
@@ -168,11 +168,10 @@ public class Floor
 		ArrayList arrayList = SerializeRanges();
 		if (arrayList.Count > 0)
 		{
-			Hashtable hashtable = new Hashtable {
+			return new Hashtable {
 				{ "y", y },
 				{ "ranges", arrayList }
 			};
-			return hashtable;
 		}
 		return null;
 	}
@@ -240,17 +239,17 @@ public class Floor
 	private void DeserializeConnection(RangeTracker tr, RangeType type, Hashtable conn)
 	{
 		int eid = Convert.ToInt32(conn["eid"]);
-		int x = Convert.ToInt32(conn["myx"]);
-		int x2 = Convert.ToInt32(conn["ox"]);
-		int y = Convert.ToInt32(conn["oy"]);
+		int myx = Convert.ToInt32(conn["myx"]);
+		int otherx = Convert.ToInt32(conn["ox"]);
+		int othery = Convert.ToInt32(conn["oy"]);
 		// The near end's row is this floor's row, while the far end carries its own stored row.
-		GridPos gridPos = new GridPos(x, this.y);
-		GridPos gridPos2 = new GridPos(x2, y);
-		Range range = FindRangeThatContains(type, gridPos);
-		Range range2 = tr.FindRangeThatContains(type, gridPos2);
+		GridPos mypos = new GridPos(myx, this.y);
+		GridPos otherpos = new GridPos(otherx, othery);
+		Range range = FindRangeThatContains(type, mypos);
+		Range otherrange = tr.FindRangeThatContains(type, otherpos);
 		// A connection whose range cannot be found is dropped without a message.
-		if (range != null && range2 != null)
-			range.MakeConnection(gridPos, range2, gridPos2, eid);
+		if (range != null && otherrange != null)
+			range.MakeConnection(mypos, otherrange, otherpos, eid);
 	}
 }
 

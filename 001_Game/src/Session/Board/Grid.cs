@@ -270,8 +270,7 @@ namespace Game.Session.Board
 
         public WorldPos GridPosToWorldPos(GridPos gridpos)
         {
-            WorldPos wpos = new WorldPos(gridpos.x * CELLSIZE.x, gridpos.y * CELLSIZE.y);
-            return wpos;
+            return new WorldPos(gridpos.x * CELLSIZE.x, gridpos.y * CELLSIZE.y);
         }
 
         public WorldPos GridPosFToWorldPos(GridPosF gridpos)

@@ -124,16 +124,16 @@ namespace Game.Session.Board
             }
 
             //check endcaps
-            GridCell northCell = grid.FindGridCellOrNull(pos.Add(-1, 0));
-            GridCell southCell = grid.FindGridCellOrNull(pos.Add(1, 0));
-            GridCell westCell = grid.FindGridCellOrNull(pos.Add(0, -1));
+            GridCell leftCell = grid.FindGridCellOrNull(pos.Add(-1, 0));
+            GridCell rightCell = grid.FindGridCellOrNull(pos.Add(1, 0));
+            GridCell belowCell = grid.FindGridCellOrNull(pos.Add(0, -1));
 
 
             // Left and right here are the opposite of the variable names: hasLeft is set from the
             // +x cell and hasRight from the -x cell.
-            bool hasLeft = (southCell != null && southCell.hasFloor);
-            bool hasRight = (northCell != null && northCell.hasFloor);
-            bool hasBottom = (westCell != null && westCell.hasFloor);
+            bool hasLeft = (rightCell != null && rightCell.hasFloor);
+            bool hasRight = (leftCell != null && leftCell.hasFloor);
+            bool hasBottom = (belowCell != null && belowCell.hasFloor);
 
             // Above floor, from row 1 up, an L or Top cap wins over the side caps.
             if (hasBottom && pos.y > 0)
@@ -175,8 +175,8 @@ namespace Game.Session.Board
             else if (pos.y < -1)
             {
                 //endcap shaft
-                GridCell northCell2 = grid.FindGridCellOrNull(pos.Add(0, 1));
-                if (northCell2 != null && northCell2.hasFloor)
+                GridCell aboveCell = grid.FindGridCellOrNull(pos.Add(0, 1));
+                if (aboveCell != null && aboveCell.hasFloor)
                 {
                     _data.cap = Endcap.BasementPylon;
                 }
@@ -185,7 +185,7 @@ namespace Game.Session.Board
             {
                 // Carries a vertical cap upward from the endcap type of the cell below, so those
                 // endcaps have to be current.
-                Endcap bottomCellEndcap = (westCell == null) ? Endcap.None : westCell.getEndcapType;
+                Endcap bottomCellEndcap = (belowCell == null) ? Endcap.None : belowCell.getEndcapType;
 
                 //this really isn't pretty, wherein we have to check left or right and see if the cell below is a vertical connection.
                 //LOTS of code paths, but I think this is acceptable.

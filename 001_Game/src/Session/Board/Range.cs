@@ -149,11 +149,11 @@ public class Range
 		{
 			return rangeConnector;
 		}
-		RangeNode rangeNode = FindOrAddNode(mypos);
-		RangeNode rangeNode2 = other.FindOrAddNode(otherpos);
-		rangeConnector = new RangeConnector(rangeNode, rangeNode2, eid);
-		rangeNode.connectors.Add(rangeConnector);
-		rangeNode2.connectors.Add(rangeConnector);
+		RangeNode mynode = FindOrAddNode(mypos);
+		RangeNode othernode = other.FindOrAddNode(otherpos);
+		rangeConnector = new RangeConnector(mynode, othernode, eid);
+		mynode.connectors.Add(rangeConnector);
+		othernode.connectors.Add(rangeConnector);
 		return rangeConnector;
 	}
 

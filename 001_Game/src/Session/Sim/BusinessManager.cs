@@ -426,11 +426,10 @@ namespace Game.Session.Sim
 
         public int GetProfitableServiceCount(ScoringType type)
         {
-            int amt = Game.ctx.entityman.GetCachedUnitEntitiesUnsafe().Values.Where((Entity e) => {
+            return Game.ctx.entityman.GetCachedUnitEntitiesUnsafe().Values.Where((Entity e) => {
                 // A profitability fraction of exactly zero counts as profitable.
                 return e != null && e.config.service != null && e.config.service.servicetype == type && e.components.service.CalculateProfitabilityFraction() >= 0;
             }).Count();
-            return amt;
         }
 
         public Hashtable Save()

@@ -215,9 +215,9 @@ namespace Game.Session.Sim
                     var newcap = Loc.Height(Game.ctx.board.space.lotHeightCapUpgraded);
                     return Loc.Get(def.mouseover, "oldcap", oldcap, "newcap", newcap);
                 case "cons.b.4.specialmouseover":
-                    var oldfloreacap = Loc.Area(Game.ctx.board.space.lotFloorSpaceCapCurrent);
+                    var oldfloorcap = Loc.Area(Game.ctx.board.space.lotFloorSpaceCapCurrent);
                     var newfloorcap = Loc.Area(Game.ctx.board.space.lotFloorSpaceCapUpgraded);
-                    return Loc.Get(def.mouseover, "oldcap", oldfloreacap, "newcap", newfloorcap);
+                    return Loc.Get(def.mouseover, "oldcap", oldfloorcap, "newcap", newfloorcap);
             }
 
             // Unknown mouseover keys fall back to the plain description rather than failing.

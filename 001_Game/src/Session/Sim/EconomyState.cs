@@ -71,7 +71,7 @@ namespace Game.Session.Sim
         {
             // Adds five entries of 1, one for each Type below TOTAL, so every multiplier starts
             // neutral.
-            multipliers.Add(1, 5);
+            multipliers.Add(1, (int)Type.TOTAL);
         }
 
         public float Get(Type type)

@@ -83,11 +83,8 @@ namespace Game.Session.Sim
             // While any override exists, only the most recent override decides which types are
             // visible, and the showers' own per-type choices are ignored until the last override
             // is cleared.
-            bool has =
-                (!_hasoverride && _pipeshowers[pipetype].Count > 0) ||
-                (_hasoverride && _overrides.Last()._pipeoverrides.Contains(pipetype)); 
-            
-            return has;
+            return (!_hasoverride && _pipeshowers[pipetype].Count > 0) ||
+                (_hasoverride && _overrides.Last()._pipeoverrides.Contains(pipetype));
         }
 
         private ObjectPoolResettable<GameObject> MakePipePool(string prefabname)
@@ -95,8 +92,7 @@ namespace Game.Session.Sim
             var pool = new ObjectPoolResettable<GameObject>();
 
             pool.Initialize(() => {
-                GameObject instance = UnityEngine.Object.Instantiate(Resources.Load(prefabname)) as GameObject;
-                return instance;
+                return UnityEngine.Object.Instantiate(Resources.Load(prefabname)) as GameObject;
             },
             obj => obj.SetActive(false));
 
@@ -463,14 +459,14 @@ namespace Game.Session.Sim
 
             // Below PIPE_FLOOR the connector takes its connected state from the upper range, and
             // otherwise from the lower range.
-            Board.Range index = conn.lower.pos.y < InfrastructureManager.PIPE_FLOOR ? conn.upper.range : conn.lower.range;
+            Board.Range range = conn.lower.pos.y < InfrastructureManager.PIPE_FLOOR ? conn.upper.range : conn.lower.range;
 
             // The vertical segment runs from the lower node up to the upper node, PENSIZE wide and
             // offset by the definition's dx/dy. A negative height would follow if upper were below
             // lower.
             var size = new Rect(lower_wpos.x + def.dx, lower_wpos.y + def.dy, PENSIZE, upper_wpos.y - lower_wpos.y);
 
-            GeneratePipe(def, size, index.infraactive, hassupply, show);
+            GeneratePipe(def, size, range.infraactive, hassupply, show);
         }
 
         // Sets the colors of up to four vertices to c. Nice short-hand.

@@ -17,8 +17,7 @@ namespace Game.Session.Sim {
 		public override bool Equals(object obj) {
 			if (obj == null) return false;
 			if (!(obj is UtilityValuePair)) return false;
-			var up = (UtilityValuePair)obj;
-			return Equals(up);
+			return Equals((UtilityValuePair)obj);
 		}
 
 		public override int GetHashCode() {
@@ -194,8 +193,7 @@ namespace Game.Session.Sim {
 			// Sorts by absolute row, so units below ground (negative y) and above it are both
 			// served nearest-first; y of -2 and 2 compare equal, and ties keep no guaranteed
 			// order.
-			int diff = Math.Abs(fromGround_a) - Math.Abs(fromGround_b);
-			return diff;
+			return Math.Abs(fromGround_a) - Math.Abs(fromGround_b);
 		}
 
 

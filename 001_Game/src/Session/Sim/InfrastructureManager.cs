@@ -338,17 +338,17 @@ namespace Game.Session.Sim
             var left = pos.Add(-1, 0);
             var right = pos.Add(1, 0);
 
-            var ringleft = _ranges.FindRangeThatContains(type, left);
-            var ringright = _ranges.FindRangeThatContains(type, right);
+            var leftrange = _ranges.FindRangeThatContains(type, left);
+            var rightrange = _ranges.FindRangeThatContains(type, right);
             // If any neighbour has a pipe and the left one (if present) is active, the warning
             // depends only on whether the right neighbour is inactive. With no neighbouring pipe
             // at all, the method falls through and warns.
-            if ((ringleft != null || ringright != null) &&
-                (ringleft == null || ringleft.infraactive))
+            if ((leftrange != null || rightrange != null) &&
+                (leftrange == null || leftrange.infraactive))
             {
                 // if the neighboring pipes are active, then we don't want to tell
                 // the player that this new pipe is not connected to anything. they may have done it on purpose
-                return ringright != null && !ringright.infraactive;
+                return rightrange != null && !rightrange.infraactive;
             }
 
             return true;

@@ -46,8 +46,7 @@ namespace Game.Session.Sim {
 					Logger.Warning("Can't spawn visitor with unknown template " + template);
 				}
 			};
-			var entity = SpawnHelper(template, proc, gridPos);
-			return entity;
+			return SpawnHelper(template, proc, gridPos);
 		}
 
 		public bool RemoveVisitor(int id) {
@@ -69,8 +68,7 @@ namespace Game.Session.Sim {
 					Logger.Warning("Can't spawn resident with unknown template " + template);
 				}
 			};
-			var entity = SpawnHelper(template, proc);
-			return entity;
+			return SpawnHelper(template, proc);
 		}
 
 		public bool RemoveResident(ResidentData data, bool playerInitiated) {
@@ -91,8 +89,7 @@ namespace Game.Session.Sim {
 					Logger.Warning("Can't spawn worker with unknown template " + template);
 				}
 			};
-			var entity = SpawnHelper(template, proc);
-			return entity;
+			return SpawnHelper(template, proc);
 		}
 
 		public bool FireWorker(WorkerInstance data, bool playerInitiated) {
@@ -132,10 +129,9 @@ namespace Game.Session.Sim {
 				Logger.Error("Unknown peep template: " + template);
 				return null;
 			}
-			Board.GridPosF spawnFrom = spawnpos;
 			// The customize callback is handed to creation, so workid, homeid and appearance are
 			// set before the call returns.
-			Entity entity = Game.ctx.board.CreateEntity(temp, spawnFrom, true, proc);
+			Entity entity = Game.ctx.board.CreateEntity(temp, spawnpos, true, proc);
 			// Assumes creation succeeded; only the template lookup is checked.
 			entity.components.peep.PlayAnimation(PeepAnim.PeepDefault);
 			return entity;
@@ -221,8 +217,7 @@ namespace Game.Session.Sim {
 				if (obj == null || !(obj is ThoughtEntry)) {
 					return false;
 				}
-				ThoughtEntry entry = (ThoughtEntry)obj;
-				return Equals(entry);
+				return Equals((ThoughtEntry)obj);
 			}
 
 			public override int GetHashCode() {

@@ -180,7 +180,7 @@ namespace Game.Session.Sim {
 			return (float)money.value;
 		}
 		public static implicit operator int(Money money) {
-			return (int)money.value;
+			return money.value;
 		}
 		public static explicit operator Money(float amt) {
 			return new Money(amt);

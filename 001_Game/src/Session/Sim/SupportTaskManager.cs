@@ -109,8 +109,7 @@ namespace Game.Session.Sim {
 		}
 
 		public void OnEntityCreated(GameEvent gev) {
-			var ev = gev;
-			var ent = Game.ctx.entityman.Find(ev.eid);
+			var ent = Game.ctx.entityman.Find(gev.eid);
 			if (ent != null) {
 				var ttype = FindSingleSupportTaskProvidedByService(ent.config);
 
