@@ -327,8 +327,7 @@ namespace Game.Session.Entities {
 		}
 
 		public override List<Type> GetManagerDependencies() {
-			List<Type> retval = new List<Type>();
-			return retval;
+			return new List<Type>();
 		}
 
 		public override void Initialize(SessionContext ctx) {

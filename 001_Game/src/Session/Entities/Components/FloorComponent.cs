@@ -160,12 +160,12 @@ namespace Game.Session.Entities.Components
 				return wall.animfront;
 			}
 			// Checks the neighbour at x-1 to choose between the side and front wallpaper art.
-			GridCell right = Game.ctx.board.grid.FindGridCellOrNull(new GridPos(cell.pos.x - 1, cell.pos.y));
-			if (right == null || right.hasEndcapLeftRight) {
+			GridCell left = Game.ctx.board.grid.FindGridCellOrNull(new GridPos(cell.pos.x - 1, cell.pos.y));
+			if (left == null || left.hasEndcapLeftRight) {
 				return wall.animside;
 			}
-			if (right.hasUnit) {
-				Entity next = Game.ctx.entityman.Find(right.wallId);
+			if (left.hasUnit) {
+				Entity next = Game.ctx.entityman.Find(left.wallId);
 				string nextwall = next == null || next.data.floor == null ? null : next.data.floor.wallpaperid;
 				// The side art is used when the neighbouring unit's floor has the no-wallpaper id,
 				// and also when that floor is missing.

@@ -24,7 +24,7 @@ namespace Game.Session.Entities.Components
 			this._state.def = null;
 			this._topnotif = NotifType.None;
 			// Bit index is the NotifType value; 35 bits cover every type this mask can hold.
-			this._showing = new Bitmask(35);
+			this._showing = new Bitmask((int)NotifType.TOTAL);
 			// The None bit stays set, so with nothing else added the top bit is None and the icon
 			// is hidden.
 			this._showing.Set((UInt16)NotifType.None, true);
@@ -76,7 +76,7 @@ namespace Game.Session.Entities.Components
 		void Refresh() {
 			// The highest set bit wins, so the larger NotifType value is the one displayed.
 			int msb = this._showing.FindMSBIndex(true);
-			if (msb < 0 || msb >= 35) {
+			if (msb < 0 || msb >= (int)NotifType.TOTAL) {
 				msb = 0;
 				Logger.Warning("Failed to find notif for " + this._entity.GetUniqueName());
 			}

@@ -202,23 +202,23 @@ namespace Game.Session.Entities.Components
 			if (tags == null)
 				return false;
 
-			var home = FindWorkplace();
-			var work = FindApartment();
-			if (home == null && work == null)
+			var work = FindWorkplace();
+			var home = FindApartment();
+			if (work == null && home == null)
 				return false;
 
 			bool ok = false;
 			if (!ok) {
-				home = FindWorkplace();
-				if (home != null) {
-					var favs = home.config.unit.favrestaurants;
+				work = FindWorkplace();
+				if (work != null) {
+					var favs = work.config.unit.favrestaurants;
 					ok = (favs != null && favs.ContainsAtLeastOneOf(tags));
 				}
 			}
 			if (!ok) {
-				work = FindApartment();
-				if (work != null) {
-					var favs = work.config.unit.favrestaurants;
+				home = FindApartment();
+				if (home != null) {
+					var favs = home.config.unit.favrestaurants;
 					ok = (favs != null && favs.ContainsAtLeastOneOf(tags));
 				}
 			}
@@ -411,8 +411,7 @@ namespace Game.Session.Entities.Components
 				return defaultanim;
 			}
 
-			string ret = amap[ni];
-			return ret;
+			return amap[ni];
 		}
 
 		public void PlayAnimation(PeepAnim anim, bool forcerestart=false, bool randomizeFrameOnRestart=false)
@@ -429,8 +428,7 @@ namespace Game.Session.Entities.Components
 		{
 			if (!data.HasWorkHere)
 				return null;
-			var ent = Game.ctx.entityman.Find(data.workid);
-			return ent;
+			return Game.ctx.entityman.Find(data.workid);
 		}
 
 		public bool CanPerformDeliveries()
@@ -445,8 +443,7 @@ namespace Game.Session.Entities.Components
 		{
 			if (!data.HasHomeHere)
 				return null;
-			var ent = Game.ctx.entityman.Find(data.homeid);
-			return ent;
+			return Game.ctx.entityman.Find(data.homeid);
 		}
 
 		public AnchorWorkstationDef? FindWorkstation()

@@ -30,8 +30,7 @@ namespace Game.Session.Entities.Components
 				alpha = MathUtil.Clamp(days / config.days, 0, 1);
 			}
 			
-			float currprestige = MathUtil.Interpolate(alpha, config.start, config.end);
-			return currprestige;
+			return MathUtil.Interpolate(alpha, config.start, config.end);
 		}
 
 		public float FindMoveOutPenalty(bool wasEvicted) {

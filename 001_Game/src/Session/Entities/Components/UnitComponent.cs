@@ -407,7 +407,7 @@ namespace Game.Session.Entities.Components
 			var baseFee = config.evict.basefee;
 			// The paid rent includes rentmod and the economy multiplier, so eviction cost follows
 			// what the tenant actually pays.
-			float rent = (Money)GetRentContractualActuallyPaid();
+			float rent = GetRentContractualActuallyPaid();
 			// With base fee 100, rent 50 and rentpercent 20, the cost is 110. It is returned
 			// negated as a player balance change.
 			Money cost = (Money)(baseFee + rent * (config.evict.rentpercent / 100f));
@@ -791,9 +791,7 @@ namespace Game.Session.Entities.Components
 				return false;
 			}
 
-			var actual = IsConnectedToUtilitiesImpl(type);
-
-			return actual;
+			return IsConnectedToUtilitiesImpl(type);
 		}
 
 		private bool IsConnectedToUtilitiesImpl(RangeType type)
@@ -821,9 +819,7 @@ namespace Game.Session.Entities.Components
 
 		public void ResetClaimedUtilities()
 		{
-			var d = data;
-			var utilities = d.utilities;
-			utilities.Clear();
+			data.utilities.Clear();
 		}
 
 		public float GetUtilityNeeded(RangeType type)
@@ -922,8 +918,7 @@ namespace Game.Session.Entities.Components
 
 		public TrashTransferResult GetTrashResult(TrashType type)
 		{
-			var results = data.trashdelivery;
-			return ListUtil.GetWithAutofill(results, (int)type, TrashTransferResult.Ok);
+			return ListUtil.GetWithAutofill(data.trashdelivery, (int)type, TrashTransferResult.Ok);
 		}
 
 		public void SetTrashResult(TrashType type, TrashTransferResult result)

@@ -38,8 +38,7 @@ namespace Game.Session.Entities.Components {
             var res = Resources.Load(GetPrefabName(type));
             // The cast gives null if the loaded prefab is not a GameObject, so callers that use
             // the result directly will fail on a missing or mistyped prefab.
-            var obj = Object.Instantiate(res) as GameObject;
-            return obj;
+            return Object.Instantiate(res) as GameObject;
         }
         public static void DisableEmitter(ParticleSystem emitter)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Game.Session.Entities.Config;
 using Game.Session.Sim;
+using Game.Systems.Values;
 using Game.Util;
 using MideTra.Math;
 using MideTra.Utils;
@@ -114,7 +115,7 @@ namespace Game.Session.Entities.Data
 		{
 			// The satisfaction-reason slots are reset to a fixed count of 28; a shorter list is
 			// replaced with a new filled one.
-			int required = 28;
+			int required = (int)SatisfactionReason.TOTAL;
 
 			if (satreasons.Count < required)
 				satreasons = ListUtil.MakeFilled(required, 0f);
