@@ -53,8 +53,7 @@ public static class MenuBackgroundUtil {
 		var selectedBG = backgrounds[currentIndex];
 		foreach (Transform child in container.transform) {
 			// Children are matched by name, and every child that does not match is hidden.
-			bool b = (child.name == selectedBG);
-			child.gameObject.SetActive(b);
+			child.gameObject.SetActive(child.name == selectedBG);
 		}
 	}
 

@@ -203,14 +203,14 @@ namespace Game.UI.Popups
 
 				// An upgrade can be bought only after the office is placed and the manager allows
 				// it; otherwise it is greyed and locked.
-				bool clicked = unlocked && _ctrl.CanUpgradeBeActivated(upgrade);
-				if (clicked)
+				bool clickable = unlocked && _ctrl.CanUpgradeBeActivated(upgrade);
+				if (clickable)
 				{
 					SetButton(go, true, str, Loc.Get("ui.icon.favors"));
 					return;
 				}
 
-				SetButton(go, false, TextUtil.ColorifyTextMesh(str, "808080FF"), Loc.Get("ui.icon.lock"));
+				SetButton(go, false, TextUtil.ColorifyTextMesh(str, TextUtil.TEXT_DISABLED_COLOR), Loc.Get("ui.icon.lock"));
 			});
 		}
 

@@ -190,8 +190,7 @@ namespace Game.UI.Popups
 			bool wasEnabled = Game.serv.mods.IsModEnabled(def.modid);
 			Game.serv.mods.SetModEnabled(def.modid, false);
 			var worker = Game.serv.mods.localLoader.handler as LocalFilesystemModsProvider;
-			bool r = worker.DeleteModPermanently(def);
-			if (!r) {
+			if (!worker.DeleteModPermanently(def)) {
 				Game.serv.mods.SetModEnabled(def.modid, wasEnabled);
 				UIUtil.GetTextMesh(_go, "Panel/Status").text = "ERROR!";
 				return;

@@ -116,8 +116,8 @@ namespace Game.UI.Session {
 
 		public static string MakeBuildCostFeedbackString (Money cost) {
 			bool valid = Game.ctx.sim.player.CanSpend(cost);
-			string nummo = cost != 0 ? "ui.iconbuildcost" : "ui.iconbuildcostfree";
-			return Loc.Get(nummo, "icon", MakeIconString(valid), "x", Loc.FormatNumber((int)cost));
+			string lockey = cost != 0 ? "ui.iconbuildcost" : "ui.iconbuildcostfree";
+			return Loc.Get(lockey, "icon", MakeIconString(valid), "x", Loc.FormatNumber((int)cost));
 		}
 
 		/// <summary>

@@ -23,12 +23,12 @@ namespace Game.UI.Session.Ada {
         /// inclusive. A new residential task type only appears in the services report if its value
         /// falls in this range.
         /// </summary>
-        private static readonly SupportTaskType[] SERVICES_RES = System.Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where(type => ((int)type) >= 40 && ((int)type) <= 59).ToArray();
+        private static readonly SupportTaskType[] SERVICES_RES = System.Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where(type => ((int)type) >= SupportTask.MIN_SERVICE_RES && ((int)type) <= SupportTask.MAX_SERVICE_RES).ToArray();
         /// <summary>
         /// Business service task types are the enum values 20 through 39 inclusive. These rows are
         /// listed before the residential ones in the services report.
         /// </summary>
-        private static readonly SupportTaskType[] SERVICES_BIZ = System.Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where(type => ((int)type) >= 20 && ((int)type) <= 39).ToArray();
+        private static readonly SupportTaskType[] SERVICES_BIZ = System.Enum.GetValues(typeof(SupportTaskType)).Cast<SupportTaskType>().Where(type => ((int)type) >= SupportTask.MIN_SERVICE_BIZ && ((int)type) <= SupportTask.MAX_SERVICE_BIZ).ToArray();
 
         private class TenantRowDetail {
             public int count;

@@ -166,14 +166,14 @@ namespace Game.UI.Session.Economy {
 					loanvalid = loanavail;
 					cardtext = Loc.Get("loans.cardinfo", "loan", Loc.Money(loanamt), "payment", Loc.Money(paymentamt), "days", days);
 					// Unavailable offers are greyed out but still listed.
-					cardtext = !loanavail ? TextUtil.ColorifyTextMesh(cardtext, "808080FF") : cardtext;
+					cardtext = !loanavail ? TextUtil.ColorifyTextMesh(cardtext, TextUtil.TEXT_DISABLED_COLOR) : cardtext;
 					buttontext = !loanavail ? Loc.Get("loans.button.invalid") : Loc.Get("loans.button.accept");
 				}
 				var titleComp = UIUtil.GetTextMesh(card, "Title");
 				titleComp.text = Loc.Get(def.locname);
 				var descComp = UIUtil.GetTextMesh(card, "Description");
 				descComp.text = cardtext;
-				buttontext = !loanvalid ? TextUtil.ColorifyTextMesh(buttontext, "808080FF") : buttontext;
+				buttontext = !loanvalid ? TextUtil.ColorifyTextMesh(buttontext, TextUtil.TEXT_DISABLED_COLOR) : buttontext;
 				var accButton = UIUtil.GetButton(card, "Accept Button");
 				accButton.interactable = loanvalid;
 				var accComp = UIUtil.GetTextMesh(card, "Accept Button/Text");

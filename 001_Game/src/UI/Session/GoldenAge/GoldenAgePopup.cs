@@ -123,7 +123,7 @@ namespace Game.UI.Session.GoldenAge
             entry.GetComponent<Button>().enabled = valid;
 
             string itemtitle = Loc.Get(context.option.locname);
-            UIUtil.GetTextMesh(entry, "Text").text = !valid ? TextUtil.ColorifyTextMesh(itemtitle, "808080FF") : itemtitle;
+            UIUtil.GetTextMesh(entry, "Text").text = !valid ? TextUtil.ColorifyTextMesh(itemtitle, TextUtil.TEXT_DISABLED_COLOR) : itemtitle;
             UIUtil.GetTextMesh(entry, "Icon").text = !valid ? Loc.Get("ui.icon.lock") : Loc.Get("ui.icon.buzz");
         }
 

@@ -160,7 +160,7 @@ namespace Game.UI.Session.HUD
         {
             UIUtil.WalkChildren(_go, (Transform tr) =>
             {
-                var ctx = ((Transform)tr).GetComponent<BuildButtonContext>();
+                var ctx = tr.GetComponent<BuildButtonContext>();
                 if (ctx == null || ctx.def == null || !ctx.def.IsButton)
                     return;
 

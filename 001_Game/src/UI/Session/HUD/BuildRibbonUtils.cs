@@ -48,7 +48,7 @@ namespace Game.UI.Session.HUD
             var containertr = container.GetComponent<Transform>();
             containertr.WalkChildren(child =>
             {
-                var childgo = ((Transform)child).gameObject;
+                var childgo = child.gameObject;
                 var childctx = childgo.GetComponent<BuildButtonContext>();
                 if (childctx != null && childctx.def != null)
                     childgo.SetActive(childctx.def.visreqs.AllSatisfied());

@@ -82,7 +82,7 @@ namespace Game.UI.Session.HUD
 
       // ToStringAndReset leaves the shared builder empty for the next entry; a quest with no goals
       // yields empty text.
-      string text = UIUtil.GetTextMesh(go, "Text").text = sb.ToStringAndReset();
+      UIUtil.GetTextMesh(go, "Text").text = sb.ToStringAndReset();
     }
   }
 }

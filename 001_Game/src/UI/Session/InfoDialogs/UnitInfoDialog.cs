@@ -1067,28 +1067,28 @@ namespace Game.UI.Session.InfoDialogs
     private void SetUpRenovateButton(GameObject parent, string child, string lockey, SupportTaskManager.RenovationTargetType type)
     {
       GameObject choiceObj = UIUtil.GetChild(parent, child);
-      UnityEngine.UI.Button renovateOffices = UIUtil.GetButton(choiceObj, "Button");
+      UnityEngine.UI.Button renovateButton = UIUtil.GetButton(choiceObj, "Button");
       Money cost;
       // tmp_eids is a shared static buffer that this call fills with the ids needing renovation,
       // and the ids are read through it right away.
       Game.ctx.sim.support.CountNeedingRenovation(type, out cost, ref tmp_eids);
       int total = tmp_eids.Count;
-      // True when there is at least one target and the player can afford the cost; despite its
-      // name, true here means the button is usable.
-      bool impossible = total > 0 && Game.ctx.sim.player.CanSpend(cost);
+      // True when there is at least one target and the player can afford the cost, which means
+      // the button is usable.
+      bool usable = total > 0 && Game.ctx.sim.player.CanSpend(cost);
       string costString = Loc.Money(cost);
       UIUtil.GetTextMesh(choiceObj, "Label").text = Loc.GetPluralized(lockey, total, "num", total);
       // An unaffordable or empty choice shows its cost greyed out instead of hiding it.
-      UIUtil.GetButtonTextMesh(renovateOffices).text = impossible ? costString : TextUtil.ColorifyTextMesh(costString, "808080FF");
-      renovateOffices.enabled = renovateOffices.interactable = impossible;
+      UIUtil.GetButtonTextMesh(renovateButton).text = usable ? costString : TextUtil.ColorifyTextMesh(costString, TextUtil.TEXT_DISABLED_COLOR);
+      renovateButton.enabled = renovateButton.interactable = usable;
       // Listeners are cleared every refresh, so a choice with no targets keeps no stale click
       // action from an earlier refresh.
-      renovateOffices.onClick.RemoveAllListeners();
+      renovateButton.onClick.RemoveAllListeners();
       if (total > 0)
       {
         // copy the targets now because the sim could change before the renovation begins
         List<int> copy = new List<int>(tmp_eids);
-        renovateOffices.onClick.SetListener(() =>
+        renovateButton.onClick.SetListener(() =>
         {
           Game.ctx.sim.support.StartRenovate(type, copy);
           Game.serv.audio.PlayUISFX(UIEffectType.Purchase);

@@ -1,4 +1,5 @@
 using Game.Services;
+using Game.Session.Board;
 using Game.Session.Input;
 using Game.Session.Sim;
 using Game.Util;
@@ -77,10 +78,10 @@ namespace Game.UI.Session.Lot
         /// </summary>
         private string FindCategory(int floors)
         {
-            if (floors < 4) return Loc.Get("ui.lot.cat.low", "x", 3);
-            if (floors < 12) return Loc.Get("ui.lot.cat.mid", "x", 11);
-            if (floors < 40) return Loc.Get("ui.lot.cat.high", "x", 39);
-            return Loc.Get("ui.lot.cat.sky", "x", 40);
+            if (floors < BuildingConstants.MIN_FLOORS_MIDRISE) return Loc.Get("ui.lot.cat.low", "x", BuildingConstants.MIN_FLOORS_MIDRISE - 1);
+            if (floors < BuildingConstants.MIN_FLOORS_HIGHRISE) return Loc.Get("ui.lot.cat.mid", "x", BuildingConstants.MIN_FLOORS_HIGHRISE - 1);
+            if (floors < BuildingConstants.MIN_FLOORS_SKYSCRAPER) return Loc.Get("ui.lot.cat.high", "x", BuildingConstants.MIN_FLOORS_SKYSCRAPER - 1);
+            return Loc.Get("ui.lot.cat.sky", "x", BuildingConstants.MIN_FLOORS_SKYSCRAPER);
         }
 
         /// <summary>

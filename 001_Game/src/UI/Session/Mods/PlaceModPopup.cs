@@ -117,8 +117,8 @@ namespace Game.UI.Session.Mods
             }
             else
             {
-                UIUtil.GetTextMesh(go, "Icon").text = TextUtil.ColorifyTextMesh(Loc.Get("ui.services.icon"), "B0B0B0FF");
-                UIUtil.GetTextMesh(go, "Text").text = TextUtil.ColorifyTextMesh(fulltext, "B0B0B0FF");
+                UIUtil.GetTextMesh(go, "Icon").text = TextUtil.ColorifyTextMesh(Loc.Get("ui.services.icon"), TextUtil.TEXT_DISABLED_MOVEIN);
+                UIUtil.GetTextMesh(go, "Text").text = TextUtil.ColorifyTextMesh(fulltext, TextUtil.TEXT_DISABLED_MOVEIN);
                 UIUtil.GetTextMesh(go, "Cost").text = Loc.Get("ui.icon.lock");
             }
 

@@ -102,7 +102,7 @@ public class MoveInAdDialog : EntityInfoDialog
 		}
 
 		UIUtil.GetTextMesh(item, "Name").text = Loc.Get(entry.locname);
-		UIUtil.GetTextMesh(item, "Description").text = enabled ? text : TextUtil.ColorifyTextMesh(text, "B0B0B0FF");
+		UIUtil.GetTextMesh(item, "Description").text = enabled ? text : TextUtil.ColorifyTextMesh(text, TextUtil.TEXT_DISABLED_MOVEIN);
 		item.GetComponent<Button>().enabled = enabled;
 	}
 

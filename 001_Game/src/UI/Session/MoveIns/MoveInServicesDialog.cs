@@ -105,7 +105,7 @@ public class MoveInServicesDialog : BaseDialog, ICancelableHudDialog
 		Money cost;
 		bool valid = CanPick(detail, out cost);
 		string name = Loc.Get(detail.locname);
-		UIUtil.GetTextMesh(item, "Text").text = valid ? name : TextUtil.ColorifyTextMesh(name, "B0B0B0FF");
+		UIUtil.GetTextMesh(item, "Text").text = valid ? name : TextUtil.ColorifyTextMesh(name, TextUtil.TEXT_DISABLED_MOVEIN);
 		UIUtil.GetTextMesh(item, "Cost").text = valid ? Loc.Get("ui.services.place", "cost", Loc.Money(cost)) : Loc.Get("ui.icon.lock");
 		item.GetComponent<Button>().enabled = valid;
 	}

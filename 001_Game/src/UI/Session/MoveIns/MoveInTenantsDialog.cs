@@ -234,8 +234,8 @@ public class MoveInTenantsDialog : EntityInfoDialog
 		else
 		{
 			string txt = instant ? Loc.Get("ui.moveins.resultno.res") : Loc.Get("ui.moveins.resultno");
-			UIUtil.GetTextMesh(item, "Name").text = TextUtil.ColorifyTextMesh(unit.name ?? string.Empty, "B0B0B0FF");
-			UIUtil.GetTextMesh(item, "Description").text = TextUtil.ColorifyTextMesh(txt, "B0B0B0FF");
+			UIUtil.GetTextMesh(item, "Name").text = TextUtil.ColorifyTextMesh(unit.name ?? string.Empty, TextUtil.TEXT_DISABLED_MOVEIN);
+			UIUtil.GetTextMesh(item, "Description").text = TextUtil.ColorifyTextMesh(txt, TextUtil.TEXT_DISABLED_MOVEIN);
 			UIUtil.GetTextMesh(item, "Cost").text = Loc.Get("ui.icon.cross");
 		}
 

@@ -72,10 +72,10 @@ namespace Game.UI.Session.MoveIns {
 				Money mipaysbase = Game.ctx.sim.moveins.GetMoveInCost(data, e);
 				_sb.AppendLine(FeedbackUtil.MakeBuildCostFeedbackString(mipaysbase));
 
-				bool allsatisfied = MoveInUtil.PopulateMoveInRequirements(template, e, _reqs);
+				bool hasreqs = MoveInUtil.PopulateMoveInRequirements(template, e, _reqs);
 				// The requirements list is appended only when PopulateMoveInRequirements returns
 				// true.
-				if (allsatisfied) {
+				if (hasreqs) {
 					_reqs.PopulateString(_sb, 1);
 				}
 

@@ -280,7 +280,7 @@ public class QuestDialog : BaseDialog, ICancelableHudDialog
 				// in its faded state.
 				button.interactable = allowfuturecompletion; // fade
 				
-				string signtext = allowfuturecompletion ? Loc.Get("ui.quests.button.sign") : TextUtil.ColorifyTextMesh(Loc.Get("ui.quests.button.locked"), "808080FF");
+				string signtext = allowfuturecompletion ? Loc.Get("ui.quests.button.sign") : TextUtil.ColorifyTextMesh(Loc.Get("ui.quests.button.locked"), TextUtil.TEXT_DISABLED_COLOR);
 				UIUtil.GetButtonTextMesh(button).text = signtext;
 				
 				GameObject images = UIUtil.GetChild(item, "Images");
