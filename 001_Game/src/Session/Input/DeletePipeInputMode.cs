@@ -20,7 +20,6 @@ using Game.Session.Quests;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
 using Game.Session.Entities.Config;
-using GameHands = UnityEngine.Input;
 
 
 using MideTra.Math;

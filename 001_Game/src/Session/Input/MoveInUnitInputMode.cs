@@ -17,7 +17,6 @@ using Game.Systems;
 using Game.Session.Entities;
 using Game.Session.Entities.Data;
 using Game.Session.Entities.Config;
-using GameHands = UnityEngine.Input;
 
 using Terrain = Game.Session.Board.Terrain;
 

@@ -82,7 +82,7 @@ namespace Game.UI.Session.InfoDialogs
     {
       base.Initialize();
 
-      _container = this._container = UIUtil.MakeUIPrefab(UIPrefab.InfoUnit, UIUtil.FindCanvas());
+      _container = UIUtil.MakeUIPrefab(UIPrefab.InfoUnit, UIUtil.FindCanvas());
       UIUtil.AttachSFXToAllButtons(_container);
       _container.SetActive(false);
 
