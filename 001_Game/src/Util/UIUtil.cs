@@ -518,7 +518,7 @@ namespace Game.Util
                 rt.offsetMin = new Vector2(x, top - height);
                 rt.offsetMax = new Vector2(width + x, top);
                 // The full height, fraction included, is used before dy is added.
-                top -= rt.rect.height + dy;
+                top -= height + dy;
             }
 
             RectTransform rt2 = container.GetComponent<RectTransform>();
