@@ -42,11 +42,10 @@ namespace UnityEngine.Assertions
 
 namespace UnityEngine
 {
-    // Holds the alpha a UI graphic is drawn with; nothing is drawn.
+    // Draws a UI graphic; nothing is drawn, so the alpha it is given is dropped.
     public class CanvasRenderer
     {
-        float m_alpha = 1f;
-        public void SetAlpha(float alpha) { m_alpha = alpha; }
+        public void SetAlpha(float alpha) { }
     }
 
     public class RectTransform : Transform
@@ -204,7 +203,7 @@ namespace UnityEngine.UI
 
         public CanvasRenderer canvasRenderer { get; } = new CanvasRenderer();
 
-        // Nothing is drawn: the faded-to alpha is kept on the renderer, the colour is left as it is.
+        // Nothing is drawn: the faded-to alpha goes to the renderer, the colour is left as it is.
         public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
     }
 
